@@ -1,0 +1,2997 @@
+using System;
+using System.Drawing;
+
+namespace Speedball2
+{
+    /// <summary>
+    /// Player struct size              : 0x72 (114 bytes)
+    /// </summary>
+    public class Player : Entity
+    {
+        /// <summary>
+        /// 0 to 8, within the team
+        /// </summary>
+        public int _index;
+
+        public int _distanceToBall;
+        public Point _targetXY;
+        public Point _launchXY;
+        public Point _zoneCenterXY;
+        public Point _zoneXY1;
+        public Point _zoneXY2;
+        public int _timeInPossession;
+        public int _goalsScored;
+        public int _successfulTackles;
+        public int _goalsSaved;
+        public int _substitutions;
+        public int _random;
+        public int _unkBonusFromSpd;
+        public Attributes _attributes;
+        public int _agrTemp;
+        public int _attTemp;
+        public int _defTemp;
+        public int _spdTemp;
+        public int _thrTemp;
+        public int _powTemp;
+        public int _staTemp;
+        public int _intTemp;
+        public int _equipmentSpriteIndex;
+        public int _equipmentBackupAttribute;
+        public int _equipmentBackupAttributeTemp;
+        public int _field_5B_b;
+        public int _pPersonAttributes;
+        public int _personAttributesIndex;
+        public AttributesTypeEnum _personAttributesType;
+        public int[] _distanceToOpposingPlayers;
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public Player(byte[] bytes, int offset, int index, bool isTeam1) : base(bytes, offset)
+        {
+            _index = index;
+            offset += Entity.Size;
+            _distanceToBall = ExtensionByte.ReadWord(bytes, offset); offset += 2;
+            _targetXY = new Point(ExtensionByte.ReadWord(bytes, offset), ExtensionByte.ReadWord(bytes, offset + 2)); offset += 4;
+            _launchXY = new Point(ExtensionByte.ReadWord(bytes, offset), ExtensionByte.ReadWord(bytes, offset + 2)); offset += 4;
+            _zoneCenterXY = new Point(ExtensionByte.ReadWord(bytes, offset), ExtensionByte.ReadWord(bytes, offset + 2)); offset += 4;
+            // The zone corners are interleaved in the record as X1, X2, Y1, Y2 at offsets +0, +2,
+            // +4 and +6, not as two consecutive points. That is why both corners are read from the
+            // same 8-byte block before offset moves on.
+            _zoneXY1 = new Point(ExtensionByte.ReadWord(bytes, offset), ExtensionByte.ReadWord(bytes, offset + 4));
+            _zoneXY2 = new Point(ExtensionByte.ReadWord(bytes, offset + 2), ExtensionByte.ReadWord(bytes, offset + 6)); offset += 8;
+            _timeInPossession = ExtensionByte.ReadByte(bytes, offset++);
+            _goalsScored = ExtensionByte.ReadByte(bytes, offset++);
+            _successfulTackles = ExtensionByte.ReadByte(bytes, offset++);
+            _goalsSaved = ExtensionByte.ReadByte(bytes, offset++);
+            _substitutions = ExtensionByte.ReadByte(bytes, offset++);
+            _random = ExtensionByte.ReadByte(bytes, offset++);
+            _unkBonusFromSpd = ExtensionByte.ReadByte(bytes, offset++);
+
+            _attributes = new Attributes(bytes, offset);
+            offset += Attributes.Size;
+            _agrTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _attTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _defTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _spdTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _thrTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _powTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _staTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _intTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _equipmentSpriteIndex = ExtensionByte.ReadByte(bytes, offset++);
+            _equipmentBackupAttribute = ExtensionByte.ReadByte(bytes, offset++);
+            _equipmentBackupAttributeTemp = ExtensionByte.ReadByte(bytes, offset++);
+            _field_5B_b = ExtensionByte.ReadByte(bytes, offset++);
+            _pPersonAttributes = (int)ExtensionByte.ReadLong(bytes, offset);
+            // Converts the stored record address into a record index: the base address of the
+            // table it falls in is subtracted, and the difference is divided by Attributes.Size.
+            // The same call also reports which table it was (_personAttributesType). Both values
+            // are later passed to match.GetPersonAttributes, so they must stay consistent with the
+            // tables Match holds.
+            _personAttributesIndex = (_pPersonAttributes - Attributes.GetAttributesBaseAddress(_pPersonAttributes, out _personAttributesType)) / Attributes.Size; offset += 4;
+            _distanceToOpposingPlayers = new int[9];
+            for (int i = 0; i < 9; i++)
+            {
+                _distanceToOpposingPlayers[i] = ExtensionByte.ReadWord(bytes, offset);
+                offset += 2;
+            }
+            // The constructor must consume exactly Size (0x72) bytes from the record. The field
+            // reads above follow the record's byte layout in order. Adding, removing or resizing a
+            // read makes this throw, so Size and the read sequence must change together.
+            if (offset - _offset != Size)
+                throw new Exception();
+        }
+
+        public void InitAttributesAndStats(Match match)
+        {
+            Attributes attrs = match.GetPersonAttributes(_personAttributesIndex, _personAttributesType);
+            _attributes._health = attrs._health;
+            _attributes._initialDir = attrs._initialDir;
+            _attributes._pos = attrs._pos;
+            _attributes._agr = attrs._agr;
+            _attributes._att = attrs._att;
+            _attributes._def = attrs._def;
+            _attributes._spd = attrs._spd;
+            _attributes._thr = attrs._thr;
+            _attributes._pow = attrs._pow;
+            _attributes._sta = attrs._sta;
+            _attributes._int = attrs._int;
+
+            _equipmentSpriteIndex = 0;
+            _timeInPossession = 0;
+            _goalsScored = 0;
+            _successfulTackles = 0;
+            _goalsSaved = 0;
+            _substitutions = 0;
+        }
+
+        public void InitZoneCenterXY()
+        {
+            // The centre is the midpoint rounded down to an even value by the 0xFFFE mask. For
+            // example, X1 100 and X2 203 give (303 / 2) = 151, which is stored as 150. This must
+            // run after _zoneXY1 and _zoneXY2 are set.
+            _zoneCenterXY = new Point(((_zoneXY1.X + _zoneXY2.X) / 2) & 0xFFFE, ((_zoneXY1.Y + _zoneXY2.Y) / 2) & 0xFFFE);
+        }
+
+        /// <summary>
+        /// PlayerFunc
+        /// </summary>
+        public void Think(Match match)
+        {
+            if (_index == 0)
+            {
+                ToString();
+            }
+
+            // Input or decision logic runs before _timer is decremented. A routine that sets
+            // _timer to 1 therefore blocks the decision paths, which test _timer != 0, on the next
+            // tick. The clamp keeps _timer from going below zero.
+            sub_D2DE_SetInput(match);
+            _timer--;
+            if (_timer < 0) _timer = 0;
+
+            // Each tick runs one state routine, chosen by the value stored in _pThink. Any value
+            // outside this list throws, so every assignment to _pThink elsewhere must use one of
+            // these constants. 62276 is the state that does nothing here.
+            if (_pThink == 60282) sub_EB7A(match);
+            else if (_pThink == 60428) sub_EC0C(match);
+            else if (_pThink == 60758) sub_ED56_TackleCheckHit(match);
+            else if (_pThink == 61560) sub_F078(match);
+            else if (_pThink == 61970) sub_F212(match);
+            else if (_pThink == 62096) sub_F290(match);
+            else if (_pThink == 62178) sub_F2E2(match);
+            else if (_pThink == 62260) sub_F334(match);
+            else if (_pThink == 62268) sub_F33C(match);
+            else if (_pThink == 62276) ;
+            else throw new Exception();
+
+            // The order matters. The push-back from nearby opponents is applied to the position
+            // before the animation opcode runs. The sprite origin is then looked up for the sprite
+            // index the opcode may have changed, and the goalkeeper and token movement limits come
+            // last.
+            sub_D448_PreventMoveOnPlayers(match);
+            ExecuteOpcode(match);
+            sub_F6B8();
+            sub_FB6C(match);
+        }
+
+        public void sub_CEEA_InitGoalerAnim(Match match)
+        {
+            Player[] players = match.PlayersTeam1;
+            if (!Bit3_IsTeam1_IsElectrobounced)
+                players = match.PlayersTeam2;
+            foreach (Player player in players)
+            {
+                if (player.Bit4_IsFalling)
+                    continue;
+                if (player.Bit7_IsInvisible)
+                    continue;
+                int v4 = 24614;
+                int v5 = 0;
+                player.Bit0_IsBusy = true;
+                player._opcodeIndex = 0;
+                // Keeps only bit 2 of the facing.
+                player._dir &= 4;
+                if (player == this)
+                {
+                    v4 += 32;
+                    v5 = 5;
+                    // The player whose method this is faces opposite its _initialDir, and takes
+                    // the ball if it is loose.
+                    player._dir = (int)(player._attributes._initialDir ^ 4);
+                    if (match.EntityHoldingBall == null)
+                        match.EntityHoldingBall = player;
+                }
+                player.sub_F5A8_SetOpcodesAndVelocityFromDir(v4, v5);
+                player._pThink = 62276;
+            }
+        }
+
+        private void sub_D2DE_SetInput(Match match)
+        {
+            if (match.Bit7_IsClockPaused)
+            {
+                // With the clock paused, players walk back to their launch or presentation points
+                // once idle.
+                if (Bit0_IsBusy) return;
+                if (_timer != 0) return;
+                sub_F346_CalcBonusFromInt();
+                if (match.Leg == 2)
+                {
+                    int val1 = 0;
+                    // A player with a non-zero _initialDir uses presentation slots 9..17, and all
+                    // others use 0..8. _index is in 0..8.
+                    if (_attributes._initialDir != 0) val1 = 9;
+                    _targetXY = GetPresentationXY(val1 + _index);
+                }
+                else
+                {
+                    _targetXY = _launchXY;
+                }
+                if (!Bit7_IsInvisible)
+                {
+                    SetOnOffScreen(match);
+                    // Off-screen players whose target is also off screen are placed on the target
+                    // at once.
+                    if (Bit6_IsOffscreen)
+                        if (!match.IsOnscreen(_targetXY))
+                            _terrainXY = _targetXY;
+                }
+                else
+                {
+                    _terrainXY = _targetXY;
+                }
+                sub_EB7A(match);
+                return;
+            }
+            else if (this == match.PlayerHavingInputTeam1)
+            {
+                sub_D520(match);
+                // Human control applies only while the controlled player is within 16 of the
+                // screen. Otherwise the computer drives it, subject to the think delay.
+                if (!match.Bit0_IsComputerPlayer1 && IsOnscreen_Margin16(match.ScrollXY))
+                {
+                    sub_D724(match, match._input1);
+                }
+                else
+                {
+                    if (_timer != 0) return;
+                    sub_D742_AII(match);
+                }
+            }
+            else if (this == match.PlayerHavingInputTeam2)
+            {
+                sub_D520(match);
+                if (!match.Bit1_IsComputerPlayer2 && IsOnscreen_Margin16(match.ScrollXY))
+                {
+                    sub_D724(match, match._input2);
+                }
+                else
+                {
+                    if (_timer != 0) return;
+                    sub_D742_AII(match);
+                }
+            }
+            else
+            {
+                if (_timer != 0) return;
+                sub_E076(match);
+            }
+        }
+
+        /// <summary>
+        // Prevent a player from going on another one
+        /// </summary>
+        private void sub_D448_PreventMoveOnPlayers(Match match)
+        {
+            if (match.Bit7_IsClockPaused) return;
+            if (Bit6_IsOffscreen) return;
+            Player[] players = match.PlayersTeam2;
+            if (!Bit3_IsTeam1_IsElectrobounced)
+                players = match.PlayersTeam1;
+            foreach (var player in players)
+            {
+                if (player.Bit4_IsFalling) continue;
+                // Only opponents within 30 are tested. Distances come from
+                // _distanceToOpposingPlayers, indexed by the opponent's _index, which is 0..8.
+                if (_distanceToOpposingPlayers[player._index] > 30) continue;
+                if (player.Bit6_IsOffscreen) continue;
+                sub_D4AC_PreventMoveOnPlayer(player);
+            }
+        }
+
+        private void sub_D4AC_PreventMoveOnPlayer(Player player)
+        {
+            if (Bit4_IsFalling)
+            {
+                // A falling player whose animation has reached frame 18 or later is stopped and
+                // held on frame 18.
+                if (_opcodeIndex >= 18)
+                {
+                    _velocityXY = Point.Empty;
+                    _opcodeIndex = 18;
+                }
+            }
+
+            // Only the axes on which this player is moving towards the nearby opponent are rolled
+            // back. Sliding past along the other axis is still allowed.
+            DirBits dirBits = GetDirBitsToTargetBetter(player._terrainXY);
+            if (_velocityXY.Y > 0)
+            {
+                if (dirBits.Bit1_IsDown)
+                    _terrainXY.Y -= _velocityXY.Y;
+            }
+            else if (_velocityXY.Y < 0)
+            {
+                if (dirBits.Bit0_IsUp)
+                    _terrainXY.Y -= _velocityXY.Y;
+            }
+            if (_velocityXY.X > 0)
+            {
+                if (dirBits.Bit3_IsRight)
+                    _terrainXY.X -= _velocityXY.X;
+            }
+            else if (_velocityXY.X < 0)
+            {
+                if (dirBits.Bit2_IsLeft)
+                    _terrainXY.X -= _velocityXY.X;
+            }
+        }
+
+        /// <summary>
+        /// Used by every player
+        /// </summary>
+        /// <param name="match"></param>
+        private void sub_D520(Match match)
+        {
+            if (match.EntityHoldingBall != null) return;
+            if (Bit4_IsFalling) return;
+            if (Bit2_IsThrowing) return;
+            if (Bit7_IsInvisible) return;
+            // Catching needs the ball within 16. No catch is possible while someone holds the
+            // ball, or while the ball is in the score multiplier.
+            if (_distanceToBall > 16) return;
+            if (match.Bit2_IsBallInScoreMultiplier) return;
+
+            if (_pThink == 62260)
+            {
+                sub_D672(match);
+                return;
+            }
+
+            Entity entity = match.EntityBall;
+            // While the ball's sprite index is above 2, only a jumping player can catch it.
+            if (entity._spriteIndex > 2 && !Bit1_IsJumping)
+                return;
+
+            if (entity.Bit3_IsTeam1_IsElectrobounced)
+            {
+                // A live electrobounced ball knocks down an opponent of the thrower, instead of
+                // being caught. This happens only while hits remain and sub_FC24 allows it.
+                if (match._electrobouncedBallRemainingHits != 0)
+                    if (sub_FC24(match))
+                        if (_attributes._initialDir != match.PlayerThrower._attributes._initialDir)
+                        {
+                            sub_D632_HitByElectrobouncedBall(match);
+                            return;
+                        }
+            }
+
+            if (Bit1_IsJumping)
+            {
+                entity._pOpcodes = 21836;
+            }
+            else
+            {
+                entity._pOpcodes = 21896;
+                if (!Bit0_IsBusy)
+                    if (_velocityXY == Point.Empty)
+                        if (entity._velocityXY != Point.Empty)
+                        {
+                            sub_F1B4(match);
+                        }
+            }
+
+            entity._opcodeIndex = _opcodeIndex;
+            match.EntityHoldingBall = this;
+            // Only a moving ball thrown by the other side counts as a save. The save also ends the
+            // electrobounced effect.
+            if (entity._velocityXY == Point.Empty)
+                return;
+            if (_attributes._initialDir == match.PlayerThrower._attributes._initialDir)
+                return;
+            _goalsSaved++;
+            entity.Bit3_IsTeam1_IsElectrobounced = false;
+        }
+
+        private void sub_D632_HitByElectrobouncedBall(Match match)
+        {
+            match._electrobouncedBallRemainingHits--;
+            _dir = match.EntityBall._dir;
+            sub_EEFC_HitByTackle(match, match.PlayerThrower);
+            _opcodeIndex = 0;
+            Bit0_IsBusy = true;
+            Bit4_IsFalling = true;
+            _pThink = 62276;
+            sub_F5A8_SetOpcodesAndVelocityFromDir(24294, 3);
+        }
+
+        private void sub_D672(Match match)
+        {
+            Entity entity = match.EntityBall;
+            if (entity._spriteIndex > 2)
+                return;
+
+            if (entity.Bit3_IsTeam1_IsElectrobounced)
+            {
+                if (match._electrobouncedBallRemainingHits != 0 && match.PlayerThrower._attributes._initialDir != _attributes._initialDir)
+                {
+                    sub_D632_HitByElectrobouncedBall(match);
+                    return;
+                }
+            }
+
+            // Blocks by the keeper credit a save and clear the electrobounced flag only when the
+            // ball came from the opposing side.
+            if (match.PlayerThrower._attributes._initialDir != _attributes._initialDir)
+            {
+                _goalsSaved++;
+                entity.Bit3_IsTeam1_IsElectrobounced = false;
+            }
+            entity._dir = Match.GetDirBallBlockedByGoal(_dir, _attributes._initialDir);
+            // Ball speed from the keeper's throw rating. For example, thr 100 gives (50 | 100) / 2
+            // = 118 / 2 = 59. The OR keeps this close to three quarters of thr, and never below
+            // thr / 2.
+            match.SetBallSpeedFromThr((_attributes._thr / 2 | (_attributes._thr)) / 2);
+            entity._velocityXY = Match.GetVelocityXYFromDir(entity._dir, 8);
+            entity._pOpcodes = 21702;
+            entity._opcodeIndex = 0;
+        }
+
+        private void sub_D724(Match match, Input input)
+        {
+            // Human control re-runs every tick: a _timer of 1 is decremented back to 0 after this
+            // returns.
+            _timer = 1;
+            if (Bit0_IsBusy)
+                return;
+            _pThink = 62276;
+            sub_F47E(match, input);
+        }
+
+        private void sub_D742_AII(Match match)
+        {
+            if (Bit0_IsBusy) return;
+            _random = Game.myRandom.NextByte();
+            sub_F346_CalcBonusFromInt();
+            // Close opponents are handled first. If sub_E854 acts, the rest of the decision is
+            // skipped.
+            if (this != match.EntityHoldingBall)
+                if (sub_E854(match))
+                    return;
+            Entity autoEnt = match.PlayerHavingInputTeam1;
+            if (this == autoEnt)
+                autoEnt = match.PlayerHavingInputTeam2;
+
+            // Single AI
+            if (this != match.EntityHoldingBall)
+            {
+                if (_attributes._pos == 0)
+                {
+                    sub_E61A_GoalUnk(match);
+                    return;
+                }
+
+                Entity item = this;
+                if (!item.IsOnscreen_Margin16(match.ScrollXY))
+                {
+                    autoEnt = match.EntityBall;
+                }
+                else
+                {
+                    Point tmp;
+                    if (sub_D97E_AII_Items(match, new DirBits(), new DirBits(), out item) && match.EntityBall.CalcVector(_targetXY, out tmp) <= _distanceToBall)
+                    {
+                        autoEnt = item;
+                    }
+                    else if (autoEnt != match.EntityHoldingBall)
+                    {
+                        if (!match.Bit2_IsBallInScoreMultiplier)
+                        {
+                            // The ball is chased instead of the opponent when the opponent is
+                            // falling, when an aggression roll fails, or when this player is at
+                            // least as close to the ball.
+                            if (autoEnt.Bit4_IsFalling || _attributes._agr / 2 <= _random || _distanceToBall <= autoEnt.GetPlayer._distanceToBall)
+                            {
+                                autoEnt = match.EntityBall;
+                            }
+                        }
+                    }
+
+                    // Aggression roll: agr / 2 against a random byte 0..255.
+                    if (_attributes._agr / 2 > _random)
+                    {
+                        sub_EA56(match, autoEnt);
+                        return;
+                    }
+                }
+
+                _targetXY = sub_F364(autoEnt);
+                sub_EB7A(match);
+                return;
+            }
+
+            // Holding ball normal
+            DirBits dirBits1;
+            DirBits dirBits2;
+            sub_D902(match, autoEnt.GetPlayer, out dirBits1, out dirBits2);
+            int v10 = -1;
+            if (_attributes._pos == 0)
+            {
+                v10 = 2;
+            }
+            else
+            {
+                if (sub_DCCC(match, dirBits1, dirBits2)) return;
+                if (!autoEnt.Bit4_IsFalling && autoEnt.GetPlayer._distanceToBall <= 64)
+                {
+                    v10 = 2;
+                }
+                else
+                {
+                    int v23 = _attributes._int;
+                    if (_attributes._pos > 2)
+                        v23 /= 2;
+                    if (v23 > _random)
+                    {
+                        Entity ent;
+                        if (sub_D97E_AII_Items(match, dirBits1, dirBits2, out ent))
+                        {
+                            v10 = 1;
+                        }
+                    }
+                    if (v10 == -1)
+                    {
+                        if (_attributes._initialDir == 0)
+                        {
+                            if (_terrainXY.Y > _zoneCenterXY.Y)
+                                _targetXY.Y = (_terrainXY.Y + _zoneXY1.Y) / 2;
+                            else
+                                v10 = 2;
+                        }
+                        else
+                        {
+                            if (_terrainXY.Y >= _zoneCenterXY.Y)
+                                v10 = 2;
+                            else
+                                _targetXY.Y = (_terrainXY.Y + _zoneXY2.Y) / 2;
+                        }
+                        if (v10 == -1)
+                        {
+                            DirBits tmpDir;
+                            if (((_random >> 3) & 1) == 1)
+                            {
+                                // Bit 3 of _random picks which side, zone X1 or X2, is tried
+                                // first. Both orders fall back through the same sequence of
+                                // candidate targets.
+                                tmpDir = sub_DA86(dirBits1, dirBits2);
+                                if ((dirBits1.Data == tmpDir.Data) || (dirBits2.Data == tmpDir.Data))
+                                    v10 = 2;
+                                else
+                                    v10 = 1;
+                            }
+                            else
+                            {
+                                tmpDir = sub_DB32(dirBits1, dirBits2);
+                                if ((dirBits1.Data == tmpDir.Data) || (dirBits2.Data == tmpDir.Data))
+                                    v10 = 2;
+                                else
+                                    v10 = 1;
+                            }
+                        }
+                    }
+                }
+            }
+            if (v10 == 1)
+                sub_EB7A(match);
+            else if (v10 == 2)
+                if (_attributes._pos < 3)
+                    sub_DBE8(match, dirBits1, dirBits2);
+                else
+                    sub_DF2E(match, autoEnt.GetPlayer);
+            else
+                throw new Exception();
+        }
+
+        /// <summary>
+        /// Get DirectionBits for the 2 players have the ball
+        /// </summary>
+        private void sub_D902(Match match, Player a3_player, out DirBits dirBits1, out DirBits dirBits2)
+        {
+            Player[] players = match.PlayersTeam1;
+            if (Bit3_IsTeam1_IsElectrobounced) players = match.PlayersTeam2;
+
+            Point pos;
+            if (!a3_player.Bit4_IsFalling)
+            {
+                pos = sub_F364(a3_player);
+                dirBits1 = GetDirBitsToTargetBetter(pos);
+            }
+            else
+                dirBits1 = new DirBits();
+
+            int v7 = sub_DE7E_CalcDistanceUnkFromInt();
+            Player player = null;
+            foreach (Player player2 in players)
+            {
+                // Strict < means that on equal distances the later player in the array is chosen.
+                // The starting limit is twice the intelligence, so farther team-mates are ignored.
+                if (v7 < player2._distanceToBall)
+                    continue;
+                if (player2 == a3_player)
+                    continue;
+                if (player2.Bit4_IsFalling)
+                    continue;
+                player = player2;
+                v7 = player2._distanceToBall;
+            }
+
+            if (player != null)
+            {
+                pos = sub_F364(player);
+                dirBits2 = GetDirBitsToTargetBetter(pos);
+            }
+            else
+                dirBits2 = new DirBits();
+
+            match._dirBitsA = dirBits1;
+            match._dirBitsB = dirBits2;
+        }
+
+        private bool sub_D97E_AII_Items(Match match, DirBits dirBits1, DirBits dirBits2, out Entity entity)
+        {
+            entity = match.EntityItemToken1;
+            if (sub_D9DC_AII(match, dirBits1, dirBits2, match.EntityItemToken1)) return true;
+            entity = match.EntityItemToken2;
+            if (sub_D9DC_AII(match, dirBits1, dirBits2, match.EntityItemToken2)) return true;
+            entity = match.EntityItemEquipment;
+            if (sub_D9DC_AII(match, dirBits1, dirBits2, match.EntityItemEquipment)) return true;
+            entity = match.EntityItemCoins1;
+            if (sub_D9DC_AII(match, dirBits1, dirBits2, match.EntityItemCoins1)) return true;
+            entity = match.EntityItemCoins2;
+            if (sub_D9DC_AII(match, dirBits1, dirBits2, match.EntityItemCoins2)) return true;
+            entity = match.EntityItemCoins3;
+            if (sub_D9DC_AII(match, dirBits1, dirBits2, match.EntityItemCoins3)) return true;
+            entity = match.EntityItemCoins4;
+            if (sub_D9DC_AII(match, dirBits1, dirBits2, match.EntityItemCoins4)) return true;
+            return false;
+        }
+
+        private bool sub_D9DC_AII(Match match, DirBits dirBits1, DirBits dirBits2, Entity item)
+        {
+            item.SetOnOffScreen(match);
+            if (item.Bit6_IsOffscreen) return false;
+            if (item.Bit7_IsInvisible) return false;
+            DirBits tmp = GetDirBitsToTargetBetter(item._terrainXY);
+            if (dirBits1.Data == tmp.Data) return false;
+            if (dirBits2.Data == tmp.Data) return false;
+            _targetXY = item._terrainXY;
+            return true;
+        }
+
+        private DirBits sub_DA20()
+        {
+            Point tmp = _terrainXY;
+            sub_E41A(ref tmp);
+            // X near either wall is pushed out to 56 or 584 and clamped to the zone again, so a
+            // wall-side target still lies inside the zone.
+            if (tmp.X <= 96)
+                tmp.X = 56;
+            else if (tmp.X >= 544)
+                tmp.X = 584;
+            sub_E41A(ref tmp);
+            _targetXY.X = tmp.X;
+            tmp.Y = _targetXY.Y;
+            return GetDirBitsToTargetBetter(tmp);
+        }
+
+        private DirBits sub_DA56()
+        {
+            Point xy = Point.Empty;
+            xy.X = (_terrainXY.X + _zoneXY1.X) / 2;
+            _targetXY.X = xy.X;
+            xy.Y = _targetXY.Y;
+            return GetDirBitsToTargetBetter(xy);
+        }
+
+        private DirBits sub_DA6E()
+        {
+            Point xy = Point.Empty;
+            xy.X = (_terrainXY.X + _zoneXY2.X) / 2;
+            _targetXY.X = xy.X;
+            xy.Y = _targetXY.Y;
+            return GetDirBitsToTargetBetter(xy);
+        }
+
+        private DirBits sub_DA86(DirBits dirBits1, DirBits dirBits2)
+        {
+            DirBits tmpDirBits;
+            // Candidates are tried in order: the clamped wall point, then zone halves at the
+            // current Y, then at the zone centre Y, then towards this side's far edge. The first
+            // candidate not matching a blocked direction wins. The last one is returned without a
+            // check.
+            tmpDirBits = sub_DA20();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+            tmpDirBits = sub_DA56();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+            tmpDirBits = sub_DA6E();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+
+            _targetXY.Y = (_terrainXY.Y + _zoneCenterXY.Y) / 2;
+            tmpDirBits = sub_DA56();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+            tmpDirBits = sub_DA6E();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+
+            if (_attributes._initialDir == 0)
+                _targetXY.Y = (_terrainXY.Y + _zoneXY2.Y) / 2;
+            else
+                _targetXY.Y = (_terrainXY.Y + _zoneXY1.Y) / 2;
+            tmpDirBits = sub_DA56();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+            return sub_DA6E();
+        }
+
+        private DirBits sub_DB32(DirBits dirBits1, DirBits dirBits2)
+        {
+            DirBits tmpDirBits;
+            tmpDirBits = sub_DA20();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+            tmpDirBits = sub_DA6E();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+            tmpDirBits = sub_DA56();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+
+            _targetXY.Y = (_terrainXY.Y + _zoneCenterXY.Y) / 2;
+            tmpDirBits = sub_DA6E();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+            tmpDirBits = sub_DA56();
+            if (dirBits1.Data != tmpDirBits.Data)
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+
+            if (_attributes._initialDir == 0)
+                _targetXY.Y = (_terrainXY.Y + _zoneXY2.Y) / 2;
+            else
+                _targetXY.Y = (_terrainXY.Y + _zoneXY1.Y) / 2;
+            tmpDirBits = sub_DA6E();
+            if (dirBits1.Data != tmpDirBits.Data) 
+                if (dirBits2.Data != tmpDirBits.Data)
+                    return tmpDirBits;
+            return sub_DA56();
+        }
+
+        private void sub_DBE8(Match match, DirBits dirBits1, DirBits dirBits2)
+        {
+            if (match.EntityBall.Bit3_IsTeam1_IsElectrobounced)
+            {
+                dirBits1.Reset();
+                dirBits2.Reset();
+            }
+
+            int v8 = sub_DE7E_CalcDistanceUnkFromInt();
+            Player bestMatch = null;
+            int newPosIndex = _attributes._pos;
+            if (_attributes._pos == 0)
+            {
+                newPosIndex = 2;
+            }
+            else
+            {
+                newPosIndex++;
+            }
+            // The pass search starts at the position rank above this player's (2 for a keeper) and
+            // accepts team-mates of that rank or higher. If none qualify, the minimum rank is
+            // lowered one step at a time, and the search stops at 0 or once it drops below this
+            // player's own rank.
+            while (true)
+            {
+                Player[] players = match.PlayersTeam1;
+                if (!Bit3_IsTeam1_IsElectrobounced)
+                    players = match.PlayersTeam2;
+                foreach (var player in players)
+                {
+                    if (player.Bit4_IsFalling)
+                        continue;
+                    if (newPosIndex > player._attributes._pos)
+                        continue;
+                    if (this == player)
+                        continue;
+
+                    // Check distance from current player and the other player
+                    if (!player.sub_E05C(this, dirBits1, dirBits2))
+                        continue;
+
+                    if (v8 < player._distanceToBall)
+                        continue;
+                    v8 = player._distanceToBall;
+                    bestMatch = player;
+                }
+                if (bestMatch != null || newPosIndex < _attributes._pos)
+                {
+                    break;
+                }
+                else
+                {
+                    newPosIndex--;
+                    if (newPosIndex == 0)
+                        break;
+                }
+            }
+
+            if (bestMatch != null)
+            {
+                _targetXY = sub_F364(bestMatch);
+                // A short pass (button released) is chosen when twice the throw rating exceeds the
+                // receiver's distance to the ball, and the thrower is not a keeper passing to
+                // anyone other than a rank-1 player. Otherwise the button is held (sub_EFD8).
+                if ((_attributes._pos != 0 || bestMatch._attributes._pos == 1) && (_attributes._thr * 2 > bestMatch._distanceToBall))
+                    sub_EFFC(match);
+                else
+                    sub_EFD8(match);
+            }
+            else
+                sub_EF7C(match);
+        }
+
+        private bool sub_DCCC(Match match, DirBits dirBits1, DirBits dirBits2)
+        {
+            int tmpScore;
+            if (Bit3_IsTeam1_IsElectrobounced)
+                tmpScore = match.ScoreMultipliers._team1;
+            else
+                tmpScore = match.ScoreMultipliers._team2;
+
+            if (tmpScore != 2)
+            {
+                if ((_terrainXY.X >= 48 && _terrainXY.X <= 64 && (_terrainXY.Y > 640 || _terrainXY.Y < 576))
+                    || (_terrainXY.X >= 576 && _terrainXY.X <= 592 && (_terrainXY.Y > 576 || _terrainXY.Y < 512)))
+                {
+                    _targetXY.X = _terrainXY.X;
+                    _targetXY.Y = 576;
+                    DirBits tmp = GetDirBitsToTargetBetter(_targetXY);
+                    // While the ball is electrobounced, the blocked-direction test is skipped.
+                    if (match.EntityBall.Bit3_IsTeam1_IsElectrobounced || (tmp.Data != dirBits1.Data && tmp.Data != dirBits2.Data))
+                    {
+                        sub_EFFC(match);
+                        return true;
+                    }
+                }
+            }
+            if (_terrainXY.X <= 213 || _terrainXY.X > 426)
+            {
+                if (_terrainXY.X <= 213)
+                {
+                    _targetXY = new Point(32, 464);
+                }
+                else if (_terrainXY.X > 426)
+                {
+                    _targetXY = new Point(608, 688);
+                }
+                DirBits tmp = GetDirBitsToTargetBetter(_targetXY);
+                if (match.EntityBall.Bit3_IsTeam1_IsElectrobounced || (tmp.Data != dirBits1.Data && tmp.Data != dirBits2.Data))
+                {
+                    int v12 = GetDirFromDirBits(tmp);
+                    // A throw happens only when the direction to the chosen corner is one of the
+                    // two diagonals allowed for this side.
+                    bool shouldThrow;
+                    if (_attributes._initialDir == 0)
+                        shouldThrow = v12 == 7 || v12 == 1;
+                    else
+                        shouldThrow = v12 == 3 || v12 == 5;
+                    if (shouldThrow)
+                    {
+                        sub_EFD8(match);
+                        return true;
+                    }
+                }
+            }
+
+            if (!match.EntityBall.Bit3_IsTeam1_IsElectrobounced)
+            {
+                if ((_attributes._agr / 2) > _random)
+                {
+                    if (sub_DE30(match, match.Electrobounces.EntityLeft, dirBits1, dirBits2)
+                        || sub_DE30(match, match.Electrobounces.EntityRight, dirBits1, dirBits2))
+                        return true;
+                }
+            }
+            return false;
+        }
+
+        private bool sub_DE30(Match match, Entity electrobounce, DirBits dirBits1, DirBits dirBits2)
+        {
+            // Only electrobounce entities within 106 are considered. Straight vertical directions,
+            // 0 and 4, are rejected.
+            if (UnkInRect(electrobounce._terrainXY, 106) > 106) return false;
+            _targetXY = electrobounce._terrainXY;
+            DirBits tmp = GetDirBitsToTargetBetter(_targetXY);
+            if (tmp.Data == dirBits1.Data || tmp.Data == dirBits2.Data) return false;
+            int tmpDir = GetDirFromDirBits(tmp);
+            if (tmpDir == 0 || tmpDir == 4)
+                return false;
+            sub_EFFC(match);
+            return true;
+        }
+
+        /// <summary>
+        /// CalcAdaptedInt
+        /// </summary>
+        public int sub_DE7E_CalcDistanceUnkFromInt()
+        {
+            // Search radius is twice the intelligence.
+            return _attributes._int * 2;
+        }
+
+        /// <summary>
+        /// ComputeSpdBonus
+        /// </summary>
+        public int sub_DE88_CalcBonusFromSpd()
+        {
+            // Selects a byte from a per-speed table. The index is (spd - 100) / 10, so spd 160
+            // reads entry 6 after 0x562. The result is used as the jump window (_unkBonusFromSpd)
+            // and, multiplied by 6 or 8, as a reach distance.
+            int a = (_attributes._spd - 100) / 10;
+            int b = 0x562 + a; // 1378
+            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(b));
+        }
+
+        private Point sub_DEA4_SetInputUnk(Match match)
+        {
+            Input input;
+            if (Bit3_IsTeam1_IsElectrobounced) input = match._input1;
+            else input = match._input2;
+
+            // Despite its name, val_Y holds the target X, and val_X holds the target Y. The
+            // returned point is (val_Y, val_X). The X aims 16 beyond 320 on the side away from the
+            // player, and a player at exactly 320 picks 272 or 368 from bit 6 of _random.
+            int val_Y = 320;
+            if (val_Y < _terrainXY.X)
+            {
+                val_Y -= 16;
+                input.Bit2_IsLeft = true;
+            }
+            else if (val_Y > _terrainXY.X)
+            {
+                val_Y += 16;
+                input.Bit3_IsRight = true;
+            }
+            else
+            {
+                if (((_random >> 6) & 1) == 0)
+                {
+                    val_Y = 272;
+                    input.Bit2_IsLeft = true;
+                }
+                else
+                {
+                    val_Y = 368;
+                    input.Bit3_IsRight = true;
+                }
+            }
+
+            int val_X;
+            if (_attributes._initialDir == 0)
+                val_X = 0;
+            else
+                val_X = 1152;
+
+            // A less intelligent player keeps no sideways input. When int / 2 is at most the
+            // random byte, left and right are both cleared.
+            if ((_attributes._int / 2) <= _random)
+            {
+                input.Bit2_IsLeft = false;
+                input.Bit3_IsRight = false;
+            }
+
+            return new Point(val_Y, val_X);
+        }
+
+        private void sub_DF2E(Match match, Player player)
+        {
+            if (!match.EntityBall.Bit3_IsTeam1_IsElectrobounced)
+            {
+                Point targetXY = sub_DEA4_SetInputUnk(match);
+                DirBits pos_dirBits = GetDirBitsToTargetBetter(targetXY);
+                // This branch runs when the goal direction is blocked, or when it has no vertical
+                // component.
+                if (pos_dirBits.Data == match._dirBitsA.Data || !pos_dirBits.Bit0_IsUp && !pos_dirBits.Bit1_IsDown)
+                {
+                    Point xy;
+                    DirBits dirBits;
+                    if (player.Bit4_IsFalling || player._distanceToBall > 64)
+                    {
+                        xy = _terrainXY;
+                        sub_E382(this, ref xy);
+                        _targetXY = xy;
+                        dirBits = GetDirBitsToTargetBetter(_targetXY);
+                        if (dirBits.Data != 0)
+                        {
+                            if (dirBits.Data != match._dirBitsA.Data && dirBits.Data != match._dirBitsB.Data)
+                            {
+                                sub_EB7A(match);
+                                return;
+                            }
+                        }
+                    }
+
+                    int val_diff2 = sub_DE7E_CalcDistanceUnkFromInt();
+                    Player player2 = null;
+                    // Ranks 3 and up are tried first, then rank 2 and up. Without a receiver, the
+                    // code falls through to sub_EF50.
+                    int pos = 3;
+                    while (true)
+                    {
+                        Player[] players = match.PlayersTeam1;
+                        if (!Bit3_IsTeam1_IsElectrobounced)
+                            players = match.PlayersTeam2;
+                        for (int i = 0; i < players.Length; i++)
+                        {
+                            var tmpPlayer = players[i];
+                            if (pos > tmpPlayer._attributes._pos)
+                                continue;
+                            if (tmpPlayer.Bit4_IsFalling)
+                                continue;
+                            if (this == tmpPlayer)
+                                continue;
+                            if (!tmpPlayer.sub_E05C(this, match._dirBitsA, match._dirBitsB))
+                                continue;
+                            if (val_diff2 < tmpPlayer._distanceToBall)
+                                continue;
+                            val_diff2 = tmpPlayer._distanceToBall;
+                            player2 = tmpPlayer;
+                        }
+                        if (player2 != null)
+                        {
+                            break;
+                        }
+                        if (pos == 2)
+                        {
+                            break;
+                        }
+                        pos = 2;
+                    }
+
+                    if (player2 != null)
+                    {
+                        _targetXY = sub_F364(player2);
+                        // Same pass rule as in sub_DBE8: a short pass if twice thr exceeds the
+                        // receiver's distance to the ball.
+                        if (_attributes._thr * 2 > player2._distanceToBall)
+                            sub_EFFC(match);
+                        else
+                            sub_EFD8(match);
+                        return;
+                    }
+                }
+            }
+            sub_EF50(match);
+        }
+
+        /// <summary>
+        /// True when the direction from the passer to this player's predicted position is clear of
+        /// both blocked directions.
+        /// </summary>
+        private bool sub_E05C(Player player, DirBits dirBits1, DirBits dirBits2)
+        {
+            Point targetXY = player.sub_F364(this);
+            DirBits dirBits = player.GetDirBitsToTargetBetter(targetXY);
+            if (dirBits.Data == dirBits1.Data || dirBits.Data == dirBits2.Data) return false;
+
+            return true;
+        }
+
+        private void sub_E076(Match match)
+        {
+            if (Bit0_IsBusy) return;
+            _random = Game.myRandom.NextByte();
+            sub_F346_CalcBonusFromInt();
+            if (sub_E854(match)) return;
+            if (_attributes._pos == 0)
+            {
+                sub_E456(match);
+                return;
+            }
+
+            Point targetXY = Point.Empty;
+            Player player;
+            if (!Bit6_IsOffscreen)
+            {
+                if ((_attributes._agr / 2) > _random)
+                {
+                    player = sub_E188(match);
+                    if (player != null)
+                    {
+                        targetXY = sub_F364(player);
+                    }
+                }
+            }
+            // An empty point means no target was found yet, and each fallback runs only while the
+            // target is still empty. A genuine target at (0, 0) would be read as not found.
+            if (targetXY.IsEmpty)
+            {
+                player = match.PlayerHavingInputTeam1;
+                if (!Bit3_IsTeam1_IsElectrobounced)
+                    player = match.PlayerHavingInputTeam2;
+                Entity ball = match.EntityBall;
+                // The ball's position one tick ahead.
+                Point v14 = new Point(ball._terrainXY.X + ball._velocityXY.X, ball._terrainXY.Y + ball._velocityXY.Y);
+                if (player.Bit4_IsFalling)
+                {
+                    // Chasing the ball is used only when the controlled team-mate is falling and
+                    // has sprite 94, and when the ball's next Y lies inside this player's zone.
+                    if (player._spriteIndex == 94 && v14.Y >= _zoneXY1.Y && v14.Y <= _zoneXY2.Y)
+                        targetXY = v14;
+                }
+                if (targetXY.IsEmpty)
+                {
+                    v14 = new Point(player._terrainXY.X + player._velocityXY.X, player._terrainXY.Y + player._velocityXY.Y);
+                    // When both this player and the team-mate have _pos 3 or higher, the
+                    // table-driven position from sub_E382 is used.
+                    if (player._attributes._pos >= 3 && _attributes._pos >= 3)
+                    {
+                        targetXY = v14;
+                        sub_E382(player, ref targetXY);
+                    }
+                }
+                if (targetXY.IsEmpty)
+                {
+                    targetXY = v14;
+                    if (_attributes._pos == 1)
+                    {
+                        sub_E218(match, ref player, ref targetXY);
+                        sub_E2B8(player, ref targetXY);
+                    }
+                    else
+                    {
+                        if (targetXY.X > _zoneXY1.X && targetXY.X < _zoneXY2.X)
+                        {
+                            sub_E246(player, ref targetXY);
+                        }
+                        else
+                            sub_E2B8(player, ref targetXY);
+                    }
+                }
+            }
+            if (targetXY.IsEmpty)
+                throw new Exception();
+            _targetXY = targetXY;
+            sub_EB7A(match);
+        }
+
+        private Player sub_E188(Match match)
+        {
+            Player[] players = match.PlayersTeam1;
+            if (Bit3_IsTeam1_IsElectrobounced)
+                players = match.PlayersTeam2;
+            int v4 = sub_DE7E_CalcDistanceUnkFromInt();
+            Player bestMatch = null;
+            foreach (var player in players)
+            {
+                if (player.Bit4_IsFalling)
+                    continue;
+                if (player.Bit6_IsOffscreen)
+                    continue;
+                Point targetXY = sub_F364(player);
+                if (!sub_E1F2(targetXY))
+                    continue;
+                // Only opponents strictly nearer than the current best count. The first candidate
+                // must be nearer than twice the intelligence.
+                if (v4 <= _distanceToOpposingPlayers[player._index])
+                    continue;
+                bestMatch = player;
+                v4 = _distanceToOpposingPlayers[player._index];
+            }
+            return bestMatch;
+        }
+
+        private bool sub_E1F2(Point targetXY)
+        {
+            if (targetXY.X >= _zoneXY1.X && targetXY.X <= _zoneXY2.X)
+                if (targetXY.Y >= _zoneXY1.Y && targetXY.Y <= _zoneXY2.Y)
+                    return true;
+            return false;
+        }
+
+        private void sub_E218(Match match, ref Player player, ref Point targetXY)
+        {
+            if (player._attributes._pos < 2)
+                return;
+            player = match.PlayersTeam1[0];
+            if (!Bit3_IsTeam1_IsElectrobounced)
+                player = match.PlayersTeam2[0];
+            targetXY.X = player._terrainXY.X + player._velocityXY.X;
+            targetXY.Y = player._terrainXY.Y + player._velocityXY.Y;
+        }
+
+        private void sub_E246(Player player, ref Point targetXY)
+        {
+            // Ranks of 4 and above are treated as 3 for this comparison.
+            int tmp = player._attributes._pos;
+            if (tmp >= 4)
+                tmp = 3;
+            if (tmp > _attributes._pos)
+            {
+                // Y moves halfway towards a zone edge or the centre, depending on whether the
+                // reference player ranks above this one and on which side of the centre the target
+                // lies. The result is then clamped to the zone.
+                if (_attributes._initialDir == 0) if (targetXY.Y >= _zoneCenterXY.Y) targetXY.Y += _zoneXY2.Y; else targetXY.Y += _zoneCenterXY.Y;
+                else { if (targetXY.Y <= _zoneCenterXY.Y) targetXY.Y += _zoneXY1.Y; else targetXY.Y += _zoneCenterXY.Y; }
+            }
+            else
+            {
+                if (_attributes._initialDir == 0) if (targetXY.Y <= _zoneCenterXY.Y) targetXY.Y += _zoneXY1.Y; else targetXY.Y += _zoneCenterXY.Y;
+                else { if (targetXY.Y >= _zoneCenterXY.Y) targetXY.Y += _zoneXY2.Y; else targetXY.Y += _zoneCenterXY.Y; }
+            }
+            targetXY.Y /= 2;
+            sub_E438(ref targetXY);
+        }
+
+        private void sub_E2B8(Player player, ref Point targetXY)
+        {
+            sub_E338(ref targetXY);
+            int diff = Math.Abs(targetXY.X - player._terrainXY.X);
+            int newPosIndex = player._attributes._pos;
+            if (newPosIndex >= 4)
+                newPosIndex = 3;
+            int tmpCond;
+            if (newPosIndex <= _attributes._pos)
+            {
+                if (_attributes._initialDir == 0)
+                {
+                    if (targetXY.Y >= _zoneCenterXY.Y)
+                    {
+                        // A negative diff moves the target up instead of down.
+                        diff = -diff;
+                        tmpCond = 0;
+                    }
+                    else
+                        tmpCond = 1;
+                }
+                else
+                {
+                    if (targetXY.Y <= _zoneCenterXY.Y)
+                        tmpCond = 0;
+                    else
+                        tmpCond = 1;
+                }
+            }
+            else
+            {
+                if (_attributes._initialDir == 0)
+                {
+                    if (targetXY.Y <= _zoneCenterXY.Y)
+                        tmpCond = 0;
+                    else
+                        tmpCond = 1;
+                }
+                else
+                {
+                    if (targetXY.Y >= _zoneCenterXY.Y)
+                    {
+                        diff = -diff;
+                        tmpCond = 0;
+                    }
+                    else
+                        tmpCond = 1;
+                }
+            }
+            if (tmpCond == 0)
+            {
+                targetXY.Y += diff;
+                sub_E344(ref targetXY);
+            }
+            else
+            {
+                targetXY.Y = player._terrainXY.Y + player._velocityXY.Y;
+                sub_E438(ref targetXY);
+            }
+        }
+
+        private void sub_E338(ref Point targetXY)
+        {
+            targetXY.X = (targetXY.X + _zoneCenterXY.X) / 2;
+            sub_E41A(ref targetXY);
+        }
+
+        private void sub_E344(ref Point targetXY)
+        {
+            int val_y;
+            if (targetXY.Y < _zoneXY1.Y)
+                val_y = _zoneXY1.Y;
+            else
+            {
+                if (targetXY.Y <= _zoneXY2.Y)
+                {
+                    return;
+                }
+                val_y = _zoneXY2.Y;
+            }
+            int v5 = targetXY.Y;
+            targetXY.Y = val_y;
+            // When Y is clamped to the zone, X moves inward by the amount cut from Y, which keeps
+            // roughly the same diagonal. For example, Y 30 over bound 0 moves X 30 towards the
+            // centre.
+            v5 = Math.Abs(v5 - targetXY.Y);
+            if (targetXY.X <= _zoneCenterXY.X)
+                targetXY.X += v5;
+            else
+                targetXY.X -= v5;
+            sub_E41A(ref targetXY);
+        }
+
+        private void sub_E382(Player player, ref Point targetXY)
+        {
+            // The lookup is done in a canonical quarter of the pitch. X is mirrored about 639 and,
+            // for the side with a non-zero _initialDir, Y is mirrored about 1151. The entry read
+            // is mirrored back the same way further down.
+            if (targetXY.X >= 320)
+                targetXY.X = 639 - targetXY.X;
+            if (_attributes._initialDir != 0)
+                targetXY.Y = 1151 - targetXY.Y;
+            if (targetXY.Y >= 208)
+            {
+                targetXY.X = player._terrainXY.X + player._velocityXY.X;
+                targetXY.Y = player._terrainXY.Y + player._velocityXY.Y;
+                sub_E2B8(player, ref targetXY);
+            }
+            else
+            {
+                // Converts the mirrored position into a table entry, using 32-pixel cells, 4 bytes
+                // per entry and 9 entries per row (36 bytes). For example, X 100 and Y 150 give
+                // ((100 - 32) / 32) * 4 = 8 and ((150 - 32) / 32) * 36 = 108, which is offset 116.
+                // Only Y below 208 reaches here, which limits the row index.
+                int v6 = targetXY.X;
+                int v7 = targetXY.Y;
+                v6 -= 32;
+                v7 -= 32;
+                v6 /= 32;
+                v7 /= 32;
+                v6 *= 4;
+                v7 *= 36;
+                int v10 = 0x2EE4;
+                if (_attributes._pos != 4)
+                    v10 = 0x2E0C;
+                v10 += v6 + v7;
+                targetXY.X = ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(v10));
+                targetXY.Y = ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(v10 + 2));
+                // The X mirror-back tests the other player's position, while the forward mirror
+                // tested the point passed in. The two agree only when that point came from that
+                // player's side of 320.
+                if (player._terrainXY.X >= 320)
+                    targetXY.X = 639 - targetXY.X;
+                if (_attributes._initialDir != 0)
+                    targetXY.Y = 1151 - targetXY.Y;
+                sub_E41A(ref targetXY);
+            }
+        }
+
+        private void sub_E41A(ref Point targetXY)
+        {
+            if (targetXY.X < _zoneXY1.X) 
+                targetXY.X = _zoneXY1.X;
+            else if (targetXY.X > _zoneXY2.X) 
+                targetXY.X = _zoneXY2.X;
+        }
+
+        private void sub_E438(ref Point targetXY)
+        {
+            if (targetXY.Y < _zoneXY1.Y) targetXY.Y = _zoneXY1.Y;
+            else if (targetXY.Y > _zoneXY2.Y) targetXY.Y = _zoneXY2.Y;
+        }
+
+        private void sub_E456(Match match)
+        {
+            Entity entity = match.EntityBall;
+            if (match.EntityHoldingBall != null)
+                entity = match.EntityHoldingBall;
+
+            Point xy = sub_E7F6(entity);
+            int resultYmax = sub_E5CC();
+            int case_where = -1; // case_where
+            int resultX = -1;
+            // Only a predicted X outside the central band 272..368 uses the diagonal projection,
+            // clamped to 256..384 or reset to 320.
+            if (xy.X < 272 || xy.X > 368)
+            {
+                if (xy.X < 272)
+                {
+                    resultX = sub_E60A(xy, resultYmax);
+                    if (resultX <= 352)
+                    {
+                        if (resultX <= 256)
+                            resultX = 256;
+                    }
+                    else
+                        resultX = 320;
+                }
+                else if (xy.X > 368)
+                {
+                    resultX = sub_E5F8(xy, resultYmax);
+                    if (resultX >= 288)
+                    {
+                        if (resultX >= 384)
+                            resultX = 384;
+                    }
+                    else
+                        resultX = 320;
+                }
+                case_where = 2;
+            }
+            if (case_where == -1)
+            {
+                int v11 = -1;
+                if (_attributes._initialDir == 0)
+                {
+                    if (xy.Y < 1024) case_where = 1;
+                    else
+                    {
+                        if (entity._dir == 3) v11 = 2;
+                        else if (entity._dir == 5) v11 = 3;
+                        else if (entity._dir == 4) v11 = 1;
+                    }
+                }
+                else
+                {
+                    if (xy.Y > 128) case_where = 1;
+                    else
+                    {
+                        if (entity._dir == 7) v11 = 3;
+                        else if (entity._dir == 1) v11 = 2;
+                        else if (entity._dir == 0) v11 = 1;
+                    }
+                }
+
+                if (v11 == 1)
+                {
+                    if (entity == match.EntityBall || entity._pThink == 61560)
+                        case_where = 1;
+                }
+                else if (v11 == 2 || v11 == 3)
+                {
+                    if (v11 == 2)
+                    {
+                        resultX = sub_E60A(xy, resultYmax);
+                        if (resultX > 352)
+                        {
+                            resultX = sub_E5F8(xy, resultYmax);
+                            if (resultX >= 288)
+                                case_where = 3;
+                            else
+                                case_where = 1;
+                        }
+                    }
+                    else if (v11 == 3)
+                    {
+                        resultX = sub_E5F8(xy, resultYmax);
+                        if (resultX < 288)
+                        {
+                            resultX = sub_E60A(xy, resultYmax);
+                            if (resultX <= 352)
+                                case_where = 3;
+                            else
+                                case_where = 1;
+                        }
+                    }
+                    if (case_where == -1)
+                    {
+                        if (entity == match.EntityBall || entity._pThink == 61560)
+                            case_where = 2;
+                        else
+                            case_where = 3;
+                    }
+                }
+                if (case_where == -1)
+                {
+                    resultX = sub_E5F8(xy, resultYmax);
+                    if (resultX < 288)
+                    {
+                        resultX = sub_E60A(xy, resultYmax);
+                        if (resultX > 352) case_where = 1;
+                        else case_where = 3;
+                    }
+                    else
+                    {
+                        resultX = sub_E60A(xy, resultYmax);
+                        if (resultX <= 352) case_where = 1;
+                        else
+                        {
+                            resultX = sub_E5F8(xy, resultYmax);
+                            case_where = 3;
+                        }
+                    }
+                }
+            }
+
+            if (case_where == -1)
+                throw new Exception();
+            if (case_where >= 2)
+                if (resultX == -1)
+                    throw new Exception();
+            // Mode 3 aims halfway between the projected diagonal X and the entity's predicted X.
+            if (case_where == 3)
+                resultX = (resultX + xy.X) / 2;
+            if (case_where >= 2)
+                xy.X = resultX;
+            xy.Y = resultYmax;
+            sub_E41A(ref xy);
+            _targetXY = xy;
+            sub_EB7A(match);
+        }
+
+        private int sub_E5CC()
+        {
+            if (_attributes._initialDir == 0)
+                return _zoneXY2.Y;
+            else
+                return _zoneXY1.Y;
+        }
+
+        private int sub_E5E2()
+        {
+            if (_attributes._initialDir == 0)
+                return 1120;
+            else
+                return 32;
+        }
+
+        /// <summary>
+        /// Projects along a 45-degree line, returning X minus the vertical distance to d3. For
+        /// example, X 300, Y 900 and d3 1120 give 300 - 220 = 80.
+        /// </summary>
+        private int sub_E5F8(Point targetXY, int d3)
+        {
+            int diff = Math.Abs(d3 - targetXY.Y);
+            return targetXY.X - diff;
+        }
+
+        /// <summary>
+        /// Same 45-degree projection as sub_E5F8, but returns X plus the vertical distance. The
+        /// same example gives 520.
+        /// </summary>
+        private int sub_E60A(Point targetXY, int d3)
+        {
+            int diff = Math.Abs(d3 - targetXY.Y);
+            return targetXY.X + diff;
+        }
+
+        private void sub_E61A_GoalUnk(Match match)
+        {
+            int case_where = -1;
+            Entity entity = match.EntityHoldingBall;
+            Point xy = Point.Empty;
+            if (match.EntityHoldingBall == null || _attributes._initialDir != match.EntityHoldingBall.GetPlayer._attributes._initialDir)
+            {
+                if (match.EntityHoldingBall == null) entity = match.EntityBall;
+                if (!Bit6_IsOffscreen)
+                {
+                    _unkBonusFromSpd = sub_DE88_CalcBonusFromSpd();
+                    // The keeper moves straight to the predicted ball point when it is within 8
+                    // times the speed bonus, and only while on screen.
+                    if (((_unkBonusFromSpd * 8) >= _distanceToBall))
+                    {
+                        xy = sub_E7F6(entity);
+                        sub_E982(match, xy);
+                        return;
+                    }
+                }
+
+                if (entity._velocityXY.IsEmpty)
+                {
+                    if (_attributes._agr / 2 > Game.myRandom.NextByte())
+                    {
+                        xy = _terrainXY;
+                        case_where = 1;
+                    }
+                }
+            }
+
+            if (case_where == -1)
+            {
+                xy = sub_E7F6(entity);
+                int y = sub_E5E2();
+                int x = -1;
+                if (xy.X < 272 || xy.X > 368)
+                {
+                    if (xy.X < 272)
+                    {
+                        x = sub_E60A(xy, y);
+                        if (x <= 368)
+                        {
+                            if (x <= 272)
+                                x = 272;
+                        }
+                        else
+                            x = 320;
+                    }
+                    else if (xy.X > 368)
+                    {
+                        x = sub_E5F8(xy, y);
+                        if (x <= 272)
+                        {
+                            if (x >= 368)
+                                x = 368;
+                        }
+                        else
+                            x = 320;
+                    }
+
+                    case_where = 3;
+                }
+
+                if (case_where == -1)
+                {
+                    int v9 = -1;
+                    if (_attributes._initialDir == 0)
+                    {
+                        if (xy.Y < 1024) case_where = 2;
+                        else
+                        {
+                            if (entity._dir == 3) v9 = 2;
+                            else if (entity._dir == 5) v9 = 3;
+                            else if (entity._dir == 4) v9 = 1;
+                        }
+                    }
+                    else
+                    {
+                        if (xy.Y > 128) case_where = 2;
+                        else
+                        {
+                            if (entity._dir == 7) v9 = 3;
+                            else if (entity._dir == 1) v9 = 2;
+                            else if (entity._dir == 0) v9 = 1;
+                        }
+                    }
+
+                    if (v9 == 1)
+                    {
+                        if (entity == match.EntityBall || entity._pThink == 61560)
+                            case_where = 2;
+                    }
+                    else if (v9 == 2 || v9 == 3)
+                    {
+                        if (v9 == 2)
+                        {
+                            x = sub_E60A(xy, y);
+                            if (x > 368)
+                            {
+                                x = sub_E5F8(xy, y);
+                                if (x >= 272)
+                                    case_where = 4;
+                                else
+                                    case_where = 2;
+                            }
+                        }
+                        else if (v9 == 3)
+                        {
+                            x = sub_E5F8(xy, y);
+                            if (x < 272)
+                            {
+                                x = sub_E60A(xy, y);
+                                if (x <= 368)
+                                    case_where = 4;
+                                else
+                                    case_where = 2;
+                            }
+                        }
+                        if (case_where == -1)
+                        {
+                            if (entity == match.EntityBall || entity._pThink == 61560)
+                                case_where = 3;
+                            else
+                                case_where = 4;
+                        }
+                    }
+                    if (case_where == -1)
+                    {
+                        x = sub_E5F8(xy, y);
+                        if (x < 272)
+                        {
+                            x = sub_E60A(xy, y);
+                            if (x > 368)
+                                case_where = 2;
+                            else
+                                case_where = 4;
+                        }
+                        else
+                        {
+                            x = sub_E60A(xy, y);
+                            if (x <= 352)
+                                case_where = 2;
+                            else
+                            {
+                                x = sub_E5F8(xy, y);
+                                case_where = 4;
+                            }
+                        }
+                    }
+                }
+
+                if (case_where == -1)
+                    throw new Exception();
+                if (case_where >= 3)
+                    if (x == -1)
+                        throw new Exception();
+                if (case_where >= 2)
+                    if (y == -1)
+                        throw new Exception();
+                // Modes 3 and 4 average X with the predicted X, and mode 4 averages once more
+                // first. Modes 2 and up also move Y halfway towards the row given by sub_E5E2.
+                if (case_where == 4)
+                    x = (x + xy.X) / 2;
+                if (case_where >= 3)
+                    xy.X = (xy.X + x) / 2;
+                if (case_where >= 2)
+                    xy.Y = (xy.Y + y) / 2;
+            }
+
+            // An empty result is treated as a failure and throws, so (0, 0) can never be a valid
+            // target here.
+            if (xy.IsEmpty)
+                throw new Exception();
+            sub_E41A(ref xy);
+            sub_E438(ref xy);
+            _targetXY = xy;
+            sub_EB7A(match);
+        }
+
+        private Point sub_E7F6(Entity entity)
+        {
+            Point tmpPoint = entity._terrainXY;
+            int bonus = CalcBonusFromInt2();
+            int v5;
+            while (true)
+            {
+                v5 = entity._velocityXY.Y;
+                // The lead is first tried at the full bonus shift. If the predicted Y would leave
+                // this player's zone vertically, the shift is reduced by one and the prediction
+                // retried. For a player with a non-zero _initialDir, only the _zoneXY1.Y bound is
+                // checked. At shift 0 the raw next position is accepted. X uses whatever shift Y
+                // settled on.
+                v5 <<= bonus;
+                tmpPoint.Y += v5;
+                if (bonus == 0)
+                {
+                    break;
+                }
+                if ((_attributes._initialDir != 0 || tmpPoint.Y <= _zoneXY2.Y) && tmpPoint.Y >= _zoneXY1.Y)
+                {
+                    break;
+                }
+                tmpPoint.Y -= v5;
+                bonus--;
+            }
+            v5 = entity._velocityXY.X;
+            v5 <<= bonus;
+            tmpPoint.X += v5;
+            return tmpPoint;
+        }
+
+        private bool sub_E854(Match match)
+        {
+            if (match.Bit7_IsClockPaused)
+                throw new Exception();
+            if (Bit6_IsOffscreen)
+                return false;
+
+            Player[] players = match.PlayersTeam1;
+            if (Bit3_IsTeam1_IsElectrobounced)
+                players = match.PlayersTeam2;
+            foreach (var player in players)
+            {
+                if (player.Bit4_IsFalling)
+                    continue;
+                if (_distanceToOpposingPlayers[player._index] > 30)
+                    continue;
+                if (player.Bit6_IsOffscreen)
+                    continue;
+                // Off the ball, a nearby opponent is tackled when this player is a keeper, the
+                // opponent carries the ball, or agr beats the random byte. Otherwise the player
+                // backs away with sub_EB38.
+                if (this != match.EntityHoldingBall && (_attributes._pos == 0 || player == match.EntityHoldingBall || _attributes._agr > _random))
+                {
+                    if (this == match.PlayerHavingInputTeam1 || this == match.PlayerHavingInputTeam2)
+                        sub_EA56(match, player);
+                    else
+                        sub_EAF4(player);
+                }
+                else
+                {
+                    sub_EB38(match, player);
+                }
+                return true;
+            }
+
+            Player v7 = match.PlayerHavingInputTeam1;
+            if (!Bit3_IsTeam1_IsElectrobounced)
+                v7 = match.PlayerHavingInputTeam2;
+            if (!v7.Bit4_IsFalling)
+            {
+                if (v7 != this)
+                {
+                    int x = v7._terrainXY.X + v7._originXY.X;
+                    int y = v7._terrainXY.Y + v7._originXY.Y;
+                    Point targetXY = new Point(x, y);
+                    // Backs away from the controlled team-mate when within 30 by the box test and
+                    // 32 by the vector.
+                    if (UnkInRect(targetXY, 30) <= 30)
+                    {
+                        Point tmp;
+                        if (CalcVector(targetXY, out tmp) <= 32)
+                        {
+                            sub_EB38(match, v7);
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+
+        private void sub_E982(Match match, Point targetXY)
+        {
+            _targetXY = targetXY;
+            Bit0_IsBusy = true;
+            _unkBonusFromSpd = sub_DE88_CalcBonusFromSpd();
+            DirBits xy = GetDirBitsToTargetBetter(targetXY);
+            int v2;
+            int v3;
+            // A jump towards the ball is chosen only when nobody holds it, it is within 6 times
+            // the speed bonus, it is not in the multiplier, and its sprite index is above 2. In
+            // every other case a normal tackle or dive is set up.
+            if (match.EntityHoldingBall != null || (_unkBonusFromSpd * 6) < _distanceToBall || match.Bit2_IsBallInScoreMultiplier || match.EntityBall._spriteIndex <= 2)
+            {
+                if (xy.HasNoDirection)
+                    _dir = _attributes._initialDir;
+                else
+                    _dir = GetDirFromDirBits(xy);
+                sub_EA62_CalcOpcodesTypeAndVelocityC(match, out v2, out v3);
+            }
+            else
+            {
+                v3 = 0;
+                if (xy.HasDirection)
+                {
+                    _dir = GetDirFromDirBits(xy);
+                    // Jump speed is 4, plus 1 above spd 140, 170 and 200, up to 7. When there is
+                    // no direction to the target, the jump has no speed.
+                    v3 = 4;
+                    if (_attributes._spd > 140)
+                    {
+                        v3++;
+                        if (_attributes._spd > 170)
+                        {
+                            v3++;
+                            if (_attributes._spd > 200)
+                                v3++;
+                        }
+                    }
+                }
+                v2 = 24262;
+                sub_F5A8_SetOpcodesAndVelocityFromDir(v2, v3);
+                _opcodeIndex = 0;
+                Bit1_IsJumping = true;
+                _pThink = 62096;
+                return;
+            }
+            sub_F5A8_SetOpcodesAndVelocityFromDir(v2, v3);
+        }
+
+        private void sub_EA56(Match match, Entity entity)
+        {
+            Point targetXY = sub_F364(entity);
+            sub_E982(match, targetXY);
+        }
+
+        private void sub_EA62_CalcOpcodesTypeAndVelocityC(Match match, out int pOpcodesList, out int velocity)
+        {
+            Bit5_IsTackling_IsBlocking = true;
+            _opcodeIndex = 0;
+            if (_attributes._pos != 0)
+            {
+                pOpcodesList = 24134;
+                // Tackle speed is 5, plus 1 above spd 140, 170 and 200, giving 5..8.
+                velocity = 5;
+                if (_attributes._spd > 140)
+                {
+                    velocity++;
+                    if (_attributes._spd > 170)
+                    {
+                        velocity++;
+                        if (_attributes._spd > 200) velocity++;
+                    }
+                }
+                _pThink = 62268;
+                return;
+            }
+            if (match.EntityHoldingBall == null)
+            {
+                if (match.EntityBall._velocityXY != Point.Empty)
+                {
+                    // A keeper (pos 0) dives sideways for a moving loose ball only when its facing
+                    // has bit 0 or 1 set. The animation list depends on the side given by
+                    // _initialDir.
+                    if ((_dir & 3) != 0)
+                    {
+                        pOpcodesList = 24550;
+                        if (_attributes._initialDir != 0)
+                            pOpcodesList = 24582;
+                        velocity = 8;
+                        _pThink = 62260;
+                        return;
+                    }
+                }
+            }
+            pOpcodesList = 24134;
+            velocity = 5;
+            if (_attributes._spd > 140)
+            {
+                velocity++;
+                if (_attributes._spd > 170)
+                {
+                    velocity++;
+                    if (_attributes._spd > 200) velocity++;
+                }
+            }
+            _pThink = 62268;
+        }
+
+        private void sub_EAF4(Player player)
+        {
+            DirBits tmpDirBits = GetDirBitsToTargetBetter(player._terrainXY);
+            if (tmpDirBits.HasNoDirection)
+                _dir = _attributes._initialDir;
+            else
+                _dir = GetDirFromDirBits(tmpDirBits);
+            _opcodeIndex = 0;
+            Bit0_IsBusy = true;
+            sub_F5A8_SetOpcodesAndVelocityFromDir(24166, 0);
+            _pThink = 60758;
+        }
+
+        private void sub_EB38(Match match, Player player)
+        {
+            DirBits v2 = GetDirBitsToTargetBetter(player._terrainXY);
+            if (v2.HasNoDirection)
+                _dir = _attributes._initialDir;
+            else
+            {
+                int v8 = GetDirFromDirBits(v2);
+                // Faces away from the player: (dir + 4) & 7, so 1 becomes 5.
+                _dir = (v8 + 4) & 7;
+            }
+            _opcodeIndex &= 7;
+            int v4;
+            int v5;
+            sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out v4, out v5);
+            sub_F5A8_SetOpcodesAndVelocityFromDir(v4, v5);
+            _pThink = 62276;
+        }
+
+        public void sub_EB7A(Match match)
+        {
+            DirBits dirBits = GetDirBitsToTargetBetter(_targetXY);
+            if (dirBits.HasDirection)
+            {
+                // Axes within 4 of the target are snapped exactly onto it and dropped from the
+                // direction. Once both match, the player stops through sub_F212.
+                int v3 = Math.Abs(_targetXY.X - _terrainXY.X);
+                if (v3 < 4)
+                {
+                    _terrainXY.X = _targetXY.X;
+                    dirBits.Bit2_IsLeft = false;
+                    dirBits.Bit3_IsRight = false;
+                }
+                int v4 = Math.Abs(_targetXY.Y - _terrainXY.Y);
+                if (v4 < 4)
+                {
+                    _terrainXY.Y = _targetXY.Y;
+                    dirBits.Bit0_IsUp = false;
+                    dirBits.Bit1_IsDown = false;
+                }
+                if (_terrainXY != _targetXY)
+                {
+                    _dir = GetDirFromDirBits(dirBits);
+                    int v7, v8;
+                    sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out v7, out v8);
+                    sub_F5A8_SetOpcodesAndVelocityFromDir(v7, v8);
+                    _opcodeIndex &= 7;
+                    _pThink = 60428;
+                    return;
+                }
+            }
+            sub_F212(match);
+        }
+
+        private void sub_EC0C(Match match)
+        {
+            // Within 32 of the target, the raw sign-based direction is used. Farther away,
+            // steering is only recomputed when the animation cycle is back at frame 0.
+            int v3 = UnkInRect(_targetXY, 32);
+            DirBits v2;
+            if (v3 <= 32)
+                v2 = sub_F44A(_targetXY);
+            else
+            {
+                if (_opcodeIndex != 0) return;
+                v2 = GetDirBitsToTargetBetter(_targetXY);
+            }
+            if (v2.HasDirection)
+            {
+                int v4 = Math.Abs(_targetXY.X - _terrainXY.X);
+                if (v4 < 4)
+                {
+                    _terrainXY.X = _targetXY.X;
+                    v2.Bit2_IsLeft = false;
+                    v2.Bit3_IsRight = false;
+                }
+                int v5 = Math.Abs(_targetXY.Y - _terrainXY.Y);
+                if (v5 < 4)
+                {
+                    _terrainXY.Y = _targetXY.Y;
+                    v2.Bit0_IsUp = false;
+                    v2.Bit1_IsDown = false;
+                }
+                if (_terrainXY != _targetXY)
+                {
+                    _dir = GetDirFromDirBits(v2);
+                    int v6, v7;
+                    sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out v6, out v7);
+                    sub_F5A8_SetOpcodesAndVelocityFromDir(v6, v7);
+                    return;
+                }
+            }
+            // A controlled outfield player keeps chasing the carrier after arriving, unless it
+            // holds the ball itself or the clock is paused.
+            if (this == match.PlayerHavingInputTeam1 || this == match.PlayerHavingInputTeam2)
+            {
+                if (_attributes._pos != 0)
+                {
+                    if (match.EntityHoldingBall != null)
+                    {
+                        if (this != match.EntityHoldingBall)
+                        {
+                            if (!match.Bit7_IsClockPaused)
+                            {
+                                _targetXY = sub_F364(match.EntityHoldingBall);
+                                sub_EB7A(match);
+                                return;
+                            }
+                        }
+                    }
+                }
+            }
+            sub_F212(match);
+        }
+
+        private void sub_ECF6_CalcOpcodesTypeAndVelocityA(Match match, out int pOpcodesList, out int velocity)
+        {
+            pOpcodesList = 24198;
+            if (_attributes._pos == 0)
+            {
+                if (!match.Bit7_IsClockPaused)
+                {
+                    pOpcodesList = 24454;
+                    if (_attributes._initialDir != 0)
+                        pOpcodesList = 24518;
+                }
+            }
+
+            // Running speed is 4, plus 1 above spd 140 and another above 200, so 4..6. A player
+            // not carrying the ball gets one more. For example, spd 210 gives 6 while carrying and
+            // 7 without the ball.
+            velocity = 4;
+            if (_attributes._spd > 140)
+            {
+                velocity = velocity + 1;
+                if (_attributes._spd > 200)
+                    velocity = velocity + 1;
+            }
+            if (this != match.EntityHoldingBall)
+                if (velocity != 7)
+                    velocity = velocity + 1;
+        }
+
+        private void sub_ED56_TackleCheckHit(Match match)
+        {
+            if (match.Bit7_IsClockPaused) return;
+            if (Bit6_IsOffscreen) return;
+            Player[] players;
+            if (Bit3_IsTeam1_IsElectrobounced) players = match.PlayersTeam2; else players = match.PlayersTeam1;
+            sub_ED92_TackleCheckHit_Helper(match, players);
+        }
+
+        private void sub_ED92_TackleCheckHit_Helper(Match match, Player[] players)
+        {
+            foreach (var player in players)
+            {
+                if (player.Bit4_IsFalling) continue;
+                if (_distanceToOpposingPlayers[player._index] > 30) continue;
+                if (player.Bit6_IsOffscreen) continue;
+                if (!player.sub_FC24(match)) continue;
+                _pThink = 62178;
+
+                // hit
+                if (Game.myRandom.NextByte() <= player.sub_EE9C_CalcTackleProbability(match, this))
+                {
+                    _successfulTackles++;
+                    player.sub_EEFC_HitByTackle(match, this);
+                    player._opcodeIndex = 0;
+                    player.Bit0_IsBusy = true;
+                    player.Bit4_IsFalling = true;
+                    // Players already in the 62260, 62268 or 60758 states keep that state. Their
+                    // routines then run the end-of-move check, which resets them.
+                    if (player._pThink != 62260 && player._pThink != 62268 && player._pThink != 60758)
+                        player._pThink = 62276;
+
+                    int tmpDir;
+                    // A tackler that is itself falling knocks the victim in the reverse of its own
+                    // facing: (_dir + 4) & 7, so 6 becomes 2. Otherwise the victim takes the
+                    // tackler's direction.
+                    if (Bit4_IsFalling)
+                        tmpDir = _dir + 4 & 7;
+                    else
+                        tmpDir = _dir;
+                    player._dir = tmpDir;
+
+                    int v11 = 3;
+                    if (Bit5_IsTackling_IsBlocking)
+                        v11 = 4;
+                    player.sub_F5A8_SetOpcodesAndVelocityFromDir(24294, v11);
+
+                    // clear/reset the current player play ball
+                    if (player == match.EntityHoldingBall)
+                    {
+                        // If the ball carrier is tackled by a falling tackler, the ball is freed.
+                        // If the tackler is standing, it takes the ball at once, and the ball
+                        // animation is restarted to match.
+                        if (Bit4_IsFalling)
+                        {
+                            match.EntityHoldingBall = null;
+                        }
+                        else
+                        {
+                            match.EntityHoldingBall = this;
+                            match.EntityBall._pOpcodes = 21896;
+                            match.EntityBall._opcodeIndex = 0;
+                        }
+                    }
+                }
+                // Only the first opponent that passes the checks is considered, whether or not the
+                // tackle hits.
+                return;
+            }
+        }
+
+        private int sub_EE9C_CalcTackleProbability(Match match, Player player)
+        {
+            int a = player._attributes._att;
+            int b = _attributes._def;
+            if (_attributes._pos == 0)
+            {
+                // A player with _pos 0 gets 1.5 times defence, capped at 255. For example, def 200
+                // becomes 300, which is capped to 255.
+                b += b / 2;
+                if (b > 255)
+                    b = 255;
+            }
+            // Relative facing, in the range 0..7, between this player and the tackler. For
+            // example, _dir 1 and tackler _dir 6 give (1 - 6 + 8) & 7 = 3. The +8 keeps the left
+            // operand non-negative before the mask, and C# evaluates + before &.
+            int v5 = _dir - player._dir + 8 & 7;
+            b -= Match.GetTackleDefMalus(v5);
+            if (player.Bit5_IsTackling_IsBlocking)
+                b -= match._tackleUnk01;
+            if (Bit1_IsJumping)
+                b -= match._tackleUnk02;
+            // Tackle success threshold, compared against a random byte 0..255 with <=. Example:
+            // the tackler's att is 150 and this player's def is 120, so the threshold is (150 +
+            // 256 - 120) / 2 = 143, about a 56% hit chance. The penalties subtracted from def can
+            // push b below zero, which raises the result above 255, and then every roll hits.
+            return (a + 256 - b) / 2;
+        }
+
+        public void sub_EEFC_HitByTackle(Match match, Player player)
+        {
+            int unkAttribute = player._attributes._pow;
+            int period = _attributes._sta;
+            // Damage from a hit. Example: the attacker's pow is 150 and this player's sta is 120,
+            // so (150 + 150 - 120) / 16 = 11. Health drops by 11, not below 0. Every attribute
+            // then drops by 11 / 2 = 5. Both amounts are raised to at least 1, so a hit always
+            // costs something.
+            unkAttribute = (unkAttribute + 150 - period) / 16;
+            if (unkAttribute == 0)
+                unkAttribute = 1;
+            _attributes._health -= unkAttribute;
+            if (_attributes._health < 0)
+                _attributes._health = 0;
+            unkAttribute /= 2;
+            if (unkAttribute == 0)
+                unkAttribute = 1;
+            ReduceAttribute(ref _attributes._agr, unkAttribute);
+            ReduceAttribute(ref _attributes._att, unkAttribute);
+            ReduceAttribute(ref _attributes._def, unkAttribute);
+            ReduceAttribute(ref _attributes._spd, unkAttribute);
+            ReduceAttribute(ref _attributes._thr, unkAttribute);
+            ReduceAttribute(ref _attributes._pow, unkAttribute);
+            ReduceAttribute(ref _attributes._sta, unkAttribute);
+            ReduceAttribute(ref _attributes._int, unkAttribute);
+            sub_FF3A_UnequipEquipment(match);
+        }
+
+        private void sub_EF50(Match match)
+        {
+            _targetXY = sub_DEA4_SetInputUnk(match);
+            Point tmp;
+            int v3 = CalcVector(_targetXY, out tmp);
+            // A shot is short when the goal point is within twice the throw rating. Otherwise the
+            // button is held.
+            if (v3 <= (_attributes._thr * 2))
+                sub_EFFC(match);
+            else
+                sub_EFD8(match);
+        }
+
+        private void sub_EF7C(Match match)
+        {
+            _targetXY = sub_DEA4_SetInputUnk(match);
+            DirBits tmpDir = GetDirBitsToTargetBetter(_targetXY);
+            // If the goal direction is the same as the first blocked direction, the target moves
+            // to a side wall, X 32 or 608 chosen by bit 4 of _random. Y is then shifted by the
+            // same horizontal distance, towards the end set by _initialDir.
+            if (tmpDir.Data == match._dirBitsA.Data)
+            {
+                int val_X = 32;
+                if (((_random >> 4) & 1) == 1)
+                    val_X = 608;
+                _targetXY.X = val_X;
+                int v4 = Math.Abs(_targetXY.X - _terrainXY.X);
+                int val_Y = _terrainXY.Y;
+                if (_attributes._initialDir == 0)
+                    val_Y -= v4;
+                else
+                    val_Y += v4;
+                _targetXY.Y = val_Y;
+            }
+            sub_EFD8(match);
+        }
+
+        /// <summary>
+        /// Ends with the button pressed in the team's input. The press state decides the ball's
+        /// opcode list at release in sub_F078.
+        /// </summary>
+        private void sub_EFD8(Match match)
+        {
+            if (Bit3_IsTeam1_IsElectrobounced)
+                match._input1.Bit7_IsButton = true;
+            else
+                match._input2.Bit7_IsButton = true;
+            sub_F020(match);
+        }
+
+        /// <summary>
+        /// Ends with the button released, so the ball leaves on the normal throw list.
+        /// </summary>
+        private void sub_EFFC(Match match)
+        {
+            if (Bit3_IsTeam1_IsElectrobounced)
+                match._input1.Bit7_IsButton = false;
+            else
+                match._input2.Bit7_IsButton = false;
+            sub_F020(match);
+        }
+
+        private void sub_F020(Match match)
+        {
+            DirBits tmpDir = GetDirBitsToTargetBetter(_targetXY);
+            if (tmpDir.Data == 0)
+                _dir = _attributes._initialDir;
+            else
+                _dir = GetDirFromDirBits(tmpDir);
+            _opcodeIndex = 0;
+            sub_F5A8_SetOpcodesAndVelocityFromDir(24230, 0);
+            Bit0_IsBusy = true;
+            Bit2_IsThrowing = true;
+            _pThink = 61560;
+            match.PlayerThrower = this;
+        }
+
+        private void sub_F078(Match match)
+        {
+            // The ball is only released once the throw animation reaches opcode 4, so the release
+            // lines up with the arm movement.
+            if (_opcodeIndex < 4)
+                return;
+            if (!match.Bit7_IsClockPaused)
+                match.EntityHoldingBall = null;
+            match.SetBallSpeedFromThr(_attributes._thr);
+            Entity ball = match.EntityBall;
+            ball._dir = _dir;
+            ball._velocityXY = Match.GetVelocityXYFromDir(_dir, 8);
+            ball._pOpcodes = 21800;
+            ball._opcodeIndex = 0;
+            Input tmpInput;
+            Input tmpInput2;
+            if (Bit3_IsTeam1_IsElectrobounced)
+            {
+                // The number of electrobounced hits allowed is the thrower team's score multiplier
+                // plus one. For example, a multiplier of 2 allows 3 hits, each consumed by
+                // sub_D632.
+                match._electrobouncedBallRemainingHits = match.ScoreMultipliers._team1;
+                match._electrobouncedBallRemainingHits++;
+
+                tmpInput2 = match._input1;
+                // A copy of the input is taken before the button bit is cleared. The ball
+                // decisions below see the state at release, while the live input no longer reports
+                // the button.
+                tmpInput = (Input)tmpInput2.Clone();
+                tmpInput2.Bit7_IsButton = false;
+                if (match.Bit0_IsComputerPlayer1)
+                {
+                    tmpInput2.Bit2_IsLeft = false;
+                    tmpInput2.Bit3_IsRight = false;
+                }
+            }
+            else
+            {
+                match._electrobouncedBallRemainingHits = match.ScoreMultipliers._team2;
+                match._electrobouncedBallRemainingHits++;
+
+                tmpInput2 = match._input2;
+                tmpInput = (Input)tmpInput2.Clone();
+                tmpInput2.Bit7_IsButton = false;
+                if (match.Bit1_IsComputerPlayer2)
+                {
+                    tmpInput2.Bit2_IsLeft = false;
+                    tmpInput2.Bit3_IsRight = false;
+                }
+            }
+            if (tmpInput.Bit7_IsButton)
+                ball._pOpcodes = 21702;
+            // Holding a direction across the throw adds a perpendicular component of 4. A throw
+            // with zero X velocity drifts sideways, and a throw with zero Y velocity drifts
+            // vertically. Diagonal throws are left unchanged.
+            if (ball._velocityXY.X == 0)
+            {
+                if (tmpInput.Bit2_IsLeft)
+                    ball._velocityXY.X = -4;
+                else if (tmpInput.Bit3_IsRight)
+                    ball._velocityXY.X = 4;
+            }
+            else if (ball._velocityXY.Y == 0)
+            {
+                if (tmpInput.Bit0_IsUp)
+                    ball._velocityXY.Y = -4;
+                else if (tmpInput.Bit1_IsDown)
+                    ball._velocityXY.Y = 4;
+            }
+            _pThink = 62276;
+        }
+
+        private void sub_F1B4(Match match)
+        {
+            DirBits xy = GetDirBitsToTargetBetter(match.EntityBall._terrainXY);
+            if (xy.HasDirection)
+            {
+                _dir = GetDirFromDirBits(xy);
+                int v3;
+                if (_attributes._pos == 0)
+                {
+                    if (_attributes._initialDir == 0)
+                        v3 = 24358;
+                    else
+                        v3 = 24390;
+                }
+                else
+                    v3 = 24326;
+                _pOpcodes = Match.GetOpcodesFromOpcodesList(v3, _dir);
+                _opcodeIndex = 0;
+                Bit0_IsBusy = true;
+            }
+            _pThink = 62276;
+        }
+
+        private void sub_F212(Match match)
+        {
+            if (match.Bit7_IsClockPaused)
+            {
+                // While the clock is paused, a player turns one step per call back to its
+                // _initialDir. The direction wraps modulo 8 (7 + 1 becomes 0), and a 2-tick delay
+                // is set between steps.
+                if (_dir != _attributes._initialDir)
+                {
+                    if (_attributes._initialDir == 0)
+                        _dir--;
+                    else
+                        _dir++;
+                    _dir = (_dir + 8) % 8;
+                    _timer = 2;
+                }
+            }
+            int v2;
+            int v3;
+            sub_F25C_CalcOpcodesTypeAndVelocityB(match, out v2, out v3);
+            sub_F5A8_SetOpcodesAndVelocityFromDir(v2, v3);
+            _opcodeIndex = 0;
+            _pThink = 62276;
+        }
+
+        private void sub_F25C_CalcOpcodesTypeAndVelocityB(Match match, out int pOpcodesList, out int velocity)
+        {
+            pOpcodesList = 24102;
+            if (_attributes._pos == 0)
+            {
+                if (!match.Bit7_IsClockPaused)
+                {
+                    // A keeper at rest with the clock running always faces its _initialDir.
+                    _dir = _attributes._initialDir;
+                    pOpcodesList = 24422;
+                    if (_attributes._initialDir != 0)
+                        pOpcodesList = 24486;
+                }
+            }
+            velocity = 0;
+        }
+
+        private void sub_F290(Match match)
+        {
+            // A jump ends once the animation passes the speed bonus plus 2. The frame is then
+            // forced to 18, and a carried ball follows the same frame.
+            if ((_unkBonusFromSpd + 2) > _opcodeIndex)
+                return;
+            _opcodeIndex = 18;
+            match._input1.Bit7_IsButton = false;
+            if (this == match.EntityHoldingBall)
+                match.EntityBall._opcodeIndex = 18;
+            _pThink = 62276;
+            Bit1_IsJumping = false;
+        }
+
+        private void sub_F2E2(Match match)
+        {
+            // (_unkBonusFromSpd + 255) & 255 is the bonus minus one, kept within a byte. A bonus
+            // of 0 gives 255, so that move only ends when the opcode index reaches 255.
+            if (((_unkBonusFromSpd + 256 - 1) & 255) > _opcodeIndex)
+                return;
+            _opcodeIndex = 15;
+            if (Bit3_IsTeam1_IsElectrobounced) match._input1.Bit7_IsButton = false;
+            else match._input2.Bit7_IsButton = false;
+            _pThink = 62276;
+        }
+
+        private void sub_F334(Match match)
+        {
+            sub_F2E2(match);
+            sub_ED56_TackleCheckHit(match);
+        }
+
+        private void sub_F33C(Match match)
+        {
+            sub_F2E2(match);
+            sub_ED56_TackleCheckHit(match);
+        }
+
+        public void sub_F346_CalcBonusFromInt()
+        {
+            int a = (_attributes._int - 100) / 10;
+            // Same indexing scheme as the speed table, but keyed by intelligence. The byte read
+            // becomes the think delay in _timer, so a decision routine is not re-entered until
+            // that many ticks have passed.
+            int b = 0x532 + a; // 1330
+            _timer = ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(b));
+        }
+
+        private Point sub_F364(Entity a0_entity)
+        {
+            int bonus = GetBonusFromInt02((_attributes._int - 100) / 10);
+            // Predicts where the entity will be by adding its velocity shifted left by the
+            // intelligence bonus. For example, velocity X 3 with bonus 2 gives 3 << 2 = 12 pixels
+            // of lead.
+            Point tmp = new Point(a0_entity._terrainXY.X + (a0_entity._velocityXY.X << bonus), a0_entity._terrainXY.Y + (a0_entity._velocityXY.Y << bonus));
+            sub_F3A2_sub_F3C4(ref tmp);
+            return tmp;
+        }
+
+        private void sub_F3A2_sub_F3C4(ref Point p)
+        {
+            // Reflects predicted points off the pitch edges instead of clamping them. For example,
+            // X 20 becomes 64 - 20 = 44, and X 620 becomes 1216 - 620 = 596. The reflected point
+            // stays inside 32..608 by X and 32..1120 by Y, as long as the overshoot is under the
+            // margin.
+            if (p.X <= 32)
+                p.X = 64 - p.X;
+            else if (p.X >= 608)
+                p.X = 1216 - p.X;
+            if (p.Y <= 32)
+                p.Y = 64 - p.Y;
+            else if (p.Y >= 1120)
+                p.Y = 2240 - p.Y;
+        }
+
+        private DirBits sub_F44A(Point p)
+        {
+            DirBits dirBits = new DirBits();
+            if (p.X > _terrainXY.X)
+            {
+                dirBits.Bit3_IsRight = true;
+            }
+            else if (p.X < _terrainXY.X)
+            {
+                dirBits.Bit2_IsLeft = true;
+            }
+            if (p.Y > _terrainXY.Y)
+            {
+                dirBits.Bit1_IsDown = true;
+            }
+            else if (p.Y < _terrainXY.Y)
+            {
+                dirBits.Bit0_IsUp = true;
+            }
+            return dirBits;
+        }
+
+        private void sub_F47E(Match match, Input input)
+        {
+            int tmpDir = GetDirFromDirBits(input.DirBits);
+            int v4, v5;
+            sub_F25C_CalcOpcodesTypeAndVelocityB(match, out v4, out v5);
+            if (tmpDir < 0)
+                _opcodeIndex = 0;
+            else
+            {
+                // Input direction is reversed when sub_FBE4 is false. That happens when the token
+                // with sprite index 56 is held by a player whose _initialDir with bit 2 flipped
+                // equals this player's _initialDir.
+                if (!sub_FBE4(match))
+                    tmpDir ^= 4;
+                _dir = tmpDir;
+                sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out v4, out v5);
+                _opcodeIndex &= 7;
+            }
+            if (input.Bit7_IsButton)
+            {
+                if (this == match.EntityHoldingBall)
+                {
+                    v4 = 24230;
+                    v5 = 0;
+                    Bit0_IsBusy = true;
+                    Bit2_IsThrowing = true;
+                    _opcodeIndex = 0;
+                    _pThink = 61560;
+                    match.PlayerThrower = this;
+                }
+                else
+                {
+                    _unkBonusFromSpd = sub_DE88_CalcBonusFromSpd();
+                    if (((_unkBonusFromSpd * 6) >= _distanceToBall) && (match.EntityHoldingBall == null && !match.Bit2_IsBallInScoreMultiplier && match.EntityBall._spriteIndex > 2))
+                    {
+                        v4 = 24262;
+                        Bit0_IsBusy = true;
+                        Bit1_IsJumping = true;
+                        _opcodeIndex = 0;
+                        _pThink = 62096;
+                    }
+                    else
+                    {
+                        Bit0_IsBusy = true;
+                        if (v5 != 0)
+                            sub_EA62_CalcOpcodesTypeAndVelocityC(match, out v4, out v5);
+                        else
+                        {
+                            if (Bit3_IsTeam1_IsElectrobounced)
+                                match._input1.Bit7_IsButton = false;
+                            else
+                                match._input2.Bit7_IsButton = false;
+                            v4 = 24166;
+                            _pThink = 60758;
+                        }
+                    }
+                }
+            }
+            sub_F5A8_SetOpcodesAndVelocityFromDir(v4, v5);
+        }
+
+        /// <summary>
+        /// sub_F6B8
+        /// </summary>
+        private void sub_F6B8()
+        {
+            // Two signed bytes per sprite index give the sprite's origin offset.
+            int pOffsetXY = 0x2B8C + _spriteIndex * 2;
+            _originXY = new Point(ExtensionByte.ReadByteSigned(Game.AtariDisk, Game.AtariRamToDisk(pOffsetXY)), ExtensionByte.ReadByteSigned(Game.AtariDisk, Game.AtariRamToDisk(pOffsetXY + 1)));
+        }
+
+        public void sub_F6DC_InjuredInitMedic(Match match)
+        {
+            // A new injury does nothing while an earlier injured player is still busy.
+            if (match._playerInjured != null) if (match._playerInjured.Bit0_IsBusy) return;
+            if (Bit3_IsTeam1_IsElectrobounced)
+                match.PlayerHavingInputTeam1 = this;
+            else
+                match.PlayerHavingInputTeam2 = this;
+            _pOpcodes = 23410;
+            _opcodeIndex = 0;
+            // Positions are rounded down to even values and kept within 48..592 horizontally and
+            // 48..1104 vertically, before the injury entities are placed.
+            _terrainXY.X &= 65534;
+            _terrainXY.Y &= 65534;
+            if (_terrainXY.X > 592)
+                _terrainXY.X = 592;
+            if (_terrainXY.X < 48)
+                _terrainXY.X = 48;
+            if (_terrainXY.Y < 48)
+                _terrainXY.Y = 48;
+            if (_terrainXY.Y > 1104)
+                _terrainXY.Y = 1104;
+            match._playerInjured = this;
+            // The pitch-centre entity holds the "ball" during the injury, so nobody can catch it.
+            match.EntityHoldingBall = match.EntityTerrainCenter;
+            match.EntityTerrainCenter.Bit0_IsBusy = true;
+            match.EntityTerrainCenter._terrainXY = _terrainXY;
+            match._unk10Injured = _terrainXY;
+            match._unk11Injured = _terrainXY;
+            match._injuryState = 0;
+
+            Entity medic1 = match.EntityMedic1;
+            Entity medic2 = match.EntityMedic2;
+            medic1._terrainXY.Y = _terrainXY.Y;
+            medic2._terrainXY.Y = _terrainXY.Y;
+            if (_terrainXY.X <= 320)
+            {
+                medic2._terrainXY.X = 592;
+                medic1._terrainXY.X = 560;
+                match._unk10Injured.X = -26;
+                match._unk11Injured.X += 32;
+            }
+            else
+            {
+                medic2._terrainXY.X = 48;
+                medic1._terrainXY.X = 80;
+                match._unk10Injured.X = 26;
+                match._unk11Injured.X -= 32;
+            }
+            if (_terrainXY.Y <= 576)
+                match._unk10Injured.Y += 32;
+            else
+                match._unk10Injured.Y -= 32;
+            match.Bit7_IsClockPaused = true;
+            match.Bit3_IsPlayerInjured = true;
+            medic1.Bit7_IsInvisible = false;
+            medic2.Bit7_IsInvisible = false;
+            // Bonus points go to the team opposite the injured player.
+            match.IncScoreWithBonusPoints(!Bit3_IsTeam1_IsElectrobounced, 10);
+        }
+
+        private void sub_FB6C(Match match)
+        {
+            if (match.Bit7_IsClockPaused)
+                return;
+            if (Bit4_IsFalling)
+                return;
+            if (_attributes._pos == 0)
+            {
+                // A keeper's vertical move is undone if it would leave the zone, so the keeper
+                // never crosses _zoneXY1.Y or _zoneXY2.Y by its own step.
+                if (_velocityXY.Y > 0)
+                {
+                    if ((_terrainXY.Y + _velocityXY.Y) > _zoneXY2.Y)
+                        _terrainXY.Y -= _velocityXY.Y;
+                }
+                else if (_velocityXY.Y < 0)
+                {
+                    if ((_terrainXY.Y + _velocityXY.Y) < _zoneXY1.Y)
+                        _terrainXY.Y -= _velocityXY.Y;
+                }
+            }
+            // While the token with sprite index 55 is held, players on the other side have this
+            // tick's move undone, which keeps them in place.
+            if (match._token._heldSpriteIndex != 55)
+                return;
+            if (match._token._holdingPlayer._attributes._initialDir == _attributes._initialDir)
+                return;
+            _terrainXY.X -= _velocityXY.X;
+            _terrainXY.Y -= _velocityXY.Y;
+        }
+
+        private bool sub_FBE4(Match match)
+        {
+            if (match._token._heldSpriteIndex != 56) return true;
+            int tmpDir = match._token._holdingPlayer._attributes._initialDir;
+            tmpDir ^= 4;
+            return tmpDir != _attributes._initialDir;
+        }
+
+        public bool sub_FC24(Match match)
+        {
+            // With no token of sprite index 64 held, this always returns true. While it is held,
+            // players on the holder's own side return false, so they cannot be tackled or knocked
+            // down by an electrobounced ball.
+            if (match._token._heldSpriteIndex != 64) return true;
+            int tmpDir = match._token._holdingPlayer._attributes._initialDir;
+            return tmpDir != _attributes._initialDir;
+        }
+
+        /// <summary>
+        /// sub_FF3A
+        /// </summary>
+        private void sub_FF3A_UnequipEquipment(Match match)
+        {
+            if (_equipmentSpriteIndex == 0) return;
+            Entity item = match.EntityItemEquipment;
+            item.Bit7_IsInvisible = false;
+            // Snaps the dropped item to a 32-pixel grid cell and centres it. For example, X 200
+            // becomes (200 & 4064) + 16 = 208.
+            item._terrainXY.X = (_terrainXY.X & 4064) + 16;
+            item._terrainXY.Y = (_terrainXY.Y & 4064) + 16;
+            match._equipmentOnFloorSpriteIndex = _equipmentSpriteIndex;
+            // Maps the equipment sprite to the attribute slot 0..7 it boosted. Any other value
+            // throws.
+            int a = Entity.GetAttributeIndexFromEquipment(_equipmentSpriteIndex - 80) - 72;
+            if (a == 0) UnequipEquipment_Helper(ref _attributes._agr, ref _agrTemp, this);
+            else if (a == 1) UnequipEquipment_Helper(ref _attributes._att, ref _attTemp, this);
+            else if (a == 2) UnequipEquipment_Helper(ref _attributes._def, ref _defTemp, this);
+            else if (a == 3) UnequipEquipment_Helper(ref _attributes._spd, ref _spdTemp, this);
+            else if (a == 4) UnequipEquipment_Helper(ref _attributes._thr, ref _thrTemp, this);
+            else if (a == 5) UnequipEquipment_Helper(ref _attributes._pow, ref _powTemp, this);
+            else if (a == 6) UnequipEquipment_Helper(ref _attributes._sta, ref _staTemp, this);
+            else if (a == 7) UnequipEquipment_Helper(ref _attributes._int, ref _intTemp, this);
+            else throw new Exception();
+            _equipmentSpriteIndex = 0;
+            _equipmentBackupAttribute = 0;
+            // The equipment item is re-initialised only when no pickups remain.
+            if (match._equipmentNbPickupRemaining == 0)
+                match.EntityItemEquipment.InitItemEquipment(match);
+        }
+
+        private static void UnequipEquipment_Helper(ref int attribute, ref int attributeTemp, Player player)
+        {
+            // A non-zero temporary copy means a temporary override was active when the item was
+            // picked up. Both layers are restored from the two backups.
+            if (attributeTemp != 0)
+            {
+                attribute = player._equipmentBackupAttributeTemp;
+                attributeTemp = player._equipmentBackupAttribute;
+            }
+            else
+                attribute = player._equipmentBackupAttribute;
+        }
+
+        /// <summary>
+        /// sub_10045
+        /// </summary>
+        public void BackupAttributesAgrEtcAndSetValue(int value)
+        {
+            // Each attribute is saved to its temp field before being overwritten.
+            // RestoreAttributesAgrEtc relies on the temp fields and zeroes them, so calls must
+            // pair and must not nest.
+            _agrTemp = _attributes._agr;
+            _attributes._agr = value;
+
+            _attTemp = _attributes._att;
+            _attributes._att = value;
+
+            _defTemp = _attributes._def;
+            _attributes._def = value;
+
+            _spdTemp = _attributes._spd;
+            _attributes._spd = value;
+
+            _thrTemp = _attributes._thr;
+            _attributes._thr = value;
+
+            _powTemp = _attributes._pow;
+            _attributes._pow = value;
+
+            _staTemp = _attributes._sta;
+            _attributes._sta = value;
+
+            _intTemp = _attributes._int;
+            _attributes._int = value;
+        }
+
+        /// <summary>
+        /// sub_10099
+        /// </summary>
+        public void RestoreAttributesAgrEtc()
+        {
+            _attributes._agr = _agrTemp;
+            _agrTemp = 0;
+
+            _attributes._att = _attTemp;
+            _attTemp = 0;
+
+            _attributes._def = _defTemp;
+            _defTemp = 0;
+
+            _attributes._spd = _spdTemp;
+            _spdTemp = 0;
+
+            _attributes._thr = _thrTemp;
+            _thrTemp = 0;
+
+            _attributes._pow = _powTemp;
+            _powTemp = 0;
+
+            _attributes._sta = _staTemp;
+            _staTemp = 0;
+
+            _attributes._int = _intTemp;
+            _intTemp = 0;
+        }
+
+        /// <summary>
+        /// sub_100F1
+        /// </summary>
+        public void BackupAttributeSpdAndSet100()
+        {
+            _spdTemp = _attributes._spd;
+            _attributes._spd = 100;
+        }
+
+        /// <summary>
+        /// sub_100FF
+        /// </summary>
+        public void RestoreAttributeSpd()
+        {
+            // Pairs with BackupAttributeSpdAndSet100. It zeroes _spdTemp, which
+            // UnequipEquipment_Helper reads as "no temporary override".
+            _attributes._spd = _spdTemp;
+            _spdTemp = 0;
+        }
+
+        private void ReduceAttribute(ref int attribute, int d3)
+        {
+            attribute = attribute - d3;
+            // Attributes never fall below 100. The table lookups indexed by (attribute - 100) / 10
+            // depend on this floor to get an index of 0 or more.
+            if (attribute <= 100)
+                attribute = 100;
+        }
+
+        /// <summary>
+        /// CalcBonusFromInt2
+        /// </summary>
+        public int CalcBonusFromInt2()
+        {
+            int a = (_attributes._int - 100) / 10;
+            // Look-ahead shift keyed by intelligence, using the same (int - 100) / 10 index. For
+            // example, int 130 reads entry 3 after 0x542.
+            int b = 0x542 + a; // 1346
+            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(b));
+        }
+
+        public Attributes GetPersonAttributes(Match match)
+        {
+            return match.GetPersonAttributes(_personAttributesIndex, _personAttributesType);
+        }
+
+        public static void InitPresentationXY(Match match)
+        {
+            // Filled only once, from the first match's positions. Team 1 fills indexes 0..8 and
+            // team 2 fills 9..17.
+            if (_presentationXY != null) return;
+            _presentationXY = new Point[18];
+            int i = 0;
+            foreach (var player in match.PlayersTeam1)
+                _presentationXY[i++] = player._terrainXY;
+            foreach (var player in match.PlayersTeam2)
+                _presentationXY[i++] = player._terrainXY;
+        }
+
+        public static Point GetPresentationXY(int presentationIndex)
+        {
+            return _presentationXY[presentationIndex];
+        }
+
+        public static Point GetBallDeltasXY(int spriteIndex)
+        {
+            int pointsXY = 0x2AA2 + spriteIndex * 2;
+            return new Point(
+                ExtensionByte.ReadByteSigned(Game.AtariDisk, Game.AtariRamToDisk(pointsXY)),
+                ExtensionByte.ReadByteSigned(Game.AtariDisk, Game.AtariRamToDisk(pointsXY + 1)));
+        }
+
+        public static int GetBonusFromInt02(int index)
+        {
+            int a = 0x542 + index; // 1346
+            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(a));
+        }
+
+        /// <summary>
+        /// Struct size
+        /// </summary>
+        public static int Size
+        {
+            get { return 0x72; }
+        }
+
+        /// <summary>
+        /// Dump
+        /// </summary>
+        public void Dump()
+        {
+            // Prints a global index: 0..8 for team 1 and 9..17 for team 2.
+            Console.WriteLine("Player {1} ({2}): {0:X8}", Game.AtariDiskToRam(_offset), _index, _index + (Bit3_IsTeam1_IsElectrobounced ? 0 : 9));
+            base.Dump();
+            Console.Write("{0:X4} ", _distanceToBall);
+            Console.Write("{0:X4} ", _targetXY.X);
+            Console.Write("{0:X4} ", _targetXY.Y);
+            Console.Write("{0:X4}  <- Player", _launchXY.X);
+            Console.WriteLine();
+            Console.Write("{0:X4} ", _launchXY.Y);
+            Console.Write("{0:X4} ", _zoneCenterXY.X);
+            Console.Write("{0:X4} ", _zoneCenterXY.Y);
+            Console.Write("{0:X4} ", _zoneXY1.X);
+            Console.WriteLine();
+            Console.Write("{0:X4} ", _zoneXY2.X);
+            Console.Write("{0:X4} ", _zoneXY1.Y);
+            Console.Write("{0:X4} ", _zoneXY2.Y);
+            Console.Write("{0:X2} ", _timeInPossession);
+            Console.Write("{0:X2} ", _goalsScored);
+            Console.WriteLine();
+            Console.Write("{0:X2} ", _successfulTackles);
+            Console.Write("{0:X2} ", _goalsSaved);
+            Console.Write("{0:X2} ", _substitutions);
+            Console.Write("{0:X2} ", _random);
+            Console.Write("{0:X2} ", _unkBonusFromSpd);
+            _attributes.Dump();
+            Console.Write("{0:X2} ", _agrTemp);
+            Console.Write("{0:X2} ", _attTemp);
+            Console.Write("{0:X2} ", _defTemp);
+            Console.Write("{0:X2} ", _spdTemp);
+            Console.Write("{0:X2} ", _thrTemp);
+            Console.Write("{0:X2} ", _powTemp);
+            Console.Write("{0:X2} ", _staTemp);
+            Console.Write("{0:X2} ", _intTemp);
+            Console.WriteLine();
+            Console.Write("{0:X2} ", _equipmentSpriteIndex);
+            Console.Write("{0:X2} ", _equipmentBackupAttribute);
+            Console.Write("{0:X2} ", _equipmentBackupAttributeTemp);
+            Console.Write("{0:X2} ", _field_5B_b);
+            Console.Write("{0:X8} ", _pPersonAttributes);
+            Console.WriteLine();
+            for (int i = 0; i < 9; i++) Console.Write("{0:X4} ", _distanceToOpposingPlayers[i]);
+            Console.WriteLine();
+        }
+
+        public static void DumpAllPlayers()
+        {
+            foreach (var player in Match.Instance.PlayersTeam1)
+                player.Dump();
+            foreach (var player in Match.Instance.PlayersTeam2)
+                player.Dump();
+        }
+
+        public static Point[] _presentationXY = null;
+    }
+}
