@@ -62,15 +62,17 @@ namespace Speedball2.Tests
         [Fact]
         public void InterleavedRowsTakeEachPlaneInTurnInterleaveBytesAtATime()
         {
-            // 16 pixels, 2 planes, 2 bytes of each plane at a time (16-pixel groups).
-            Bitmap wide = Sprite.CreateBitmaps(new byte[] { 0x80, 0x01, 0x00, 0x01 }, 0, 1, 16, 1, 2, Sprite.ModesEnum.Interleaved, 2, FourColours, 0, Sprite.MasksEnum.Opaque)[0];
+            // 32 pixels, 2 planes, 2 bytes of each plane at a time: two 16-pixel groups.
+            byte[] groups = { 0x80, 0x00, 0x00, 0x00, 0x00, 0x01, 0x00, 0x01 };
+            Bitmap wide = Sprite.CreateBitmaps(groups, 0, 1, 32, 1, 2, Sprite.ModesEnum.Interleaved, 2, FourColours, 0, Sprite.MasksEnum.Opaque)[0];
             AssertPixel(wide, 0, 0, 1);
-            AssertPixel(wide, 15, 0, 3);
-            AssertPixel(wide, 8, 0, 0);
-            // 8-pixel tiles: one byte of each plane at a time.
-            Bitmap narrow = Sprite.CreateBitmaps(new byte[] { 0x00, 0x00, 0x80, 0x01 }, 0, 1, 8, 2, 2, Sprite.ModesEnum.Interleaved, 1, FourColours, 0, Sprite.MasksEnum.Opaque)[0];
-            AssertPixel(narrow, 0, 1, 1);
-            AssertPixel(narrow, 7, 1, 2);
+            AssertPixel(wide, 16, 0, 0);
+            AssertPixel(wide, 31, 0, 3);
+            // One byte of each plane at a time.
+            Bitmap narrow = Sprite.CreateBitmaps(new byte[] { 0x80, 0x01, 0x00, 0x00 }, 0, 1, 16, 1, 2, Sprite.ModesEnum.Interleaved, 1, FourColours, 0, Sprite.MasksEnum.Opaque)[0];
+            AssertPixel(narrow, 0, 0, 1);
+            AssertPixel(narrow, 7, 0, 2);
+            AssertPixel(narrow, 15, 0, 0);
         }
 
         [Fact]
