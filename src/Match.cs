@@ -899,7 +899,7 @@ namespace Speedball2
                     _entityStatusLed._spriteIndex = 0x30;
                     DrawStatusLedsOn(104 + 80 + 32);
                 }
-                else if (_playerHavingInputTeam1._attributes._pos == 2)
+                else if (_playerHavingInputTeam2._attributes._pos == 2)
                 {
                     _entityStatusLed._spriteIndex = 0x2F;
                     DrawStatusLedsOn(104 + 80 + 16);

@@ -119,5 +119,17 @@ namespace Speedball2.Tests
             Assert.Equal(2, match.EntityBall._dir);
             Assert.True(match.EntityBall._velocityXY.X > 0);
         }
+
+        [Fact]
+        public void EachSidesStatusLedFollowsThePositionOfItsOwnPlayerWithInput()
+        {
+            Match match = Engine.NewMatch(VersionEnum.Amiga);
+            // Team 1 with its keeper (position 0), team 2 with a midfielder (position 2).
+            match.PlayerHavingInputTeam1 = match.PlayersTeam1[0];
+            match.PlayerHavingInputTeam2 = match.PlayersTeam2[4];
+            Assert.Equal(2, match.PlayersTeam2[4]._attributes._pos);
+            Engine.Call(match, "DrawStatusLeds");
+            Assert.Equal(0x2F, match.EntityStatusLed._spriteIndex);
+        }
     }
 }
