@@ -13,12 +13,10 @@ namespace Speedball2
         public const int Terminator = 0xFF;
         public const int Digit0 = 0x5B;
 
-        public int _offset;
         public byte[] Bytes;
 
         public Text(byte[] bytes, int offset)
         {
-            _offset = offset;
             List<byte> list = new List<byte>();
             while (bytes[offset] != Terminator)
                 list.Add(bytes[offset++]);

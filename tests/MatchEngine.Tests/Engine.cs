@@ -58,13 +58,18 @@ namespace Speedball2.Tests
             type.GetField(field, Any).SetValue(target is Type ? null : target, value);
         }
 
-        /// <summary>
-        /// A new empty folder, made the working folder until the result is disposed.
-        /// </summary>
-        public static IDisposable InEmptyFolder(out string folder)
+        public static string NewFolder()
         {
-            folder = Path.Combine(Path.GetTempPath(), "match-engine-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "match-engine-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Makes the folder the working folder until the result is disposed.
+        /// </summary>
+        public static IDisposable InFolder(string folder)
+        {
             return new WorkingFolder(folder);
         }
 

@@ -71,8 +71,7 @@ namespace Speedball2.Tests
         [Fact]
         public void AnUnknownFirstArgumentKeepsAmiga()
         {
-            string folder;
-            using (Engine.InEmptyFolder(out folder)) { }
+            string folder = Engine.NewFolder();
             // The build's copy, beside its .config (xunit runs a shadow copy without it).
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MatchEngine.exe");
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" -Unknown");
@@ -113,8 +112,8 @@ namespace Speedball2.Tests
         [Fact]
         public void AStartWithoutTheVersionFolderExportsEveryBankAndRawSection()
         {
-            string folder;
-            using (Engine.InEmptyFolder(out folder))
+            string folder = Engine.NewFolder();
+            using (Engine.InFolder(folder))
                 new SpriteManager(VersionEnum.Atari);
             string sprites = Path.Combine(folder, "Atari", "sprites");
             // players.spr: the 120 frames of its first section, then the 2 of its second.
@@ -128,11 +127,8 @@ namespace Speedball2.Tests
             Assert.False(Directory.Exists(Path.Combine(folder, "Atari", "fonts", "lastfont_spr")));
             // Once the folder is there, a start writes nothing.
             File.Delete(Path.Combine(sprites, "players.spr"));
-            using (Engine.InEmptyFolder(out string unused))
-            {
-                Environment.CurrentDirectory = folder;
+            using (Engine.InFolder(folder))
                 new SpriteManager(VersionEnum.Atari);
-            }
             Assert.False(File.Exists(Path.Combine(sprites, "players.spr")));
         }
 
@@ -219,8 +215,8 @@ namespace Speedball2.Tests
         [Fact]
         public void SpaceDumpsTheRandomStateAndPlayerTwoAndSavesTheScreen()
         {
-            string folder;
-            using (Engine.InEmptyFolder(out folder))
+            string folder = Engine.NewFolder();
+            using (Engine.InFolder(folder))
             using (Main main = new Main(VersionEnum.Amiga))
             {
                 TextWriter console = Console.Out;
