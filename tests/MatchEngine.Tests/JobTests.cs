@@ -183,7 +183,8 @@ namespace Speedball2.Tests
                     Player player = match.PlayerHavingInputTeam1;
                     bool ready = !player.Bit0_IsBusy && player.IsOnscreen_Margin16(match.ScrollXY) && !match.Bit7_IsClockPaused;
                     match.Iterate();
-                    acted = ready && (player.Bit2_IsThrowing || player.Bit1_IsJumping || player.Bit5_IsTackling_IsBlocking || player._pThink == 60758);
+                    // A throw, a jump, or a shove (60758, then 62178 once it checks for a hit).
+                    acted = ready && player.Bit0_IsBusy && (player.Bit2_IsThrowing || player.Bit1_IsJumping || player._pThink == 60758 || player._pThink == 62178);
                 }
                 Assert.True(acted);
                 Key(main, Keys.ControlKey, false);
