@@ -160,10 +160,12 @@ namespace Speedball2.Tests
                 Key(main, Keys.Right, true);
                 Assert.False(match.Bit0_IsComputerPlayer1);
                 Assert.True(match._input1.Bit3_IsRight);
-                // The player with input runs right for as long as the key is down.
+                // The player with input runs right for as long as the key is down (held keys
+                // repeat, which also sets the flag again after the engine clears the inputs).
                 int framesRight = 0;
                 for (int i = 0; i < 400 && framesRight < 10; i++)
                 {
+                    Key(main, Keys.Right, true);
                     match.Iterate();
                     Player player = match.PlayerHavingInputTeam1;
                     if (player._dir == 2 && player._velocityXY.X > 0 && player._velocityXY.Y == 0)
@@ -180,6 +182,7 @@ namespace Speedball2.Tests
                 bool acted = false;
                 for (int i = 0; i < 400 && !acted; i++)
                 {
+                    Key(main, Keys.ControlKey, true);
                     Player player = match.PlayerHavingInputTeam1;
                     bool ready = !player.Bit0_IsBusy && player.IsOnscreen_Margin16(match.ScrollXY) && !match.Bit7_IsClockPaused;
                     match.Iterate();
