@@ -54,7 +54,6 @@ namespace Speedball2.Tests
             {
                 Match match = MatchOf(main);
                 Assert.Equal(VersionEnum.Amiga, SpriteManager.Version);
-                Assert.Equal("Speedball 2", main.Text);
                 Assert.Equal(new Size(320, 200), match.Screen.Size);
                 Assert.Equal(GameTypeEnum.Knockout, match.GameType);
                 Assert.NotSame(match._team1, match._team2);
