@@ -216,6 +216,9 @@ namespace Speedball2
             // The player at index 8 takes input first.
             _playerHavingInputTeam1 = _playersTeam1[8];
             _playerHavingInputTeam2 = _playersTeam2[8];
+            // Catches, saves and bounces all read the last thrower. Until the first throw, a ball
+            // knocked loose counts as thrown by team 1's first player with input.
+            _playerThrower = _playerHavingInputTeam1;
             _playerHavingLedsTeam1 = null;
             _playerHavingLedsTeam2 = null;
             _playerInjured = null;

@@ -137,11 +137,17 @@ namespace Speedball2.Tests
             using (Main main = new Main(VersionEnum.Amiga))
             {
                 Match match = MatchOf(main);
+                int throws = 0;
                 for (int i = 0; i < 30000 && Main.StepMode == StepModeEnum.Normal; i++)
+                {
+                    Player thrower = match.PlayerThrower;
                     Engine.Call(main, "DoUpdate");
+                    if (match.PlayerThrower != thrower || thrower.Bit2_IsThrowing)
+                        throws++;
+                }
                 Assert.Equal(StepModeEnum.StepByStep, Main.StepMode);
                 Assert.Equal(2, match.Leg);
-                Assert.NotNull(match.PlayerThrower);
+                Assert.True(throws > 0);
                 foreach (Player player in match.PlayersTeam1)
                     Assert.Equal(Player.GetPresentationXY(player._index), player._terrainXY);
                 foreach (Player player in match.PlayersTeam2)

@@ -43,6 +43,17 @@ namespace Speedball2.Tests
         }
 
         [Fact]
+        public void AMovingBallCanBeCaughtBeforeAnyoneHasThrown()
+        {
+            Match match = Engine.NewMatch(VersionEnum.Amiga);
+            Player catcher = match.PlayersTeam2[5];
+            InPlay(catcher._terrainXY, new Point(0, 3), match.PlayerThrower, match);
+            catcher._distanceToBall = 0;
+            Engine.Call(catcher, "sub_D520", match);
+            Assert.Same(catcher, match.EntityHoldingBall);
+        }
+
+        [Fact]
         public void OneLitMultiplierAddsHalfAgainAndTwoAddTheWholeValue()
         {
             Match match = Engine.NewMatch(VersionEnum.Amiga);
