@@ -236,6 +236,7 @@ namespace Speedball2
                 DrawTileAtari(g, blueWindLeft, 3 + i * 2, 34);
             }
 
+            g.Dispose();
             return field;
         }
 
@@ -281,6 +282,7 @@ namespace Speedball2
                 }
             }
 
+            g.Dispose();
             return field;
         }
 

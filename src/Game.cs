@@ -154,11 +154,11 @@ namespace Speedball2 {
                     param.isComputerPlayer1 = true;
                     param.isComputerPlayer2 = true;
                     // Redraws until the two sides differ. This always ends because there are 16
-                    // teams. The draw uses r, not myRandom, so the fixed debug seed does not fix
-                    // which teams meet.
+                    // teams. The draw uses myRandom, so the fixed debug seed also fixes which
+                    // teams meet.
                     do {
-                        param.team1 = teams[r.Next(0, 16)];
-                        param.team2 = teams[r.Next(0, 16)];
+                        param.team1 = teams[myRandom.NextByte(15)];
+                        param.team2 = teams[myRandom.NextByte(15)];
                     } while (param.team1 == param.team2);
                     // Runs after the loop, so it applies to the pair that actually plays.
                     param.team1.sub_903E_CopyAttributesFromGroups(attributesTeam1);

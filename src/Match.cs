@@ -124,7 +124,7 @@ namespace Speedball2
             _tackleUnk01 = 0x10;
             _tackleUnk02 = 0x20;
             _maxCreditsEarnableTeam1 = matchParam.maxCreditsEarnableTeam1;
-            _maxCreditsEarnableTeam2 = matchParam.maxCreditsEarnableTeam1;
+            _maxCreditsEarnableTeam2 = matchParam.maxCreditsEarnableTeam2;
             _coinsCredits = matchParam.coinsCredits;
             _equipmentOnFloorSpriteIndex = 0;
             _equipmentNbPickupRemaining = 0;
@@ -813,7 +813,7 @@ namespace Speedball2
         {
             // A negative height means clip to the full screen, status bar included.
             if (height < 0) SetClipHeight(_screen.Height);
-            else _g.Clip = new Region(new Rectangle(0, 0, _screen.Width, height));
+            else _g.SetClip(new Rectangle(0, 0, _screen.Width, height));
         }
         private void DrawStatusBackground()
         {

@@ -1637,7 +1637,7 @@ namespace Speedball2
                     else if (xy.X > 368)
                     {
                         x = sub_E5F8(xy, y);
-                        if (x <= 272)
+                        if (x >= 272)
                         {
                             if (x >= 368)
                                 x = 368;
@@ -1726,7 +1726,7 @@ namespace Speedball2
                         else
                         {
                             x = sub_E60A(xy, y);
-                            if (x <= 352)
+                            if (x <= 368)
                                 case_where = 2;
                             else
                             {
@@ -2470,7 +2470,8 @@ namespace Speedball2
             if ((_unkBonusFromSpd + 2) > _opcodeIndex)
                 return;
             _opcodeIndex = 18;
-            match._input1.Bit7_IsButton = false;
+            if (Bit3_IsTeam1_IsElectrobounced) match._input1.Bit7_IsButton = false;
+            else match._input2.Bit7_IsButton = false;
             if (this == match.EntityHoldingBall)
                 match.EntityBall._opcodeIndex = 18;
             _pThink = 62276;

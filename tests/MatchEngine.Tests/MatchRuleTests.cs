@@ -7,7 +7,8 @@ using Xunit;
 namespace Speedball2.Tests
 {
     /// <summary>
-    /// The side switch, tokens, equipment, injuries and team records.
+    /// The side switch, coins, tokens, equipment, injuries, team records, the keeper's aim and the
+    /// end of a jump.
     /// </summary>
     public class MatchRuleTests
     {
@@ -51,6 +52,39 @@ namespace Speedball2.Tests
             int score2 = match.ScoreTeam2;
             Engine.Call(match, "CheckGoal");
             Assert.Equal(score2 + 10, match.ScoreTeam2);
+        }
+
+        [Fact]
+        public void InATwoPlayerMatchCoinsComeBackWhileTeamTwoIsUnderItsOwnCap()
+        {
+            Match knockout = Engine.NewMatch(VersionEnum.Amiga);
+            MatchParam param = new MatchParam
+            {
+                gameType = GameTypeEnum.TwoPlayers,
+                playersTeam1 = knockout.PlayersTeam1,
+                playersTeam2 = knockout.PlayersTeam2,
+                attributesTeam1 = knockout._personAttributesTeam1,
+                attributesTeam2 = knockout._personAttributesTeam2,
+                attributesTemp = knockout._personAttributesTemp,
+                attributesMarket = knockout._personAttributesMarket,
+                personsTeam1 = knockout._personsTeam1,
+                personsTeam2 = knockout._personsTeam2,
+                personTemp = knockout._personTemp,
+                team1 = knockout._team1,
+                team2 = knockout._team2,
+                legDuration = 90,
+                maxCreditsEarnableTeam1 = 1100,
+                maxCreditsEarnableTeam2 = 2000,
+            };
+            Match match = new Match(param);
+            match.Bit7_IsClockPaused = false;
+            match._creditsEarnedTeam1 = 1100;
+            match._creditsEarnedTeam2 = 1500;
+            Entity coin = match.EntityItemCoins1;
+            coin.Bit7_IsInvisible = true;
+            coin._timer = 1;
+            coin.sub_D214_ExecuteOpcodeCoins(match);
+            Assert.False(coin.Bit7_IsInvisible);
         }
 
         static int[] Stats(Player player)
@@ -148,6 +182,38 @@ namespace Speedball2.Tests
             Assert.Equal(1, injured._substitutions);
             Assert.Equal(match._personAttributesTeam2[injured._personAttributesIndex]._health, injured._attributes._health);
             Assert.True(injured._attributes._health > 0);
+        }
+
+        [Fact]
+        public void AKeeperAimsAtABallRightOfTheGoalThroughItsDiagonalWhenThatFallsInFront()
+        {
+            Match match = Engine.NewMatch(VersionEnum.Amiga);
+            Player keeper = match.PlayersTeam1.Single(p => p._attributes._pos == 0);
+            keeper._attributes._agr = 0;
+            keeper.Bit6_IsOffscreen = true;
+            keeper._zoneXY1 = new Point(48, 48);
+            keeper._zoneXY2 = new Point(592, 1104);
+            match.EntityHoldingBall = null;
+            match.EntityBall._terrainXY = new Point(400, 1050);
+            match.EntityBall._velocityXY = Point.Empty;
+            Engine.Call(keeper, "sub_E61A_GoalUnk", match);
+            // The diagonal meets the goal line at 400 - 70 = 330, inside 272..368: the keeper
+            // aims halfway between it and the ball, and halfway down to the line at 1120.
+            Assert.Equal(new Point((400 + 330) / 2, (1050 + 1120) / 2), keeper._targetXY);
+        }
+
+        [Fact]
+        public void AJumpThatEndsLetsGoOfTheButtonOfTheJumpersOwnTeam()
+        {
+            Match match = Engine.NewMatch(VersionEnum.Amiga);
+            Player jumper = match.PlayersTeam2[5];
+            jumper._opcodeIndex = 30;
+            match._input1.Bit7_IsButton = true;
+            match._input2.Bit7_IsButton = true;
+            Engine.Call(jumper, "sub_F290", match);
+            Assert.Equal(18, jumper._opcodeIndex);
+            Assert.True(match._input1.Bit7_IsButton);
+            Assert.False(match._input2.Bit7_IsButton);
         }
 
         [Fact]
