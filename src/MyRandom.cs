@@ -3,38 +3,38 @@ using System;
 namespace Speedball2
 {
     /// <summary>
-    /// State is two 32-bit words kept in longs and masked after each step. _unk03 mirrors _unk01
+    /// State is two 32-bit words kept in longs and masked after each step. _last mirrors _state1
     /// and is the value returned.
     /// </summary>
     public class MyRandom
     {
-        public long _unk01;
-        public long _unk02;
-        public long _unk03;
+        public long _state1;
+        public long _state2;
+        public long _last;
 
         /// <summary>
         /// Fixed default seed, so every default instance yields the same sequence.
         /// </summary>
         public MyRandom()
         {
-            _unk01 = 0x31415926;
-            _unk02 = 0x53589793;
-            _unk03 = _unk01;
+            _state1 = 0x31415926;
+            _state2 = 0x53589793;
+            _last = _state1;
         }
 
         public MyRandom(long a, long b)
         {
-            _unk01 = a;
-            _unk02 = b;
-            _unk03 = _unk01;
+            _state1 = a;
+            _state2 = b;
+            _last = _state1;
         }
 
         public long Next()
         {
-            long d3a = (_unk01 >> 16) & 0xFFFF;
-            long d3b = _unk01 & 0xFFFF;
-            long d4a = (_unk02 >> 16) & 0xFFFF;
-            long d4b = _unk02 & 0xFFFF;
+            long d3a = (_state1 >> 16) & 0xFFFF;
+            long d3b = _state1 & 0xFFFF;
+            long d4a = (_state2 >> 16) & 0xFFFF;
+            long d4b = _state2 & 0xFFFF;
 
             // Emulates 16-bit add-with-carry. 0x9000 << 1 = 0x12000 sets carry and keeps 0x2000,
             // and the carry adds 1 to the next sum.
@@ -74,12 +74,12 @@ namespace Speedball2
             ExtensionMethods.Swap(ref d3a, ref d3b);
             ExtensionMethods.Swap(ref d4a, ref d4b);
 
-            _unk01 = ((d3a & 0xFFFF) << 16 | (d3b & 0xFFFF)) & 0xFFFFFFFF;
-            _unk02 = ((d4a & 0xFFFF) << 16 | (d4b & 0xFFFF)) & 0xFFFFFFFF;
+            _state1 = ((d3a & 0xFFFF) << 16 | (d3b & 0xFFFF)) & 0xFFFFFFFF;
+            _state2 = ((d4a & 0xFFFF) << 16 | (d4b & 0xFFFF)) & 0xFFFFFFFF;
 
-            _unk03 = _unk01;
+            _last = _state1;
 
-            return _unk03;
+            return _last;
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace Speedball2
 
         public void Dump()
         {
-            Console.WriteLine("{0:X8} {1:X8}", _unk01, _unk02);
+            Console.WriteLine("{0:X8} {1:X8}", _state1, _state2);
         }
     }
 }

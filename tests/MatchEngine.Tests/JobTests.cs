@@ -240,7 +240,7 @@ namespace Speedball2.Tests
                     Console.SetOut(console);
                 }
                 string text = output.ToString();
-                Assert.StartsWith(string.Format("{0:X8} {1:X8}", Game.myRandom._unk01, Game.myRandom._unk02), text);
+                Assert.StartsWith(string.Format("{0:X8} {1:X8}", Game.myRandom._state1, Game.myRandom._state2), text);
                 Assert.Contains("Player 2 (2)", text);
                 using (Bitmap screen = new Bitmap(Path.Combine(folder, "screen.png")))
                     Assert.Equal(new Size(320, 200), screen.Size);
