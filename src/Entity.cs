@@ -418,10 +418,10 @@ namespace Speedball2
 
                 if (_timer != 0)
                 {
-                    // While BallSpeedUnk is at most the timer, the step only counts the timer
-                    // down. Otherwise BallSpeedUnk is cut to three quarters (integer division, for
+                    // While BallSpeed is at most the timer, the step only counts the timer
+                    // down. Otherwise BallSpeed is cut to three quarters (integer division, for
                     // example 20 becomes 15) and the ball slows.
-                    if (match.BallSpeedUnk <= _timer)
+                    if (match.BallSpeed <= _timer)
                     {
                         if (_timer != 0)
                             _timer--;
@@ -429,7 +429,7 @@ namespace Speedball2
                         return;
                     }
 
-                    match.BallSpeedUnk = match.BallSpeedUnk / 2 + match.BallSpeedUnk / 4;
+                    match.BallSpeed = match.BallSpeed / 2 + match.BallSpeed / 4;
                 }
 
                 int velocity = _velocityXY.X;

@@ -84,7 +84,7 @@ namespace Speedball2
         private Player _playerHavingLedsTeam1;
         private Player _playerHavingLedsTeam2;
         private Player _playerThrower;
-        private int _ballSpeedUnk;
+        private int _ballSpeed;
         public DirBits _dirBitsA;
         public DirBits _dirBitsB;
         public Input _input1;
@@ -93,12 +93,13 @@ namespace Speedball2
         private int _flashingDurationB;
         private int _flashingTimer;
         public Token _token;
-        public int _tackleUnk01;
-        public int _tackleUnk02;
+        public int _tackleDefMalusTackling;
+        public int _tackleDefMalusJumping;
         private Entity[] _orderedEntities;
         public Player _playerInjured;
-        public Point _unk10Injured;
-        public Point _unk11Injured;
+        // Where the medics walk to; medic 1's X is relative to the injured player.
+        public Point _medic1TargetXY;
+        public Point _medic2TargetXY;
         public int _injuryState;
         public int _equipmentOnFloorSpriteIndex;
         public int _equipmentNbPickupRemaining;
@@ -121,8 +122,8 @@ namespace Speedball2
             _timeSpeed = 2;
             _field = Field.Build();
             _token = new Token();
-            _tackleUnk01 = 0x10;
-            _tackleUnk02 = 0x20;
+            _tackleDefMalusTackling = 0x10;
+            _tackleDefMalusJumping = 0x20;
             _maxCreditsEarnableTeam1 = matchParam.maxCreditsEarnableTeam1;
             _maxCreditsEarnableTeam2 = matchParam.maxCreditsEarnableTeam2;
             _coinsCredits = matchParam.coinsCredits;
@@ -130,8 +131,8 @@ namespace Speedball2
             _equipmentNbPickupRemaining = 0;
             _team1 = matchParam.team1;
             _team2 = matchParam.team2;
-            _unk10Injured = Point.Empty;
-            _unk11Injured = Point.Empty;
+            _medic1TargetXY = Point.Empty;
+            _medic2TargetXY = Point.Empty;
             _injuryState = -1;
             _electrobouncedBallRemainingHits = 0;
             _gameType = matchParam.gameType;
@@ -425,14 +426,14 @@ namespace Speedball2
         private void AnimMedic_Step0_Coming(Player playerInjured)
         {
             Entity entity = _entityMedic2;
-            DirBits dirBitsToTargetSimple = entity.GetDirBitsToTargetSimple(_unk11Injured);
+            DirBits dirBitsToTargetSimple = entity.GetDirBitsToTargetSimple(_medic2TargetXY);
             if (dirBitsToTargetSimple.HasDirection)
             {
                 entity._dir = Entity.GetDirFromDirBits(dirBitsToTargetSimple);
                 entity.sub_F5A8_SetOpcodesAndVelocityFromDir(0x6066, 2);
                 entity._opcodeIndex = 0;
                 entity = _entityMedic1;
-                Point xy = _unk10Injured;
+                Point xy = _medic1TargetXY;
                 xy.X += playerInjured._terrainXY.X;
                 dirBitsToTargetSimple = entity.GetDirBitsToTargetSimple(xy);
                 int dir = Entity.GetDirFromDirBits(dirBitsToTargetSimple);
@@ -446,16 +447,16 @@ namespace Speedball2
             }
             else
             {
-                _unk11Injured.Y = playerInjured._terrainXY.Y;
+                _medic2TargetXY.Y = playerInjured._terrainXY.Y;
                 if (playerInjured._terrainXY.X <= 320)
                 {
-                    _unk10Injured.X = -26;
-                    _unk11Injured.X -= 4;
+                    _medic1TargetXY.X = -26;
+                    _medic2TargetXY.X -= 4;
                 }
                 else
                 {
-                    _unk10Injured.X = 26;
-                    _unk11Injured.X += 4;
+                    _medic1TargetXY.X = 26;
+                    _medic2TargetXY.X += 4;
                 }
                 _injuryState++;
                 AnimMedic_Step1_FirstArrived(playerInjured);
@@ -464,13 +465,13 @@ namespace Speedball2
         private void AnimMedic_Step1_FirstArrived(Player playerInjured)
         {
             Entity entity = _entityMedic2;
-            DirBits dirBitsToTargetSimple = entity.GetDirBitsToTargetSimple(_unk11Injured);
+            DirBits dirBitsToTargetSimple = entity.GetDirBitsToTargetSimple(_medic2TargetXY);
             if (dirBitsToTargetSimple.HasDirection)
             {
                 entity._dir = Entity.GetDirFromDirBits(dirBitsToTargetSimple);
                 entity.sub_F5A8_SetOpcodesAndVelocityFromDir(0x6066, 2);
                 entity = _entityMedic1;
-                Point xy = _unk10Injured;
+                Point xy = _medic1TargetXY;
                 xy.X += playerInjured._terrainXY.X;
                 dirBitsToTargetSimple = entity.GetDirBitsToTargetSimple(xy);
                 int dir = Entity.GetDirFromDirBits(dirBitsToTargetSimple);
@@ -485,25 +486,25 @@ namespace Speedball2
             else
             {
                 _textPanel._text = TextEnum.Injured;
-                _textPanel._unk01 = 0;
+                _textPanel._timer = 0;
                 Text text = TextPanel.GetText(TextEnum.Injured);
                 // The player's 10-character name is copied into the text from byte 2.
                 for (int i = 0; i < 10; i++) text.Bytes[2 + i] = (byte)ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(0xFA2 + playerInjured._index * 10 + i));
                 _entityMedic2._velocityXY.Y = 0;
-                _unk10Injured.Y = _unk11Injured.Y;
+                _medic1TargetXY.Y = _medic2TargetXY.Y;
                 if (playerInjured._terrainXY.X <= 320)
                 {
                     playerInjured._velocityXY.X = 2;
                     _entityMedic2._velocityXY.X = 2;
                     _entityMedic2._pOpcodes = 0x5DAA;
-                    _unk11Injured.X = 592;
+                    _medic2TargetXY.X = 592;
                 }
                 else
                 {
                     _entityMedic2._velocityXY.X = -2;
                     playerInjured._velocityXY.X = -2;
                     _entityMedic2._pOpcodes = 0x5DA6;
-                    _unk11Injured.X = 48;
+                    _medic2TargetXY.X = 48;
                 }
                 _injuryState++;
                 AnimMedic_Step2_FirstPickup(playerInjured);
@@ -512,7 +513,7 @@ namespace Speedball2
         private void AnimMedic_Step2_FirstPickup(Player playerInjured)
         {
             Entity entity = _entityMedic1;
-            Point xy = _unk10Injured;
+            Point xy = _medic1TargetXY;
             xy.X += playerInjured._terrainXY.X;
             DirBits dirBitsToTargetSimple = entity.GetDirBitsToTargetSimple(xy);
             // Medic 1 first lines up vertically. A missing direction is treated as 0.
@@ -667,7 +668,7 @@ namespace Speedball2
             _entityBall._timer = d0 / 2;
             // Ball speed is d0 * (1/4 + 1/8 + 1/16), with each term truncated separately. For
             // example, d0 = 100 gives 25 + 12 + 6 = 43, and the timer is set to 50.
-            _ballSpeedUnk = d0 / 4 + d0 / 8 + d0 / 16;
+            _ballSpeed = d0 / 4 + d0 / 8 + d0 / 16;
         }
         private Player GetPlayerNearestToBall(Player[] players)
         {
@@ -997,7 +998,7 @@ namespace Speedball2
                         if (_leg != 2)
                         {
                             _textPanel._text = TextEnum.HalfTime;
-                            _textPanel._unk01 = 0;
+                            _textPanel._timer = 0;
                             Text text = TextPanel.GetText(TextEnum.HalfTime);
                             // The numbers are placed at the fixed character positions of each
                             // text.
@@ -1007,7 +1008,7 @@ namespace Speedball2
                         else
                         {
                             _textPanel._text = TextEnum.MatchOver;
-                            _textPanel._unk01 = 0;
+                            _textPanel._timer = 0;
                             Text text = TextPanel.GetText(TextEnum.MatchOver);
                             text.WriteNumber(_scoreTeam1, 23, 3);
                             text.WriteNumber(_scoreTeam2, 30, 3);
@@ -1442,7 +1443,7 @@ namespace Speedball2
             }
             return false;
         }
-        public int BallSpeedUnk { get { return _ballSpeedUnk; } set { _ballSpeedUnk = value; } }
+        public int BallSpeed { get { return _ballSpeed; } set { _ballSpeed = value; } }
         public Attributes GetPersonAttributes(int personAttributesIndex, AttributesTypeEnum personAttributesType)
         {
             // An unknown attribute type throws.

@@ -2211,9 +2211,9 @@ namespace Speedball2
             int v5 = _dir - player._dir + 8 & 7;
             b -= Match.GetTackleDefMalus(v5);
             if (player.Bit5_IsTackling_IsBlocking)
-                b -= match._tackleUnk01;
+                b -= match._tackleDefMalusTackling;
             if (Bit1_IsJumping)
-                b -= match._tackleUnk02;
+                b -= match._tackleDefMalusJumping;
             // Tackle success threshold, compared against a random byte 0..255 with <=. Example:
             // the tackler's att is 150 and this player's def is 120, so the threshold is (150 +
             // 256 - 120) / 2 = 143, about a 56% hit chance. The penalties subtracted from def can
@@ -2659,8 +2659,8 @@ namespace Speedball2
             match.EntityHoldingBall = match.EntityTerrainCenter;
             match.EntityTerrainCenter.Bit0_IsBusy = true;
             match.EntityTerrainCenter._terrainXY = _terrainXY;
-            match._unk10Injured = _terrainXY;
-            match._unk11Injured = _terrainXY;
+            match._medic1TargetXY = _terrainXY;
+            match._medic2TargetXY = _terrainXY;
             match._injuryState = 0;
 
             Entity medic1 = match.EntityMedic1;
@@ -2671,20 +2671,20 @@ namespace Speedball2
             {
                 medic2._terrainXY.X = 592;
                 medic1._terrainXY.X = 560;
-                match._unk10Injured.X = -26;
-                match._unk11Injured.X += 32;
+                match._medic1TargetXY.X = -26;
+                match._medic2TargetXY.X += 32;
             }
             else
             {
                 medic2._terrainXY.X = 48;
                 medic1._terrainXY.X = 80;
-                match._unk10Injured.X = 26;
-                match._unk11Injured.X -= 32;
+                match._medic1TargetXY.X = 26;
+                match._medic2TargetXY.X -= 32;
             }
             if (_terrainXY.Y <= 576)
-                match._unk10Injured.Y += 32;
+                match._medic1TargetXY.Y += 32;
             else
-                match._unk10Injured.Y -= 32;
+                match._medic1TargetXY.Y -= 32;
             match.Bit7_IsClockPaused = true;
             match.Bit3_IsPlayerInjured = true;
             medic1.Bit7_IsInvisible = false;

@@ -8,12 +8,12 @@ namespace Speedball2
     {
         private static Dictionary<TextEnum, Text> _texts;
         public TextEnum _text;
-        public int _unk01;
+        public int _timer;
 
         public TextPanel()
         {
             _text = TextEnum.None;
-            _unk01 = 0;
+            _timer = 0;
         }
 
         static TextPanel()
@@ -65,14 +65,14 @@ namespace Speedball2
                 Text team1 = match._team1._textShortName;
                 team1.Bytes[1] = 7;
                 this.DrawText(g, team1);
-                _unk01--;
+                _timer--;
             }
             else if (_text == TextEnum.Team2Scored)
             {
                 Text team2 = match._team2._textShortName;
                 team2.Bytes[1] = 7;
                 this.DrawText(g, team2);
-                _unk01--;
+                _timer--;
             }
         }
 
