@@ -74,7 +74,7 @@ namespace Speedball2
         private void CheckHitOne(Match match, Entity electrobounce)
         {
             Entity ball = match.EntityBall;
-            if (electrobounce.UnkInRect(ball._terrainXY, 15) > 15) return;
+            if (electrobounce.CalcBoxDistance(ball._terrainXY, 15) > 15) return;
 
             // Activation comes before the direction test, so the bouncer lights up even when no
             // deflection follows.

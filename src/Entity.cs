@@ -1020,7 +1020,7 @@ namespace Speedball2
         /// Returns the X gap if it is larger than distance; otherwise returns the Y gap, adjusted
         /// by the origin offset.
         /// </summary>
-        public int UnkInRect(Point xy, int distance)
+        public int CalcBoxDistance(Point xy, int distance)
         {
             int outX = Math.Abs(xy.X - _terrainXY.X);
             if (outX > distance)

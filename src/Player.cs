@@ -25,7 +25,7 @@ namespace Speedball2
         public int _goalsSaved;
         public int _substitutions;
         public int _random;
-        public int _unkBonusFromSpd;
+        public int _bonusFromSpd;
         public Attributes _attributes;
         public int _agrTemp;
         public int _attTemp;
@@ -66,7 +66,7 @@ namespace Speedball2
             _goalsSaved = ExtensionByte.ReadByte(bytes, offset++);
             _substitutions = ExtensionByte.ReadByte(bytes, offset++);
             _random = ExtensionByte.ReadByte(bytes, offset++);
-            _unkBonusFromSpd = ExtensionByte.ReadByte(bytes, offset++);
+            _bonusFromSpd = ExtensionByte.ReadByte(bytes, offset++);
 
             _attributes = new Attributes(bytes, offset);
             offset += Attributes.Size;
@@ -478,7 +478,7 @@ namespace Speedball2
             {
                 if (_attributes._pos == 0)
                 {
-                    sub_E61A_GoalUnk(match);
+                    sub_E61A_Goalkeeper(match);
                     return;
                 }
 
@@ -620,7 +620,7 @@ namespace Speedball2
             else
                 dirBits1 = new DirBits();
 
-            int v7 = sub_DE7E_CalcDistanceUnkFromInt();
+            int v7 = sub_DE7E_CalcSearchDistanceFromInt();
             Player player = null;
             foreach (Player player2 in players)
             {
@@ -799,7 +799,7 @@ namespace Speedball2
                 dirBits2.Reset();
             }
 
-            int v8 = sub_DE7E_CalcDistanceUnkFromInt();
+            int v8 = sub_DE7E_CalcSearchDistanceFromInt();
             Player bestMatch = null;
             int newPosIndex = _attributes._pos;
             if (_attributes._pos == 0)
@@ -933,7 +933,7 @@ namespace Speedball2
         {
             // Only electrobounce entities within 106 are considered. Straight vertical directions,
             // 0 and 4, are rejected.
-            if (UnkInRect(electrobounce._terrainXY, 106) > 106) return false;
+            if (CalcBoxDistance(electrobounce._terrainXY, 106) > 106) return false;
             _targetXY = electrobounce._terrainXY;
             DirBits tmp = GetDirBitsToTargetBetter(_targetXY);
             if (tmp.Data == dirBits1.Data || tmp.Data == dirBits2.Data) return false;
@@ -947,7 +947,7 @@ namespace Speedball2
         /// <summary>
         /// CalcAdaptedInt
         /// </summary>
-        public int sub_DE7E_CalcDistanceUnkFromInt()
+        public int sub_DE7E_CalcSearchDistanceFromInt()
         {
             // Search radius is twice the intelligence.
             return _attributes._int * 2;
@@ -959,14 +959,14 @@ namespace Speedball2
         public int sub_DE88_CalcBonusFromSpd()
         {
             // Selects a byte from a per-speed table. The index is (spd - 100) / 10, so spd 160
-            // reads entry 6 after 0x562. The result is used as the jump window (_unkBonusFromSpd)
+            // reads entry 6 after 0x562. The result is used as the jump window (_bonusFromSpd)
             // and, multiplied by 6 or 8, as a reach distance.
             int a = (_attributes._spd - 100) / 10;
             int b = 0x562 + a; // 1378
             return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(b));
         }
 
-        private Point sub_DEA4_SetInputUnk(Match match)
+        private Point sub_DEA4_SetInputToGoal(Match match)
         {
             Input input;
             if (Bit3_IsTeam1_IsElectrobounced) input = match._input1;
@@ -1021,7 +1021,7 @@ namespace Speedball2
         {
             if (!match.EntityBall.Bit3_IsTeam1_IsElectrobounced)
             {
-                Point targetXY = sub_DEA4_SetInputUnk(match);
+                Point targetXY = sub_DEA4_SetInputToGoal(match);
                 DirBits pos_dirBits = GetDirBitsToTargetBetter(targetXY);
                 // This branch runs when the goal direction is blocked, or when it has no vertical
                 // component.
@@ -1045,7 +1045,7 @@ namespace Speedball2
                         }
                     }
 
-                    int val_diff2 = sub_DE7E_CalcDistanceUnkFromInt();
+                    int val_diff2 = sub_DE7E_CalcSearchDistanceFromInt();
                     Player player2 = null;
                     // Ranks 3 and up are tried first, then rank 2 and up. Without a receiver, the
                     // code falls through to sub_EF50.
@@ -1194,7 +1194,7 @@ namespace Speedball2
             Player[] players = match.PlayersTeam1;
             if (Bit3_IsTeam1_IsElectrobounced)
                 players = match.PlayersTeam2;
-            int v4 = sub_DE7E_CalcDistanceUnkFromInt();
+            int v4 = sub_DE7E_CalcSearchDistanceFromInt();
             Player bestMatch = null;
             foreach (var player in players)
             {
@@ -1585,7 +1585,7 @@ namespace Speedball2
             return targetXY.X + diff;
         }
 
-        private void sub_E61A_GoalUnk(Match match)
+        private void sub_E61A_Goalkeeper(Match match)
         {
             int case_where = -1;
             Entity entity = match.EntityHoldingBall;
@@ -1595,10 +1595,10 @@ namespace Speedball2
                 if (match.EntityHoldingBall == null) entity = match.EntityBall;
                 if (!Bit6_IsOffscreen)
                 {
-                    _unkBonusFromSpd = sub_DE88_CalcBonusFromSpd();
+                    _bonusFromSpd = sub_DE88_CalcBonusFromSpd();
                     // The keeper moves straight to the predicted ball point when it is within 8
                     // times the speed bonus, and only while on screen.
-                    if (((_unkBonusFromSpd * 8) >= _distanceToBall))
+                    if (((_bonusFromSpd * 8) >= _distanceToBall))
                     {
                         xy = sub_E7F6(entity);
                         sub_E982(match, xy);
@@ -1844,7 +1844,7 @@ namespace Speedball2
                     Point targetXY = new Point(x, y);
                     // Backs away from the controlled team-mate when within 30 by the box test and
                     // 32 by the vector.
-                    if (UnkInRect(targetXY, 30) <= 30)
+                    if (CalcBoxDistance(targetXY, 30) <= 30)
                     {
                         Point tmp;
                         if (CalcVector(targetXY, out tmp) <= 32)
@@ -1862,14 +1862,14 @@ namespace Speedball2
         {
             _targetXY = targetXY;
             Bit0_IsBusy = true;
-            _unkBonusFromSpd = sub_DE88_CalcBonusFromSpd();
+            _bonusFromSpd = sub_DE88_CalcBonusFromSpd();
             DirBits xy = GetDirBitsToTargetBetter(targetXY);
             int v2;
             int v3;
             // A jump towards the ball is chosen only when nobody holds it, it is within 6 times
             // the speed bonus, it is not in the multiplier, and its sprite index is above 2. In
             // every other case a normal tackle or dive is set up.
-            if (match.EntityHoldingBall != null || (_unkBonusFromSpd * 6) < _distanceToBall || match.Bit2_IsBallInScoreMultiplier || match.EntityBall._spriteIndex <= 2)
+            if (match.EntityHoldingBall != null || (_bonusFromSpd * 6) < _distanceToBall || match.Bit2_IsBallInScoreMultiplier || match.EntityBall._spriteIndex <= 2)
             {
                 if (xy.HasNoDirection)
                     _dir = _attributes._initialDir;
@@ -2037,7 +2037,7 @@ namespace Speedball2
         {
             // Within 32 of the target, the raw sign-based direction is used. Farther away,
             // steering is only recomputed when the animation cycle is back at frame 0.
-            int v3 = UnkInRect(_targetXY, 32);
+            int v3 = CalcBoxDistance(_targetXY, 32);
             DirBits v2;
             if (v3 <= 32)
                 v2 = sub_F44A(_targetXY);
@@ -2251,7 +2251,7 @@ namespace Speedball2
 
         private void sub_EF50(Match match)
         {
-            _targetXY = sub_DEA4_SetInputUnk(match);
+            _targetXY = sub_DEA4_SetInputToGoal(match);
             Point tmp;
             int v3 = CalcVector(_targetXY, out tmp);
             // A shot is short when the goal point is within twice the throw rating. Otherwise the
@@ -2264,7 +2264,7 @@ namespace Speedball2
 
         private void sub_EF7C(Match match)
         {
-            _targetXY = sub_DEA4_SetInputUnk(match);
+            _targetXY = sub_DEA4_SetInputToGoal(match);
             DirBits tmpDir = GetDirBitsToTargetBetter(_targetXY);
             // If the goal direction is the same as the first blocked direction, the target moves
             // to a side wall, X 32 or 608 chosen by bit 4 of _random. Y is then shifted by the
@@ -2467,7 +2467,7 @@ namespace Speedball2
         {
             // A jump ends once the animation passes the speed bonus plus 2. The frame is then
             // forced to 18, and a carried ball follows the same frame.
-            if ((_unkBonusFromSpd + 2) > _opcodeIndex)
+            if ((_bonusFromSpd + 2) > _opcodeIndex)
                 return;
             _opcodeIndex = 18;
             if (Bit3_IsTeam1_IsElectrobounced) match._input1.Bit7_IsButton = false;
@@ -2480,9 +2480,9 @@ namespace Speedball2
 
         private void sub_F2E2(Match match)
         {
-            // (_unkBonusFromSpd + 255) & 255 is the bonus minus one, kept within a byte. A bonus
+            // (_bonusFromSpd + 255) & 255 is the bonus minus one, kept within a byte. A bonus
             // of 0 gives 255, so that move only ends when the opcode index reaches 255.
-            if (((_unkBonusFromSpd + 256 - 1) & 255) > _opcodeIndex)
+            if (((_bonusFromSpd + 256 - 1) & 255) > _opcodeIndex)
                 return;
             _opcodeIndex = 15;
             if (Bit3_IsTeam1_IsElectrobounced) match._input1.Bit7_IsButton = false;
@@ -2593,8 +2593,8 @@ namespace Speedball2
                 }
                 else
                 {
-                    _unkBonusFromSpd = sub_DE88_CalcBonusFromSpd();
-                    if (((_unkBonusFromSpd * 6) >= _distanceToBall) && (match.EntityHoldingBall == null && !match.Bit2_IsBallInScoreMultiplier && match.EntityBall._spriteIndex > 2))
+                    _bonusFromSpd = sub_DE88_CalcBonusFromSpd();
+                    if (((_bonusFromSpd * 6) >= _distanceToBall) && (match.EntityHoldingBall == null && !match.Bit2_IsBallInScoreMultiplier && match.EntityBall._spriteIndex > 2))
                     {
                         v4 = 24262;
                         Bit0_IsBusy = true;
@@ -2964,7 +2964,7 @@ namespace Speedball2
             Console.Write("{0:X2} ", _goalsSaved);
             Console.Write("{0:X2} ", _substitutions);
             Console.Write("{0:X2} ", _random);
-            Console.Write("{0:X2} ", _unkBonusFromSpd);
+            Console.Write("{0:X2} ", _bonusFromSpd);
             _attributes.Dump();
             Console.Write("{0:X2} ", _agrTemp);
             Console.Write("{0:X2} ", _attTemp);

@@ -196,7 +196,7 @@ namespace Speedball2.Tests
             match.EntityHoldingBall = null;
             match.EntityBall._terrainXY = new Point(400, 1050);
             match.EntityBall._velocityXY = Point.Empty;
-            Engine.Call(keeper, "sub_E61A_GoalUnk", match);
+            Engine.Call(keeper, "sub_E61A_Goalkeeper", match);
             // The diagonal meets the goal line at 400 - 70 = 330, inside 272..368: the keeper
             // aims halfway between it and the ball, and halfway down to the line at 1120.
             Assert.Equal(new Point((400 + 330) / 2, (1050 + 1120) / 2), keeper._targetXY);
