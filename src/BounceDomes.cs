@@ -30,14 +30,13 @@ namespace Speedball2
         {
             Entity b = match.EntityBall;
 
-            // Despite the names, these are plain absolute differences. The per-axis tests reject
-            // most cases before the CalcVector distance check.
-            int yDistX1000 = System.Math.Abs(b._terrainXY.Y - bounceDome._terrainXY.Y);
-            if (yDistX1000 > 16) // bounce dome sprite width/height is 16
+            // The per-axis tests reject most cases before the CalcVector distance check.
+            int yDist = System.Math.Abs(b._terrainXY.Y - bounceDome._terrainXY.Y);
+            if (yDist > 16) // bounce dome sprite width/height is 16
                 return;
 
-            int xDistX1000 = System.Math.Abs(b._terrainXY.X - bounceDome._terrainXY.X);
-            if (xDistX1000 > 16) // bounce dome sprite width/height is 16
+            int xDist = System.Math.Abs(b._terrainXY.X - bounceDome._terrainXY.X);
+            if (xDist > 16) // bounce dome sprite width/height is 16
                 return;
 
             Point p;

@@ -234,8 +234,7 @@ namespace Speedball2 {
         /// Advances the match by one step and returns the flag from Match.Iterate.
         /// </summary>
         public bool Update() {
-            bool bIsAlive = _match.Iterate();
-            return bIsAlive;
+            return _match.Iterate();
         }
 
         public Bitmap Screen { get { return _match.Screen; } }

@@ -972,39 +972,38 @@ namespace Speedball2
             if (Bit3_IsTeam1_IsElectrobounced) input = match._input1;
             else input = match._input2;
 
-            // Despite its name, val_Y holds the target X, and val_X holds the target Y. The
-            // returned point is (val_Y, val_X). The X aims 16 beyond 320 on the side away from the
-            // player, and a player at exactly 320 picks 272 or 368 from bit 6 of _random.
-            int val_Y = 320;
-            if (val_Y < _terrainXY.X)
+            // The X aims 16 beyond 320 on the side away from the player, and a player at exactly
+            // 320 picks 272 or 368 from bit 6 of _random. The Y is the goal line of the far end.
+            int targetX = 320;
+            if (targetX < _terrainXY.X)
             {
-                val_Y -= 16;
+                targetX -= 16;
                 input.Bit2_IsLeft = true;
             }
-            else if (val_Y > _terrainXY.X)
+            else if (targetX > _terrainXY.X)
             {
-                val_Y += 16;
+                targetX += 16;
                 input.Bit3_IsRight = true;
             }
             else
             {
                 if (((_random >> 6) & 1) == 0)
                 {
-                    val_Y = 272;
+                    targetX = 272;
                     input.Bit2_IsLeft = true;
                 }
                 else
                 {
-                    val_Y = 368;
+                    targetX = 368;
                     input.Bit3_IsRight = true;
                 }
             }
 
-            int val_X;
+            int targetY;
             if (_attributes._initialDir == 0)
-                val_X = 0;
+                targetY = 0;
             else
-                val_X = 1152;
+                targetY = 1152;
 
             // A less intelligent player keeps no sideways input. When int / 2 is at most the
             // random byte, left and right are both cleared.
@@ -1014,7 +1013,7 @@ namespace Speedball2
                 input.Bit3_IsRight = false;
             }
 
-            return new Point(val_Y, val_X);
+            return new Point(targetX, targetY);
         }
 
         private void sub_DF2E(Match match, Player player)
@@ -2223,29 +2222,29 @@ namespace Speedball2
 
         public void sub_EEFC_HitByTackle(Match match, Player player)
         {
-            int unkAttribute = player._attributes._pow;
-            int period = _attributes._sta;
+            int pow = player._attributes._pow;
+            int sta = _attributes._sta;
             // Damage from a hit. Example: the attacker's pow is 150 and this player's sta is 120,
             // so (150 + 150 - 120) / 16 = 11. Health drops by 11, not below 0. Every attribute
             // then drops by 11 / 2 = 5. Both amounts are raised to at least 1, so a hit always
             // costs something.
-            unkAttribute = (unkAttribute + 150 - period) / 16;
-            if (unkAttribute == 0)
-                unkAttribute = 1;
-            _attributes._health -= unkAttribute;
+            int damage = (pow + 150 - sta) / 16;
+            if (damage == 0)
+                damage = 1;
+            _attributes._health -= damage;
             if (_attributes._health < 0)
                 _attributes._health = 0;
-            unkAttribute /= 2;
-            if (unkAttribute == 0)
-                unkAttribute = 1;
-            ReduceAttribute(ref _attributes._agr, unkAttribute);
-            ReduceAttribute(ref _attributes._att, unkAttribute);
-            ReduceAttribute(ref _attributes._def, unkAttribute);
-            ReduceAttribute(ref _attributes._spd, unkAttribute);
-            ReduceAttribute(ref _attributes._thr, unkAttribute);
-            ReduceAttribute(ref _attributes._pow, unkAttribute);
-            ReduceAttribute(ref _attributes._sta, unkAttribute);
-            ReduceAttribute(ref _attributes._int, unkAttribute);
+            damage /= 2;
+            if (damage == 0)
+                damage = 1;
+            ReduceAttribute(ref _attributes._agr, damage);
+            ReduceAttribute(ref _attributes._att, damage);
+            ReduceAttribute(ref _attributes._def, damage);
+            ReduceAttribute(ref _attributes._spd, damage);
+            ReduceAttribute(ref _attributes._thr, damage);
+            ReduceAttribute(ref _attributes._pow, damage);
+            ReduceAttribute(ref _attributes._sta, damage);
+            ReduceAttribute(ref _attributes._int, damage);
             sub_FF3A_UnequipEquipment(match);
         }
 

@@ -327,13 +327,13 @@ namespace Speedball2
                                 )
         {
             Entity e1 = match.EntityBall;
-            int signedDistY = Math.Abs(e1._terrainXY.Y - bounceDome._terrainXY.Y);
-            if(signedDistY > 16)
+            int distY = Math.Abs(e1._terrainXY.Y - bounceDome._terrainXY.Y);
+            if(distY > 16)
             {
                 return;
             }
-            int signedDistX = Math.Abs(e1._terrainXY.X - bounceDome._terrainXY.X);
-            if(signedDistX > 16)
+            int distX = Math.Abs(e1._terrainXY.X - bounceDome._terrainXY.X);
+            if(distX > 16)
             {
                 return;
             }

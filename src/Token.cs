@@ -172,16 +172,16 @@ namespace Speedball2
         {
             // Transport hands the ball to index 8 of the holder's own team, which needs at least
             // nine players. Nothing happens if that player is falling.
-            Player goal;
+            Player receiver;
             if (player.Bit3_IsTeam1_IsElectrobounced)
-                goal = match.PlayersTeam1[8];
+                receiver = match.PlayersTeam1[8];
             else
-                goal = match.PlayersTeam2[8];
+                receiver = match.PlayersTeam2[8];
 
-            if (goal.Bit4_IsFalling)
+            if (receiver.Bit4_IsFalling)
                 return;
 
-            match.EntityHoldingBall = goal;
+            match.EntityHoldingBall = receiver;
 
             match.EntityBall._pOpcodes = 0x5588;
             match.EntityBall._opcodeIndex = 0; // restart
