@@ -186,23 +186,23 @@ namespace Speedball2
                     continue;
                 if (player.Bit7_IsInvisible)
                     continue;
-                int v4 = 24614;
-                int v5 = 0;
+                int pOpcodesList = 24614;
+                int velocity = 0;
                 player.Bit0_IsBusy = true;
                 player._opcodeIndex = 0;
                 // Keeps only bit 2 of the facing.
                 player._dir &= 4;
                 if (player == this)
                 {
-                    v4 += 32;
-                    v5 = 5;
+                    pOpcodesList += 32;
+                    velocity = 5;
                     // The player whose method this is faces opposite its _initialDir, and takes
                     // the ball if it is loose.
                     player._dir = (int)(player._attributes._initialDir ^ 4);
                     if (match.EntityHoldingBall == null)
                         match.EntityHoldingBall = player;
                 }
-                player.sub_F5A8_SetOpcodesAndVelocityFromDir(v4, v5);
+                player.sub_F5A8_SetOpcodesAndVelocityFromDir(pOpcodesList, velocity);
                 player._pThink = 62276;
             }
         }
@@ -218,11 +218,11 @@ namespace Speedball2
                 sub_F346_CalcBonusFromInt();
                 if (match.Leg == 2)
                 {
-                    int val1 = 0;
+                    int firstSlot = 0;
                     // A player with a non-zero _initialDir uses presentation slots 9..17, and all
                     // others use 0..8. _index is in 0..8.
-                    if (_attributes._initialDir != 0) val1 = 9;
-                    _targetXY = GetPresentationXY(val1 + _index);
+                    if (_attributes._initialDir != 0) firstSlot = 9;
+                    _targetXY = GetPresentationXY(firstSlot + _index);
                 }
                 else
                 {
@@ -469,9 +469,9 @@ namespace Speedball2
             if (this != match.EntityHoldingBall)
                 if (sub_E854(match))
                     return;
-            Entity autoEnt = match.PlayerHavingInputTeam1;
-            if (this == autoEnt)
-                autoEnt = match.PlayerHavingInputTeam2;
+            Entity targetEntity = match.PlayerHavingInputTeam1;
+            if (this == targetEntity)
+                targetEntity = match.PlayerHavingInputTeam2;
 
             // Single AI
             if (this != match.EntityHoldingBall)
@@ -485,25 +485,25 @@ namespace Speedball2
                 Entity item = this;
                 if (!item.IsOnscreen_Margin16(match.ScrollXY))
                 {
-                    autoEnt = match.EntityBall;
+                    targetEntity = match.EntityBall;
                 }
                 else
                 {
                     Point tmp;
                     if (sub_D97E_AII_Items(match, new DirBits(), new DirBits(), out item) && match.EntityBall.CalcVector(_targetXY, out tmp) <= _distanceToBall)
                     {
-                        autoEnt = item;
+                        targetEntity = item;
                     }
-                    else if (autoEnt != match.EntityHoldingBall)
+                    else if (targetEntity != match.EntityHoldingBall)
                     {
                         if (!match.Bit2_IsBallInScoreMultiplier)
                         {
                             // The ball is chased instead of the opponent when the opponent is
                             // falling, when an aggression roll fails, or when this player is at
                             // least as close to the ball.
-                            if (autoEnt.Bit4_IsFalling || _attributes._agr / 2 <= _random || _distanceToBall <= autoEnt.GetPlayer._distanceToBall)
+                            if (targetEntity.Bit4_IsFalling || _attributes._agr / 2 <= _random || _distanceToBall <= targetEntity.GetPlayer._distanceToBall)
                             {
-                                autoEnt = match.EntityBall;
+                                targetEntity = match.EntityBall;
                             }
                         }
                     }
@@ -511,12 +511,12 @@ namespace Speedball2
                     // Aggression roll: agr / 2 against a random byte 0..255.
                     if (_attributes._agr / 2 > _random)
                     {
-                        sub_EA56(match, autoEnt);
+                        sub_EA56(match, targetEntity);
                         return;
                     }
                 }
 
-                _targetXY = sub_F364(autoEnt);
+                _targetXY = sub_F364(targetEntity);
                 sub_EB7A(match);
                 return;
             }
@@ -524,49 +524,49 @@ namespace Speedball2
             // Holding ball normal
             DirBits dirBits1;
             DirBits dirBits2;
-            sub_D902(match, autoEnt.GetPlayer, out dirBits1, out dirBits2);
-            int v10 = -1;
+            sub_D902(match, targetEntity.GetPlayer, out dirBits1, out dirBits2);
+            int decision = -1;
             if (_attributes._pos == 0)
             {
-                v10 = 2;
+                decision = 2;
             }
             else
             {
                 if (sub_DCCC(match, dirBits1, dirBits2)) return;
-                if (!autoEnt.Bit4_IsFalling && autoEnt.GetPlayer._distanceToBall <= 64)
+                if (!targetEntity.Bit4_IsFalling && targetEntity.GetPlayer._distanceToBall <= 64)
                 {
-                    v10 = 2;
+                    decision = 2;
                 }
                 else
                 {
-                    int v23 = _attributes._int;
+                    int itemChance = _attributes._int;
                     if (_attributes._pos > 2)
-                        v23 /= 2;
-                    if (v23 > _random)
+                        itemChance /= 2;
+                    if (itemChance > _random)
                     {
                         Entity ent;
                         if (sub_D97E_AII_Items(match, dirBits1, dirBits2, out ent))
                         {
-                            v10 = 1;
+                            decision = 1;
                         }
                     }
-                    if (v10 == -1)
+                    if (decision == -1)
                     {
                         if (_attributes._initialDir == 0)
                         {
                             if (_terrainXY.Y > _zoneCenterXY.Y)
                                 _targetXY.Y = (_terrainXY.Y + _zoneXY1.Y) / 2;
                             else
-                                v10 = 2;
+                                decision = 2;
                         }
                         else
                         {
                             if (_terrainXY.Y >= _zoneCenterXY.Y)
-                                v10 = 2;
+                                decision = 2;
                             else
                                 _targetXY.Y = (_terrainXY.Y + _zoneXY2.Y) / 2;
                         }
-                        if (v10 == -1)
+                        if (decision == -1)
                         {
                             DirBits tmpDir;
                             if (((_random >> 3) & 1) == 1)
@@ -576,29 +576,29 @@ namespace Speedball2
                                 // candidate targets.
                                 tmpDir = sub_DA86(dirBits1, dirBits2);
                                 if ((dirBits1.Data == tmpDir.Data) || (dirBits2.Data == tmpDir.Data))
-                                    v10 = 2;
+                                    decision = 2;
                                 else
-                                    v10 = 1;
+                                    decision = 1;
                             }
                             else
                             {
                                 tmpDir = sub_DB32(dirBits1, dirBits2);
                                 if ((dirBits1.Data == tmpDir.Data) || (dirBits2.Data == tmpDir.Data))
-                                    v10 = 2;
+                                    decision = 2;
                                 else
-                                    v10 = 1;
+                                    decision = 1;
                             }
                         }
                     }
                 }
             }
-            if (v10 == 1)
+            if (decision == 1)
                 sub_EB7A(match);
-            else if (v10 == 2)
+            else if (decision == 2)
                 if (_attributes._pos < 3)
                     sub_DBE8(match, dirBits1, dirBits2);
                 else
-                    sub_DF2E(match, autoEnt.GetPlayer);
+                    sub_DF2E(match, targetEntity.GetPlayer);
             else
                 throw new Exception();
         }
@@ -606,34 +606,34 @@ namespace Speedball2
         /// <summary>
         /// Get DirectionBits for the 2 players have the ball
         /// </summary>
-        private void sub_D902(Match match, Player a3_player, out DirBits dirBits1, out DirBits dirBits2)
+        private void sub_D902(Match match, Player opponent, out DirBits dirBits1, out DirBits dirBits2)
         {
             Player[] players = match.PlayersTeam1;
             if (Bit3_IsTeam1_IsElectrobounced) players = match.PlayersTeam2;
 
             Point pos;
-            if (!a3_player.Bit4_IsFalling)
+            if (!opponent.Bit4_IsFalling)
             {
-                pos = sub_F364(a3_player);
+                pos = sub_F364(opponent);
                 dirBits1 = GetDirBitsToTargetBetter(pos);
             }
             else
                 dirBits1 = new DirBits();
 
-            int v7 = sub_DE7E_CalcSearchDistanceFromInt();
+            int bestDistance = sub_DE7E_CalcSearchDistanceFromInt();
             Player player = null;
             foreach (Player player2 in players)
             {
                 // Strict < means that on equal distances the later player in the array is chosen.
                 // The starting limit is twice the intelligence, so farther team-mates are ignored.
-                if (v7 < player2._distanceToBall)
+                if (bestDistance < player2._distanceToBall)
                     continue;
-                if (player2 == a3_player)
+                if (player2 == opponent)
                     continue;
                 if (player2.Bit4_IsFalling)
                     continue;
                 player = player2;
-                v7 = player2._distanceToBall;
+                bestDistance = player2._distanceToBall;
             }
 
             if (player != null)
@@ -799,7 +799,7 @@ namespace Speedball2
                 dirBits2.Reset();
             }
 
-            int v8 = sub_DE7E_CalcSearchDistanceFromInt();
+            int bestDistance = sub_DE7E_CalcSearchDistanceFromInt();
             Player bestMatch = null;
             int newPosIndex = _attributes._pos;
             if (_attributes._pos == 0)
@@ -832,9 +832,9 @@ namespace Speedball2
                     if (!player.sub_E05C(this, dirBits1, dirBits2))
                         continue;
 
-                    if (v8 < player._distanceToBall)
+                    if (bestDistance < player._distanceToBall)
                         continue;
-                    v8 = player._distanceToBall;
+                    bestDistance = player._distanceToBall;
                     bestMatch = player;
                 }
                 if (bestMatch != null || newPosIndex < _attributes._pos)
@@ -866,13 +866,13 @@ namespace Speedball2
 
         private bool sub_DCCC(Match match, DirBits dirBits1, DirBits dirBits2)
         {
-            int tmpScore;
+            int multiplier;
             if (Bit3_IsTeam1_IsElectrobounced)
-                tmpScore = match.ScoreMultipliers._team1;
+                multiplier = match.ScoreMultipliers._team1;
             else
-                tmpScore = match.ScoreMultipliers._team2;
+                multiplier = match.ScoreMultipliers._team2;
 
-            if (tmpScore != 2)
+            if (multiplier != 2)
             {
                 if ((_terrainXY.X >= 48 && _terrainXY.X <= 64 && (_terrainXY.Y > 640 || _terrainXY.Y < 576))
                     || (_terrainXY.X >= 576 && _terrainXY.X <= 592 && (_terrainXY.Y > 576 || _terrainXY.Y < 512)))
@@ -901,14 +901,14 @@ namespace Speedball2
                 DirBits tmp = GetDirBitsToTargetBetter(_targetXY);
                 if (match.EntityBall.Bit3_IsTeam1_IsElectrobounced || (tmp.Data != dirBits1.Data && tmp.Data != dirBits2.Data))
                 {
-                    int v12 = GetDirFromDirBits(tmp);
+                    int dir = GetDirFromDirBits(tmp);
                     // A throw happens only when the direction to the chosen corner is one of the
                     // two diagonals allowed for this side.
                     bool shouldThrow;
                     if (_attributes._initialDir == 0)
-                        shouldThrow = v12 == 7 || v12 == 1;
+                        shouldThrow = dir == 7 || dir == 1;
                     else
-                        shouldThrow = v12 == 3 || v12 == 5;
+                        shouldThrow = dir == 3 || dir == 5;
                     if (shouldThrow)
                     {
                         sub_EFD8(match);
@@ -961,9 +961,9 @@ namespace Speedball2
             // Selects a byte from a per-speed table. The index is (spd - 100) / 10, so spd 160
             // reads entry 6 after 0x562. The result is used as the jump window (_bonusFromSpd)
             // and, multiplied by 6 or 8, as a reach distance.
-            int a = (_attributes._spd - 100) / 10;
-            int b = 0x562 + a; // 1378
-            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(b));
+            int index = (_attributes._spd - 100) / 10;
+            int address = 0x562 + index; // 1378
+            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(address));
         }
 
         private Point sub_DEA4_SetInputToGoal(Match match)
@@ -1021,10 +1021,10 @@ namespace Speedball2
             if (!match.EntityBall.Bit3_IsTeam1_IsElectrobounced)
             {
                 Point targetXY = sub_DEA4_SetInputToGoal(match);
-                DirBits pos_dirBits = GetDirBitsToTargetBetter(targetXY);
+                DirBits dirBitsToGoal = GetDirBitsToTargetBetter(targetXY);
                 // This branch runs when the goal direction is blocked, or when it has no vertical
                 // component.
-                if (pos_dirBits.Data == match._dirBitsA.Data || !pos_dirBits.Bit0_IsUp && !pos_dirBits.Bit1_IsDown)
+                if (dirBitsToGoal.Data == match._dirBitsA.Data || !dirBitsToGoal.Bit0_IsUp && !dirBitsToGoal.Bit1_IsDown)
                 {
                     Point xy;
                     DirBits dirBits;
@@ -1044,7 +1044,7 @@ namespace Speedball2
                         }
                     }
 
-                    int val_diff2 = sub_DE7E_CalcSearchDistanceFromInt();
+                    int bestDistance = sub_DE7E_CalcSearchDistanceFromInt();
                     Player player2 = null;
                     // Ranks 3 and up are tried first, then rank 2 and up. Without a receiver, the
                     // code falls through to sub_EF50.
@@ -1065,9 +1065,9 @@ namespace Speedball2
                                 continue;
                             if (!tmpPlayer.sub_E05C(this, match._dirBitsA, match._dirBitsB))
                                 continue;
-                            if (val_diff2 < tmpPlayer._distanceToBall)
+                            if (bestDistance < tmpPlayer._distanceToBall)
                                 continue;
-                            val_diff2 = tmpPlayer._distanceToBall;
+                            bestDistance = tmpPlayer._distanceToBall;
                             player2 = tmpPlayer;
                         }
                         if (player2 != null)
@@ -1144,28 +1144,28 @@ namespace Speedball2
                     player = match.PlayerHavingInputTeam2;
                 Entity ball = match.EntityBall;
                 // The ball's position one tick ahead.
-                Point v14 = new Point(ball._terrainXY.X + ball._velocityXY.X, ball._terrainXY.Y + ball._velocityXY.Y);
+                Point nextXY = new Point(ball._terrainXY.X + ball._velocityXY.X, ball._terrainXY.Y + ball._velocityXY.Y);
                 if (player.Bit4_IsFalling)
                 {
                     // Chasing the ball is used only when the controlled team-mate is falling and
                     // has sprite 94, and when the ball's next Y lies inside this player's zone.
-                    if (player._spriteIndex == 94 && v14.Y >= _zoneXY1.Y && v14.Y <= _zoneXY2.Y)
-                        targetXY = v14;
+                    if (player._spriteIndex == 94 && nextXY.Y >= _zoneXY1.Y && nextXY.Y <= _zoneXY2.Y)
+                        targetXY = nextXY;
                 }
                 if (targetXY.IsEmpty)
                 {
-                    v14 = new Point(player._terrainXY.X + player._velocityXY.X, player._terrainXY.Y + player._velocityXY.Y);
+                    nextXY = new Point(player._terrainXY.X + player._velocityXY.X, player._terrainXY.Y + player._velocityXY.Y);
                     // When both this player and the team-mate have _pos 3 or higher, the
                     // table-driven position from sub_E382 is used.
                     if (player._attributes._pos >= 3 && _attributes._pos >= 3)
                     {
-                        targetXY = v14;
+                        targetXY = nextXY;
                         sub_E382(player, ref targetXY);
                     }
                 }
                 if (targetXY.IsEmpty)
                 {
-                    targetXY = v14;
+                    targetXY = nextXY;
                     if (_attributes._pos == 1)
                     {
                         sub_E218(match, ref player, ref targetXY);
@@ -1193,7 +1193,7 @@ namespace Speedball2
             Player[] players = match.PlayersTeam1;
             if (Bit3_IsTeam1_IsElectrobounced)
                 players = match.PlayersTeam2;
-            int v4 = sub_DE7E_CalcSearchDistanceFromInt();
+            int bestDistance = sub_DE7E_CalcSearchDistanceFromInt();
             Player bestMatch = null;
             foreach (var player in players)
             {
@@ -1206,10 +1206,10 @@ namespace Speedball2
                     continue;
                 // Only opponents strictly nearer than the current best count. The first candidate
                 // must be nearer than twice the intelligence.
-                if (v4 <= _distanceToOpposingPlayers[player._index])
+                if (bestDistance <= _distanceToOpposingPlayers[player._index])
                     continue;
                 bestMatch = player;
-                v4 = _distanceToOpposingPlayers[player._index];
+                bestDistance = _distanceToOpposingPlayers[player._index];
             }
             return bestMatch;
         }
@@ -1236,10 +1236,10 @@ namespace Speedball2
         private void sub_E246(Player player, ref Point targetXY)
         {
             // Ranks of 4 and above are treated as 3 for this comparison.
-            int tmp = player._attributes._pos;
-            if (tmp >= 4)
-                tmp = 3;
-            if (tmp > _attributes._pos)
+            int pos = player._attributes._pos;
+            if (pos >= 4)
+                pos = 3;
+            if (pos > _attributes._pos)
             {
                 // Y moves halfway towards a zone edge or the centre, depending on whether the
                 // reference player ranks above this one and on which side of the centre the target
@@ -1325,27 +1325,27 @@ namespace Speedball2
 
         private void sub_E344(ref Point targetXY)
         {
-            int val_y;
+            int boundY;
             if (targetXY.Y < _zoneXY1.Y)
-                val_y = _zoneXY1.Y;
+                boundY = _zoneXY1.Y;
             else
             {
                 if (targetXY.Y <= _zoneXY2.Y)
                 {
                     return;
                 }
-                val_y = _zoneXY2.Y;
+                boundY = _zoneXY2.Y;
             }
-            int v5 = targetXY.Y;
-            targetXY.Y = val_y;
+            int cut = targetXY.Y;
+            targetXY.Y = boundY;
             // When Y is clamped to the zone, X moves inward by the amount cut from Y, which keeps
             // roughly the same diagonal. For example, Y 30 over bound 0 moves X 30 towards the
             // centre.
-            v5 = Math.Abs(v5 - targetXY.Y);
+            cut = Math.Abs(cut - targetXY.Y);
             if (targetXY.X <= _zoneCenterXY.X)
-                targetXY.X += v5;
+                targetXY.X += cut;
             else
-                targetXY.X -= v5;
+                targetXY.X -= cut;
             sub_E41A(ref targetXY);
         }
 
@@ -1370,20 +1370,20 @@ namespace Speedball2
                 // per entry and 9 entries per row (36 bytes). For example, X 100 and Y 150 give
                 // ((100 - 32) / 32) * 4 = 8 and ((150 - 32) / 32) * 36 = 108, which is offset 116.
                 // Only Y below 208 reaches here, which limits the row index.
-                int v6 = targetXY.X;
-                int v7 = targetXY.Y;
-                v6 -= 32;
-                v7 -= 32;
-                v6 /= 32;
-                v7 /= 32;
-                v6 *= 4;
-                v7 *= 36;
-                int v10 = 0x2EE4;
+                int columnOffset = targetXY.X;
+                int rowOffset = targetXY.Y;
+                columnOffset -= 32;
+                rowOffset -= 32;
+                columnOffset /= 32;
+                rowOffset /= 32;
+                columnOffset *= 4;
+                rowOffset *= 36;
+                int address = 0x2EE4;
                 if (_attributes._pos != 4)
-                    v10 = 0x2E0C;
-                v10 += v6 + v7;
-                targetXY.X = ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(v10));
-                targetXY.Y = ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(v10 + 2));
+                    address = 0x2E0C;
+                address += columnOffset + rowOffset;
+                targetXY.X = ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(address));
+                targetXY.Y = ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(address + 2));
                 // The X mirror-back tests the other player's position, while the forward mirror
                 // tested the point passed in. The two agree only when that point came from that
                 // player's side of 320.
@@ -1417,7 +1417,7 @@ namespace Speedball2
 
             Point xy = sub_E7F6(entity);
             int resultYmax = sub_E5CC();
-            int case_where = -1; // case_where
+            int mode = -1;
             int resultX = -1;
             // Only a predicted X outside the central band 272..368 uses the diagonal projection,
             // clamped to 256..384 or reset to 320.
@@ -1445,102 +1445,102 @@ namespace Speedball2
                     else
                         resultX = 320;
                 }
-                case_where = 2;
+                mode = 2;
             }
-            if (case_where == -1)
+            if (mode == -1)
             {
-                int v11 = -1;
+                int heading = -1;
                 if (_attributes._initialDir == 0)
                 {
-                    if (xy.Y < 1024) case_where = 1;
+                    if (xy.Y < 1024) mode = 1;
                     else
                     {
-                        if (entity._dir == 3) v11 = 2;
-                        else if (entity._dir == 5) v11 = 3;
-                        else if (entity._dir == 4) v11 = 1;
+                        if (entity._dir == 3) heading = 2;
+                        else if (entity._dir == 5) heading = 3;
+                        else if (entity._dir == 4) heading = 1;
                     }
                 }
                 else
                 {
-                    if (xy.Y > 128) case_where = 1;
+                    if (xy.Y > 128) mode = 1;
                     else
                     {
-                        if (entity._dir == 7) v11 = 3;
-                        else if (entity._dir == 1) v11 = 2;
-                        else if (entity._dir == 0) v11 = 1;
+                        if (entity._dir == 7) heading = 3;
+                        else if (entity._dir == 1) heading = 2;
+                        else if (entity._dir == 0) heading = 1;
                     }
                 }
 
-                if (v11 == 1)
+                if (heading == 1)
                 {
                     if (entity == match.EntityBall || entity._pThink == 61560)
-                        case_where = 1;
+                        mode = 1;
                 }
-                else if (v11 == 2 || v11 == 3)
+                else if (heading == 2 || heading == 3)
                 {
-                    if (v11 == 2)
+                    if (heading == 2)
                     {
                         resultX = sub_E60A(xy, resultYmax);
                         if (resultX > 352)
                         {
                             resultX = sub_E5F8(xy, resultYmax);
                             if (resultX >= 288)
-                                case_where = 3;
+                                mode = 3;
                             else
-                                case_where = 1;
+                                mode = 1;
                         }
                     }
-                    else if (v11 == 3)
+                    else if (heading == 3)
                     {
                         resultX = sub_E5F8(xy, resultYmax);
                         if (resultX < 288)
                         {
                             resultX = sub_E60A(xy, resultYmax);
                             if (resultX <= 352)
-                                case_where = 3;
+                                mode = 3;
                             else
-                                case_where = 1;
+                                mode = 1;
                         }
                     }
-                    if (case_where == -1)
+                    if (mode == -1)
                     {
                         if (entity == match.EntityBall || entity._pThink == 61560)
-                            case_where = 2;
+                            mode = 2;
                         else
-                            case_where = 3;
+                            mode = 3;
                     }
                 }
-                if (case_where == -1)
+                if (mode == -1)
                 {
                     resultX = sub_E5F8(xy, resultYmax);
                     if (resultX < 288)
                     {
                         resultX = sub_E60A(xy, resultYmax);
-                        if (resultX > 352) case_where = 1;
-                        else case_where = 3;
+                        if (resultX > 352) mode = 1;
+                        else mode = 3;
                     }
                     else
                     {
                         resultX = sub_E60A(xy, resultYmax);
-                        if (resultX <= 352) case_where = 1;
+                        if (resultX <= 352) mode = 1;
                         else
                         {
                             resultX = sub_E5F8(xy, resultYmax);
-                            case_where = 3;
+                            mode = 3;
                         }
                     }
                 }
             }
 
-            if (case_where == -1)
+            if (mode == -1)
                 throw new Exception();
-            if (case_where >= 2)
+            if (mode >= 2)
                 if (resultX == -1)
                     throw new Exception();
             // Mode 3 aims halfway between the projected diagonal X and the entity's predicted X.
-            if (case_where == 3)
+            if (mode == 3)
                 resultX = (resultX + xy.X) / 2;
-            if (case_where >= 2)
+            if (mode >= 2)
                 xy.X = resultX;
             xy.Y = resultYmax;
             sub_E41A(ref xy);
@@ -1565,12 +1565,12 @@ namespace Speedball2
         }
 
         /// <summary>
-        /// Projects along a 45-degree line, returning X minus the vertical distance to d3. For
-        /// example, X 300, Y 900 and d3 1120 give 300 - 220 = 80.
+        /// Projects along a 45-degree line, returning X minus the vertical distance to lineY. For
+        /// example, X 300, Y 900 and lineY 1120 give 300 - 220 = 80.
         /// </summary>
-        private int sub_E5F8(Point targetXY, int d3)
+        private int sub_E5F8(Point targetXY, int lineY)
         {
-            int diff = Math.Abs(d3 - targetXY.Y);
+            int diff = Math.Abs(lineY - targetXY.Y);
             return targetXY.X - diff;
         }
 
@@ -1578,15 +1578,15 @@ namespace Speedball2
         /// Same 45-degree projection as sub_E5F8, but returns X plus the vertical distance. The
         /// same example gives 520.
         /// </summary>
-        private int sub_E60A(Point targetXY, int d3)
+        private int sub_E60A(Point targetXY, int lineY)
         {
-            int diff = Math.Abs(d3 - targetXY.Y);
+            int diff = Math.Abs(lineY - targetXY.Y);
             return targetXY.X + diff;
         }
 
         private void sub_E61A_Goalkeeper(Match match)
         {
-            int case_where = -1;
+            int mode = -1;
             Entity entity = match.EntityHoldingBall;
             Point xy = Point.Empty;
             if (match.EntityHoldingBall == null || _attributes._initialDir != match.EntityHoldingBall.GetPlayer._attributes._initialDir)
@@ -1610,12 +1610,12 @@ namespace Speedball2
                     if (_attributes._agr / 2 > Game.myRandom.NextByte())
                     {
                         xy = _terrainXY;
-                        case_where = 1;
+                        mode = 1;
                     }
                 }
             }
 
-            if (case_where == -1)
+            if (mode == -1)
             {
                 xy = sub_E7F6(entity);
                 int y = sub_E5E2();
@@ -1645,112 +1645,112 @@ namespace Speedball2
                             x = 320;
                     }
 
-                    case_where = 3;
+                    mode = 3;
                 }
 
-                if (case_where == -1)
+                if (mode == -1)
                 {
-                    int v9 = -1;
+                    int heading = -1;
                     if (_attributes._initialDir == 0)
                     {
-                        if (xy.Y < 1024) case_where = 2;
+                        if (xy.Y < 1024) mode = 2;
                         else
                         {
-                            if (entity._dir == 3) v9 = 2;
-                            else if (entity._dir == 5) v9 = 3;
-                            else if (entity._dir == 4) v9 = 1;
+                            if (entity._dir == 3) heading = 2;
+                            else if (entity._dir == 5) heading = 3;
+                            else if (entity._dir == 4) heading = 1;
                         }
                     }
                     else
                     {
-                        if (xy.Y > 128) case_where = 2;
+                        if (xy.Y > 128) mode = 2;
                         else
                         {
-                            if (entity._dir == 7) v9 = 3;
-                            else if (entity._dir == 1) v9 = 2;
-                            else if (entity._dir == 0) v9 = 1;
+                            if (entity._dir == 7) heading = 3;
+                            else if (entity._dir == 1) heading = 2;
+                            else if (entity._dir == 0) heading = 1;
                         }
                     }
 
-                    if (v9 == 1)
+                    if (heading == 1)
                     {
                         if (entity == match.EntityBall || entity._pThink == 61560)
-                            case_where = 2;
+                            mode = 2;
                     }
-                    else if (v9 == 2 || v9 == 3)
+                    else if (heading == 2 || heading == 3)
                     {
-                        if (v9 == 2)
+                        if (heading == 2)
                         {
                             x = sub_E60A(xy, y);
                             if (x > 368)
                             {
                                 x = sub_E5F8(xy, y);
                                 if (x >= 272)
-                                    case_where = 4;
+                                    mode = 4;
                                 else
-                                    case_where = 2;
+                                    mode = 2;
                             }
                         }
-                        else if (v9 == 3)
+                        else if (heading == 3)
                         {
                             x = sub_E5F8(xy, y);
                             if (x < 272)
                             {
                                 x = sub_E60A(xy, y);
                                 if (x <= 368)
-                                    case_where = 4;
+                                    mode = 4;
                                 else
-                                    case_where = 2;
+                                    mode = 2;
                             }
                         }
-                        if (case_where == -1)
+                        if (mode == -1)
                         {
                             if (entity == match.EntityBall || entity._pThink == 61560)
-                                case_where = 3;
+                                mode = 3;
                             else
-                                case_where = 4;
+                                mode = 4;
                         }
                     }
-                    if (case_where == -1)
+                    if (mode == -1)
                     {
                         x = sub_E5F8(xy, y);
                         if (x < 272)
                         {
                             x = sub_E60A(xy, y);
                             if (x > 368)
-                                case_where = 2;
+                                mode = 2;
                             else
-                                case_where = 4;
+                                mode = 4;
                         }
                         else
                         {
                             x = sub_E60A(xy, y);
                             if (x <= 368)
-                                case_where = 2;
+                                mode = 2;
                             else
                             {
                                 x = sub_E5F8(xy, y);
-                                case_where = 4;
+                                mode = 4;
                             }
                         }
                     }
                 }
 
-                if (case_where == -1)
+                if (mode == -1)
                     throw new Exception();
-                if (case_where >= 3)
+                if (mode >= 3)
                     if (x == -1)
                         throw new Exception();
-                if (case_where >= 2)
+                if (mode >= 2)
                     if (y == -1)
                         throw new Exception();
                 // Modes 3 and 4 average X with the predicted X, and mode 4 averages once more
                 // first. Modes 2 and up also move Y halfway towards the row given by sub_E5E2.
-                if (case_where == 4)
+                if (mode == 4)
                     x = (x + xy.X) / 2;
-                if (case_where >= 3)
+                if (mode >= 3)
                     xy.X = (xy.X + x) / 2;
-                if (case_where >= 2)
+                if (mode >= 2)
                     xy.Y = (xy.Y + y) / 2;
             }
 
@@ -1768,17 +1768,17 @@ namespace Speedball2
         {
             Point tmpPoint = entity._terrainXY;
             int bonus = CalcBonusFromInt2();
-            int v5;
+            int lead;
             while (true)
             {
-                v5 = entity._velocityXY.Y;
+                lead = entity._velocityXY.Y;
                 // The lead is first tried at the full bonus shift. If the predicted Y would leave
                 // this player's zone vertically, the shift is reduced by one and the prediction
                 // retried. For a player with a non-zero _initialDir, only the _zoneXY1.Y bound is
                 // checked. At shift 0 the raw next position is accepted. X uses whatever shift Y
                 // settled on.
-                v5 <<= bonus;
-                tmpPoint.Y += v5;
+                lead <<= bonus;
+                tmpPoint.Y += lead;
                 if (bonus == 0)
                 {
                     break;
@@ -1787,12 +1787,12 @@ namespace Speedball2
                 {
                     break;
                 }
-                tmpPoint.Y -= v5;
+                tmpPoint.Y -= lead;
                 bonus--;
             }
-            v5 = entity._velocityXY.X;
-            v5 <<= bonus;
-            tmpPoint.X += v5;
+            lead = entity._velocityXY.X;
+            lead <<= bonus;
+            tmpPoint.X += lead;
             return tmpPoint;
         }
 
@@ -1831,15 +1831,15 @@ namespace Speedball2
                 return true;
             }
 
-            Player v7 = match.PlayerHavingInputTeam1;
+            Player teammate = match.PlayerHavingInputTeam1;
             if (!Bit3_IsTeam1_IsElectrobounced)
-                v7 = match.PlayerHavingInputTeam2;
-            if (!v7.Bit4_IsFalling)
+                teammate = match.PlayerHavingInputTeam2;
+            if (!teammate.Bit4_IsFalling)
             {
-                if (v7 != this)
+                if (teammate != this)
                 {
-                    int x = v7._terrainXY.X + v7._originXY.X;
-                    int y = v7._terrainXY.Y + v7._originXY.Y;
+                    int x = teammate._terrainXY.X + teammate._originXY.X;
+                    int y = teammate._terrainXY.Y + teammate._originXY.Y;
                     Point targetXY = new Point(x, y);
                     // Backs away from the controlled team-mate when within 30 by the box test and
                     // 32 by the vector.
@@ -1848,7 +1848,7 @@ namespace Speedball2
                         Point tmp;
                         if (CalcVector(targetXY, out tmp) <= 32)
                         {
-                            sub_EB38(match, v7);
+                            sub_EB38(match, teammate);
                             return true;
                         }
                     }
@@ -1862,48 +1862,48 @@ namespace Speedball2
             _targetXY = targetXY;
             Bit0_IsBusy = true;
             _bonusFromSpd = sub_DE88_CalcBonusFromSpd();
-            DirBits xy = GetDirBitsToTargetBetter(targetXY);
-            int v2;
-            int v3;
+            DirBits dirBits = GetDirBitsToTargetBetter(targetXY);
+            int pOpcodesList;
+            int velocity;
             // A jump towards the ball is chosen only when nobody holds it, it is within 6 times
             // the speed bonus, it is not in the multiplier, and its sprite index is above 2. In
             // every other case a normal tackle or dive is set up.
             if (match.EntityHoldingBall != null || (_bonusFromSpd * 6) < _distanceToBall || match.Bit2_IsBallInScoreMultiplier || match.EntityBall._spriteIndex <= 2)
             {
-                if (xy.HasNoDirection)
+                if (dirBits.HasNoDirection)
                     _dir = _attributes._initialDir;
                 else
-                    _dir = GetDirFromDirBits(xy);
-                sub_EA62_CalcOpcodesTypeAndVelocityC(match, out v2, out v3);
+                    _dir = GetDirFromDirBits(dirBits);
+                sub_EA62_CalcOpcodesTypeAndVelocityC(match, out pOpcodesList, out velocity);
             }
             else
             {
-                v3 = 0;
-                if (xy.HasDirection)
+                velocity = 0;
+                if (dirBits.HasDirection)
                 {
-                    _dir = GetDirFromDirBits(xy);
+                    _dir = GetDirFromDirBits(dirBits);
                     // Jump speed is 4, plus 1 above spd 140, 170 and 200, up to 7. When there is
                     // no direction to the target, the jump has no speed.
-                    v3 = 4;
+                    velocity = 4;
                     if (_attributes._spd > 140)
                     {
-                        v3++;
+                        velocity++;
                         if (_attributes._spd > 170)
                         {
-                            v3++;
+                            velocity++;
                             if (_attributes._spd > 200)
-                                v3++;
+                                velocity++;
                         }
                     }
                 }
-                v2 = 24262;
-                sub_F5A8_SetOpcodesAndVelocityFromDir(v2, v3);
+                pOpcodesList = 24262;
+                sub_F5A8_SetOpcodesAndVelocityFromDir(pOpcodesList, velocity);
                 _opcodeIndex = 0;
                 Bit1_IsJumping = true;
                 _pThink = 62096;
                 return;
             }
-            sub_F5A8_SetOpcodesAndVelocityFromDir(v2, v3);
+            sub_F5A8_SetOpcodesAndVelocityFromDir(pOpcodesList, velocity);
         }
 
         private void sub_EA56(Match match, Entity entity)
@@ -1980,20 +1980,20 @@ namespace Speedball2
 
         private void sub_EB38(Match match, Player player)
         {
-            DirBits v2 = GetDirBitsToTargetBetter(player._terrainXY);
-            if (v2.HasNoDirection)
+            DirBits dirBits = GetDirBitsToTargetBetter(player._terrainXY);
+            if (dirBits.HasNoDirection)
                 _dir = _attributes._initialDir;
             else
             {
-                int v8 = GetDirFromDirBits(v2);
+                int dir = GetDirFromDirBits(dirBits);
                 // Faces away from the player: (dir + 4) & 7, so 1 becomes 5.
-                _dir = (v8 + 4) & 7;
+                _dir = (dir + 4) & 7;
             }
             _opcodeIndex &= 7;
-            int v4;
-            int v5;
-            sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out v4, out v5);
-            sub_F5A8_SetOpcodesAndVelocityFromDir(v4, v5);
+            int pOpcodesList;
+            int velocity;
+            sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out pOpcodesList, out velocity);
+            sub_F5A8_SetOpcodesAndVelocityFromDir(pOpcodesList, velocity);
             _pThink = 62276;
         }
 
@@ -2004,15 +2004,15 @@ namespace Speedball2
             {
                 // Axes within 4 of the target are snapped exactly onto it and dropped from the
                 // direction. Once both match, the player stops through sub_F212.
-                int v3 = Math.Abs(_targetXY.X - _terrainXY.X);
-                if (v3 < 4)
+                int dx = Math.Abs(_targetXY.X - _terrainXY.X);
+                if (dx < 4)
                 {
                     _terrainXY.X = _targetXY.X;
                     dirBits.Bit2_IsLeft = false;
                     dirBits.Bit3_IsRight = false;
                 }
-                int v4 = Math.Abs(_targetXY.Y - _terrainXY.Y);
-                if (v4 < 4)
+                int dy = Math.Abs(_targetXY.Y - _terrainXY.Y);
+                if (dy < 4)
                 {
                     _terrainXY.Y = _targetXY.Y;
                     dirBits.Bit0_IsUp = false;
@@ -2021,9 +2021,9 @@ namespace Speedball2
                 if (_terrainXY != _targetXY)
                 {
                     _dir = GetDirFromDirBits(dirBits);
-                    int v7, v8;
-                    sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out v7, out v8);
-                    sub_F5A8_SetOpcodesAndVelocityFromDir(v7, v8);
+                    int pOpcodesList, velocity;
+                    sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out pOpcodesList, out velocity);
+                    sub_F5A8_SetOpcodesAndVelocityFromDir(pOpcodesList, velocity);
                     _opcodeIndex &= 7;
                     _pThink = 60428;
                     return;
@@ -2036,37 +2036,37 @@ namespace Speedball2
         {
             // Within 32 of the target, the raw sign-based direction is used. Farther away,
             // steering is only recomputed when the animation cycle is back at frame 0.
-            int v3 = CalcBoxDistance(_targetXY, 32);
-            DirBits v2;
-            if (v3 <= 32)
-                v2 = sub_F44A(_targetXY);
+            int distance = CalcBoxDistance(_targetXY, 32);
+            DirBits dirBits;
+            if (distance <= 32)
+                dirBits = sub_F44A(_targetXY);
             else
             {
                 if (_opcodeIndex != 0) return;
-                v2 = GetDirBitsToTargetBetter(_targetXY);
+                dirBits = GetDirBitsToTargetBetter(_targetXY);
             }
-            if (v2.HasDirection)
+            if (dirBits.HasDirection)
             {
-                int v4 = Math.Abs(_targetXY.X - _terrainXY.X);
-                if (v4 < 4)
+                int dx = Math.Abs(_targetXY.X - _terrainXY.X);
+                if (dx < 4)
                 {
                     _terrainXY.X = _targetXY.X;
-                    v2.Bit2_IsLeft = false;
-                    v2.Bit3_IsRight = false;
+                    dirBits.Bit2_IsLeft = false;
+                    dirBits.Bit3_IsRight = false;
                 }
-                int v5 = Math.Abs(_targetXY.Y - _terrainXY.Y);
-                if (v5 < 4)
+                int dy = Math.Abs(_targetXY.Y - _terrainXY.Y);
+                if (dy < 4)
                 {
                     _terrainXY.Y = _targetXY.Y;
-                    v2.Bit0_IsUp = false;
-                    v2.Bit1_IsDown = false;
+                    dirBits.Bit0_IsUp = false;
+                    dirBits.Bit1_IsDown = false;
                 }
                 if (_terrainXY != _targetXY)
                 {
-                    _dir = GetDirFromDirBits(v2);
-                    int v6, v7;
-                    sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out v6, out v7);
-                    sub_F5A8_SetOpcodesAndVelocityFromDir(v6, v7);
+                    _dir = GetDirFromDirBits(dirBits);
+                    int pOpcodesList, velocity;
+                    sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out pOpcodesList, out velocity);
+                    sub_F5A8_SetOpcodesAndVelocityFromDir(pOpcodesList, velocity);
                     return;
                 }
             }
@@ -2163,10 +2163,10 @@ namespace Speedball2
                         tmpDir = _dir;
                     player._dir = tmpDir;
 
-                    int v11 = 3;
+                    int velocity = 3;
                     if (Bit5_IsTackling_IsBlocking)
-                        v11 = 4;
-                    player.sub_F5A8_SetOpcodesAndVelocityFromDir(24294, v11);
+                        velocity = 4;
+                    player.sub_F5A8_SetOpcodesAndVelocityFromDir(24294, velocity);
 
                     // clear/reset the current player play ball
                     if (player == match.EntityHoldingBall)
@@ -2194,30 +2194,30 @@ namespace Speedball2
 
         private int sub_EE9C_CalcTackleProbability(Match match, Player player)
         {
-            int a = player._attributes._att;
-            int b = _attributes._def;
+            int att = player._attributes._att;
+            int def = _attributes._def;
             if (_attributes._pos == 0)
             {
                 // A player with _pos 0 gets 1.5 times defence, capped at 255. For example, def 200
                 // becomes 300, which is capped to 255.
-                b += b / 2;
-                if (b > 255)
-                    b = 255;
+                def += def / 2;
+                if (def > 255)
+                    def = 255;
             }
             // Relative facing, in the range 0..7, between this player and the tackler. For
             // example, _dir 1 and tackler _dir 6 give (1 - 6 + 8) & 7 = 3. The +8 keeps the left
             // operand non-negative before the mask, and C# evaluates + before &.
-            int v5 = _dir - player._dir + 8 & 7;
-            b -= Match.GetTackleDefMalus(v5);
+            int deltaDir = _dir - player._dir + 8 & 7;
+            def -= Match.GetTackleDefMalus(deltaDir);
             if (player.Bit5_IsTackling_IsBlocking)
-                b -= match._tackleDefMalusTackling;
+                def -= match._tackleDefMalusTackling;
             if (Bit1_IsJumping)
-                b -= match._tackleDefMalusJumping;
+                def -= match._tackleDefMalusJumping;
             // Tackle success threshold, compared against a random byte 0..255 with <=. Example:
             // the tackler's att is 150 and this player's def is 120, so the threshold is (150 +
             // 256 - 120) / 2 = 143, about a 56% hit chance. The penalties subtracted from def can
-            // push b below zero, which raises the result above 255, and then every roll hits.
-            return (a + 256 - b) / 2;
+            // push def below zero, which raises the result above 255, and then every roll hits.
+            return (att + 256 - def) / 2;
         }
 
         public void sub_EEFC_HitByTackle(Match match, Player player)
@@ -2252,10 +2252,10 @@ namespace Speedball2
         {
             _targetXY = sub_DEA4_SetInputToGoal(match);
             Point tmp;
-            int v3 = CalcVector(_targetXY, out tmp);
+            int distance = CalcVector(_targetXY, out tmp);
             // A shot is short when the goal point is within twice the throw rating. Otherwise the
             // button is held.
-            if (v3 <= (_attributes._thr * 2))
+            if (distance <= (_attributes._thr * 2))
                 sub_EFFC(match);
             else
                 sub_EFD8(match);
@@ -2270,17 +2270,17 @@ namespace Speedball2
             // same horizontal distance, towards the end set by _initialDir.
             if (tmpDir.Data == match._dirBitsA.Data)
             {
-                int val_X = 32;
+                int x = 32;
                 if (((_random >> 4) & 1) == 1)
-                    val_X = 608;
-                _targetXY.X = val_X;
-                int v4 = Math.Abs(_targetXY.X - _terrainXY.X);
-                int val_Y = _terrainXY.Y;
+                    x = 608;
+                _targetXY.X = x;
+                int dx = Math.Abs(_targetXY.X - _terrainXY.X);
+                int y = _terrainXY.Y;
                 if (_attributes._initialDir == 0)
-                    val_Y -= v4;
+                    y -= dx;
                 else
-                    val_Y += v4;
-                _targetXY.Y = val_Y;
+                    y += dx;
+                _targetXY.Y = y;
             }
             sub_EFD8(match);
         }
@@ -2339,8 +2339,8 @@ namespace Speedball2
             ball._velocityXY = Match.GetVelocityXYFromDir(_dir, 8);
             ball._pOpcodes = 21800;
             ball._opcodeIndex = 0;
-            Input tmpInput;
-            Input tmpInput2;
+            Input inputAtRelease;
+            Input input;
             if (Bit3_IsTeam1_IsElectrobounced)
             {
                 // The number of electrobounced hits allowed is the thrower team's score multiplier
@@ -2349,16 +2349,16 @@ namespace Speedball2
                 match._electrobouncedBallRemainingHits = match.ScoreMultipliers._team1;
                 match._electrobouncedBallRemainingHits++;
 
-                tmpInput2 = match._input1;
+                input = match._input1;
                 // A copy of the input is taken before the button bit is cleared. The ball
                 // decisions below see the state at release, while the live input no longer reports
                 // the button.
-                tmpInput = (Input)tmpInput2.Clone();
-                tmpInput2.Bit7_IsButton = false;
+                inputAtRelease = (Input)input.Clone();
+                input.Bit7_IsButton = false;
                 if (match.Bit0_IsComputerPlayer1)
                 {
-                    tmpInput2.Bit2_IsLeft = false;
-                    tmpInput2.Bit3_IsRight = false;
+                    input.Bit2_IsLeft = false;
+                    input.Bit3_IsRight = false;
                 }
             }
             else
@@ -2366,32 +2366,32 @@ namespace Speedball2
                 match._electrobouncedBallRemainingHits = match.ScoreMultipliers._team2;
                 match._electrobouncedBallRemainingHits++;
 
-                tmpInput2 = match._input2;
-                tmpInput = (Input)tmpInput2.Clone();
-                tmpInput2.Bit7_IsButton = false;
+                input = match._input2;
+                inputAtRelease = (Input)input.Clone();
+                input.Bit7_IsButton = false;
                 if (match.Bit1_IsComputerPlayer2)
                 {
-                    tmpInput2.Bit2_IsLeft = false;
-                    tmpInput2.Bit3_IsRight = false;
+                    input.Bit2_IsLeft = false;
+                    input.Bit3_IsRight = false;
                 }
             }
-            if (tmpInput.Bit7_IsButton)
+            if (inputAtRelease.Bit7_IsButton)
                 ball._pOpcodes = 21702;
             // Holding a direction across the throw adds a perpendicular component of 4. A throw
             // with zero X velocity drifts sideways, and a throw with zero Y velocity drifts
             // vertically. Diagonal throws are left unchanged.
             if (ball._velocityXY.X == 0)
             {
-                if (tmpInput.Bit2_IsLeft)
+                if (inputAtRelease.Bit2_IsLeft)
                     ball._velocityXY.X = -4;
-                else if (tmpInput.Bit3_IsRight)
+                else if (inputAtRelease.Bit3_IsRight)
                     ball._velocityXY.X = 4;
             }
             else if (ball._velocityXY.Y == 0)
             {
-                if (tmpInput.Bit0_IsUp)
+                if (inputAtRelease.Bit0_IsUp)
                     ball._velocityXY.Y = -4;
-                else if (tmpInput.Bit1_IsDown)
+                else if (inputAtRelease.Bit1_IsDown)
                     ball._velocityXY.Y = 4;
             }
             _pThink = 62276;
@@ -2399,21 +2399,21 @@ namespace Speedball2
 
         private void sub_F1B4(Match match)
         {
-            DirBits xy = GetDirBitsToTargetBetter(match.EntityBall._terrainXY);
-            if (xy.HasDirection)
+            DirBits dirBits = GetDirBitsToTargetBetter(match.EntityBall._terrainXY);
+            if (dirBits.HasDirection)
             {
-                _dir = GetDirFromDirBits(xy);
-                int v3;
+                _dir = GetDirFromDirBits(dirBits);
+                int pOpcodesList;
                 if (_attributes._pos == 0)
                 {
                     if (_attributes._initialDir == 0)
-                        v3 = 24358;
+                        pOpcodesList = 24358;
                     else
-                        v3 = 24390;
+                        pOpcodesList = 24390;
                 }
                 else
-                    v3 = 24326;
-                _pOpcodes = Match.GetOpcodesFromOpcodesList(v3, _dir);
+                    pOpcodesList = 24326;
+                _pOpcodes = Match.GetOpcodesFromOpcodesList(pOpcodesList, _dir);
                 _opcodeIndex = 0;
                 Bit0_IsBusy = true;
             }
@@ -2437,10 +2437,10 @@ namespace Speedball2
                     _timer = 2;
                 }
             }
-            int v2;
-            int v3;
-            sub_F25C_CalcOpcodesTypeAndVelocityB(match, out v2, out v3);
-            sub_F5A8_SetOpcodesAndVelocityFromDir(v2, v3);
+            int pOpcodesList;
+            int velocity;
+            sub_F25C_CalcOpcodesTypeAndVelocityB(match, out pOpcodesList, out velocity);
+            sub_F5A8_SetOpcodesAndVelocityFromDir(pOpcodesList, velocity);
             _opcodeIndex = 0;
             _pThink = 62276;
         }
@@ -2503,21 +2503,21 @@ namespace Speedball2
 
         public void sub_F346_CalcBonusFromInt()
         {
-            int a = (_attributes._int - 100) / 10;
+            int index = (_attributes._int - 100) / 10;
             // Same indexing scheme as the speed table, but keyed by intelligence. The byte read
             // becomes the think delay in _timer, so a decision routine is not re-entered until
             // that many ticks have passed.
-            int b = 0x532 + a; // 1330
-            _timer = ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(b));
+            int address = 0x532 + index; // 1330
+            _timer = ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(address));
         }
 
-        private Point sub_F364(Entity a0_entity)
+        private Point sub_F364(Entity entity)
         {
             int bonus = GetBonusFromInt02((_attributes._int - 100) / 10);
             // Predicts where the entity will be by adding its velocity shifted left by the
             // intelligence bonus. For example, velocity X 3 with bonus 2 gives 3 << 2 = 12 pixels
             // of lead.
-            Point tmp = new Point(a0_entity._terrainXY.X + (a0_entity._velocityXY.X << bonus), a0_entity._terrainXY.Y + (a0_entity._velocityXY.Y << bonus));
+            Point tmp = new Point(entity._terrainXY.X + (entity._velocityXY.X << bonus), entity._terrainXY.Y + (entity._velocityXY.Y << bonus));
             sub_F3A2_sub_F3C4(ref tmp);
             return tmp;
         }
@@ -2563,8 +2563,8 @@ namespace Speedball2
         private void sub_F47E(Match match, Input input)
         {
             int tmpDir = GetDirFromDirBits(input.DirBits);
-            int v4, v5;
-            sub_F25C_CalcOpcodesTypeAndVelocityB(match, out v4, out v5);
+            int pOpcodesList, velocity;
+            sub_F25C_CalcOpcodesTypeAndVelocityB(match, out pOpcodesList, out velocity);
             if (tmpDir < 0)
                 _opcodeIndex = 0;
             else
@@ -2575,15 +2575,15 @@ namespace Speedball2
                 if (!sub_FBE4(match))
                     tmpDir ^= 4;
                 _dir = tmpDir;
-                sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out v4, out v5);
+                sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out pOpcodesList, out velocity);
                 _opcodeIndex &= 7;
             }
             if (input.Bit7_IsButton)
             {
                 if (this == match.EntityHoldingBall)
                 {
-                    v4 = 24230;
-                    v5 = 0;
+                    pOpcodesList = 24230;
+                    velocity = 0;
                     Bit0_IsBusy = true;
                     Bit2_IsThrowing = true;
                     _opcodeIndex = 0;
@@ -2595,7 +2595,7 @@ namespace Speedball2
                     _bonusFromSpd = sub_DE88_CalcBonusFromSpd();
                     if (((_bonusFromSpd * 6) >= _distanceToBall) && (match.EntityHoldingBall == null && !match.Bit2_IsBallInScoreMultiplier && match.EntityBall._spriteIndex > 2))
                     {
-                        v4 = 24262;
+                        pOpcodesList = 24262;
                         Bit0_IsBusy = true;
                         Bit1_IsJumping = true;
                         _opcodeIndex = 0;
@@ -2604,21 +2604,21 @@ namespace Speedball2
                     else
                     {
                         Bit0_IsBusy = true;
-                        if (v5 != 0)
-                            sub_EA62_CalcOpcodesTypeAndVelocityC(match, out v4, out v5);
+                        if (velocity != 0)
+                            sub_EA62_CalcOpcodesTypeAndVelocityC(match, out pOpcodesList, out velocity);
                         else
                         {
                             if (Bit3_IsTeam1_IsElectrobounced)
                                 match._input1.Bit7_IsButton = false;
                             else
                                 match._input2.Bit7_IsButton = false;
-                            v4 = 24166;
+                            pOpcodesList = 24166;
                             _pThink = 60758;
                         }
                     }
                 }
             }
-            sub_F5A8_SetOpcodesAndVelocityFromDir(v4, v5);
+            sub_F5A8_SetOpcodesAndVelocityFromDir(pOpcodesList, velocity);
         }
 
         /// <summary>
@@ -2869,9 +2869,9 @@ namespace Speedball2
             _spdTemp = 0;
         }
 
-        private void ReduceAttribute(ref int attribute, int d3)
+        private void ReduceAttribute(ref int attribute, int amount)
         {
-            attribute = attribute - d3;
+            attribute = attribute - amount;
             // Attributes never fall below 100. The table lookups indexed by (attribute - 100) / 10
             // depend on this floor to get an index of 0 or more.
             if (attribute <= 100)
@@ -2883,11 +2883,11 @@ namespace Speedball2
         /// </summary>
         public int CalcBonusFromInt2()
         {
-            int a = (_attributes._int - 100) / 10;
+            int index = (_attributes._int - 100) / 10;
             // Look-ahead shift keyed by intelligence, using the same (int - 100) / 10 index. For
             // example, int 130 reads entry 3 after 0x542.
-            int b = 0x542 + a; // 1346
-            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(b));
+            int address = 0x542 + index; // 1346
+            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(address));
         }
 
         public Attributes GetPersonAttributes(Match match)
@@ -2923,8 +2923,8 @@ namespace Speedball2
 
         public static int GetBonusFromInt02(int index)
         {
-            int a = 0x542 + index; // 1346
-            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(a));
+            int address = 0x542 + index; // 1346
+            return ExtensionByte.ReadByte(Game.AtariDisk, Game.AtariRamToDisk(address));
         }
 
         /// <summary>
