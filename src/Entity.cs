@@ -152,16 +152,16 @@ namespace Speedball2
                 Bit4_IsFalling = false;
                 Bit5_IsTackling_IsBlocking = false;
                 _pThink = 62276;
-                Player playerCopy = this.GetPlayer;
+                Player player = this.GetPlayer;
                 // With health left the player switches to another script from its start; with zero
                 // health the medic sequence begins instead.
-                if (playerCopy._attributes._health != 0)
+                if (player._attributes._health != 0)
                 {
                     _pOpcodes = 23410;
                     _opcodeIndex = 0;
                     Bit0_IsBusy = false;
                 }
-                else playerCopy.sub_F6DC_InjuredInitMedic(match);
+                else player.sub_F6DC_InjuredInitMedic(match);
             }
             else if (opcode2 == 0xfffd)
             {
@@ -204,27 +204,27 @@ namespace Speedball2
         {
             // Example: NextWord(224) = 10 gives X = 90, or 346 for any coin that is not item 1 or
             // 3, which splits coins between the left and right halves.
-            int val_1 = 80 + Game.myRandom.NextWord(224);
+            int x = 80 + Game.myRandom.NextWord(224);
             if (!IsItem1 && !IsItem3)
-                val_1 += 256;
+                x += 256;
 
-            int val_2 = 80 + Game.myRandom.NextWord(480);
+            int y = 80 + Game.myRandom.NextWord(480);
             // Items past item 2 are placed in the lower half, with Y from 592 upward.
             if (IsItem34567)
-                val_2 += 512;
+                y += 512;
 
 
-            _terrainXY = new Point(val_1, val_2);
+            _terrainXY = new Point(x, y);
         }
 
         private void CalcItemTokenNewTerrainXY()
         {
-            int val_1 = 80 + Game.myRandom.NextWord(480);
-            int val_2 = 80 + Game.myRandom.NextWord(480);
+            int x = 80 + Game.myRandom.NextWord(480);
+            int y = 80 + Game.myRandom.NextWord(480);
             // Every token except item 5 is placed in the lower half.
             if (!this.IsItem5)
-                val_2 += 512;
-            _terrainXY = new Point(val_1, val_2);
+                y += 512;
+            _terrainXY = new Point(x, y);
         }
 
 
@@ -277,10 +277,10 @@ namespace Speedball2
         // a550
         private void CalcItemEquipmentNewTerrainXY()
         {
-            int val_1 = 80 + Game.myRandom.NextWord(480);
-            int val_2 = 80 + Game.myRandom.NextWord(480+512);
+            int x = 80 + Game.myRandom.NextWord(480);
+            int y = 80 + Game.myRandom.NextWord(480+512);
 
-            _terrainXY = new Point(val_1, val_2);
+            _terrainXY = new Point(x, y);
         }
 
 
@@ -469,8 +469,8 @@ namespace Speedball2
 
             foreach (Player player in players)
             {
-                Point dU8;
-                player._distanceToBall = player.CalcVector(_terrainXY, out dU8);
+                Point vector;
+                player._distanceToBall = player.CalcVector(_terrainXY, out vector);
                 player.SetOnOffScreen(match);
             }
         }
@@ -501,12 +501,12 @@ namespace Speedball2
             int x = _originXY.X + _terrainXY.X - scrollXY.X - _width / 2;
             int y = _originXY.Y + _terrainXY.Y - scrollXY.Y - _height / 2;
 
-            int SpriteIndex1 = _spriteIndex;
+            int spriteIndex = _spriteIndex;
             if (IsBall)
             {
                 // The ball's bit 3 selects an alternate sprite 11 entries further on.
                 if (Bit3_IsTeam1_IsElectrobounced)
-                    SpriteIndex1 += 11;
+                    spriteIndex += 11;
             }
 
             BankEnum sprBank;
@@ -530,7 +530,7 @@ namespace Speedball2
             else if (_pGfx == 181482)
             {
                 sprBank = BankEnum.PlayersSpr;
-                SpriteIndex1 += 130;
+                spriteIndex += 130;
             }
             else if (_pGfx == 341994)
             {
@@ -549,21 +549,21 @@ namespace Speedball2
                 // 135 and above, except electrobounce, move up one, and item sprites above 67 move
                 // down one. Item 67 does not exist there.
                 if (sprBank == BankEnum.PlayersSpr)
-                    if (SpriteIndex1 >= 135)
+                    if (spriteIndex >= 135)
                         if (!IsElectrobounce)
-                            SpriteIndex1++;
+                            spriteIndex++;
 
                 // Item
                 if (sprBank == BankEnum.Entities)
                 {
-                    if (SpriteIndex1 == 67)
+                    if (spriteIndex == 67)
                         throw new Exception();
-                    if (67 <= SpriteIndex1)
-                        SpriteIndex1--;
+                    if (67 <= spriteIndex)
+                        spriteIndex--;
                 }
             }
 
-            g.DrawImage(list[SpriteIndex1], x, y);
+            g.DrawImage(list[spriteIndex], x, y);
         }
 
         public bool Bit0_IsBusy
@@ -831,56 +831,56 @@ namespace Speedball2
 
             // Sprite minus 55 selects the token effect. Values 12 to 14 have no effect but still
             // respawn the token.
-            int l = this._spriteIndex - 55;
-            if (l == 0)
+            int effect = this._spriteIndex - 55;
+            if (effect == 0)
             {
                 match._token.Init_FreezeTeam(match, this, playerToken);
             }
-            else if (l == 1)
+            else if (effect == 1)
             {
                 match._token.Init_ReverseJoystick(match, this, playerToken);
             }
-            else if (l == 2)
+            else if (effect == 2)
             {
                 match._token.Init_ReduceTeam(match, this, playerToken);
             }
-            else if (l == 3)
+            else if (effect == 3)
             {
                 match._token.Init_IncreaseTeam(match, this, playerToken);
             }
-            else if (l == 4)
+            else if (effect == 4)
             {
                 match._token.Init_Manic(match, this, playerToken);
             }
-            else if (l == 5)
+            else if (effect == 5)
             {
                 match._token.Init_SlowTeam(match, this, playerToken);
             }
-            else if (l == 6)
+            else if (effect == 6)
             {
                 match._token.Init_GrabBall(match, this, playerToken);
             }
-            else if (l == 7)
+            else if (effect == 7)
             {
                 match._token.Init_Transport(match, this, playerToken);
             }
-            else if (l == 8)
+            else if (effect == 8)
             {
                 match._token.Init_GoalDoor(match, this, playerToken);
             }
-            else if (l == 9)
+            else if (effect == 9)
             {
                 match._token.Init_Shield(match, this, playerToken);
             }
-            else if (l == 10)
+            else if (effect == 10)
             {
                 match._token.Init_FullEnergy(match, this, playerToken);
             }
-            else if (l == 11)
+            else if (effect == 11)
             {
                 match._token.Init_ZapTeam(match, this, playerToken);
             }
-            else if (l >= 12 && l <= 14)
+            else if (effect >= 12 && effect <= 14)
             {
             }
             else
@@ -1010,8 +1010,8 @@ namespace Speedball2
             int v2 = Math.Abs(_terrainXY.Y - player._terrainXY.Y);
             if (v2 > 16) return 17;
 
-            Point dim14;
-            return CalcVector(player._terrainXY, out dim14);
+            Point vector;
+            return CalcVector(player._terrainXY, out vector);
         }
 
 
@@ -1032,10 +1032,10 @@ namespace Speedball2
 
         public bool IsOnscreen_Margin16(Point scrollXY)
         {
-            int dU2 = _terrainXY.X - scrollXY.X;
-            int dU3 = _terrainXY.Y - scrollXY.Y;
-            if (dU3 >= 16 && dU3 <= 168)
-                if (dU2 >= 16 && dU2 <= 304)
+            int dx = _terrainXY.X - scrollXY.X;
+            int dy = _terrainXY.Y - scrollXY.Y;
+            if (dy >= 16 && dy <= 168)
+                if (dx >= 16 && dx <= 304)
                     return true;
             return false;
         }

@@ -206,14 +206,14 @@ namespace Speedball2
             _remainingTimeInTheSecond = 50;
             // A non-zero initial direction starts team 1 on the other side.
             if (matchParam.initialDirTeam1 != 0) SwitchSide();
-            int ko = 0;
+            int count = 0;
             // The size 20 holds exactly 9 + 9 players and two medics; larger team arrays would
             // overflow it.
             _orderedEntities = new Entity[20];
-            foreach (Player player in _playersTeam1) _orderedEntities[ko++] = player;
-            foreach (Player player in _playersTeam2) _orderedEntities[ko++] = player;
-            _orderedEntities[ko++] = _entityMedic1;
-            _orderedEntities[ko++] = _entityMedic2;
+            foreach (Player player in _playersTeam1) _orderedEntities[count++] = player;
+            foreach (Player player in _playersTeam2) _orderedEntities[count++] = player;
+            _orderedEntities[count++] = _entityMedic1;
+            _orderedEntities[count++] = _entityMedic2;
             // The player at index 8 takes input first.
             _playerHavingInputTeam1 = _playersTeam1[8];
             _playerHavingInputTeam2 = _playersTeam2[8];
@@ -663,12 +663,12 @@ namespace Speedball2
             if (_playerHavingInputTeam1 != _entityHoldingBall) _playerHavingInputTeam1 = GetPlayerNearestToBall(_playersTeam1);
             if (_playerHavingInputTeam2 != _entityHoldingBall) _playerHavingInputTeam2 = GetPlayerNearestToBall(_playersTeam2);
         }
-        public void SetBallSpeedFromThr(int d0)
+        public void SetBallSpeedFromThr(int thr)
         {
-            _entityBall._timer = d0 / 2;
-            // Ball speed is d0 * (1/4 + 1/8 + 1/16), with each term truncated separately. For
-            // example, d0 = 100 gives 25 + 12 + 6 = 43, and the timer is set to 50.
-            _ballSpeed = d0 / 4 + d0 / 8 + d0 / 16;
+            _entityBall._timer = thr / 2;
+            // Ball speed is thr * (1/4 + 1/8 + 1/16), with each term truncated separately. For
+            // example, thr = 100 gives 25 + 12 + 6 = 43, and the timer is set to 50.
+            _ballSpeed = thr / 4 + thr / 8 + thr / 16;
         }
         private Player GetPlayerNearestToBall(Player[] players)
         {
@@ -746,7 +746,7 @@ namespace Speedball2
             // After a side switch, the goal ends swap, so the scoring team flips.
             if (_reverseSide) ballInRightGoal = !ballInRightGoal;
             if (!CheckGoalDoor(ballInRightGoal)) return;
-            bool own_goal = false;
+            bool ownGoal = false;
             if (_playerThrower.Bit3_IsTeam1_IsElectrobounced)
             {
                 // When the ball lands in the thrower's own team's goal, the opposing active player
@@ -755,7 +755,7 @@ namespace Speedball2
                 {
                     _playerThrower = _playerHavingInputTeam2;
                     _textPanel._text = TextEnum.OwnGoal;
-                    own_goal = true;
+                    ownGoal = true;
                 }
             }
             else
@@ -764,10 +764,10 @@ namespace Speedball2
                 {
                     _playerThrower = _playerHavingInputTeam1;
                     _textPanel._text = TextEnum.OwnGoal;
-                    own_goal = true;
+                    ownGoal = true;
                 }
             }
-            if (!own_goal) if (_playerThrower.Bit3_IsTeam1_IsElectrobounced) _textPanel._text = TextEnum.Team1Scored; else _textPanel._text = TextEnum.Team2Scored;
+            if (!ownGoal) if (_playerThrower.Bit3_IsTeam1_IsElectrobounced) _textPanel._text = TextEnum.Team1Scored; else _textPanel._text = TextEnum.Team2Scored;
             _entityBall.Bit7_IsInvisible = true;
             // A true value credits team 1. The ball was made invisible just before, so a goal adds
             // no bonus points.
@@ -798,10 +798,10 @@ namespace Speedball2
             {
                 if (!Bit2_IsBallInScoreMultiplier)
                 {
-                    int unk = 24;
+                    int margin = 24;
                     // Airborne sprites use a 24-pixel wall margin, ground sprites 32.
-                    if (_entityBall._spriteIndex <= 2) unk = 32;
-                    _entityBall.MoveAndHandleWallsAndBounce(unk);
+                    if (_entityBall._spriteIndex <= 2) margin = 32;
+                    _entityBall.MoveAndHandleWallsAndBounce(margin);
                 }
             }
             foreach (Player player in _playersTeam1) player.MoveAndHandleWallsAndBounce(48);
@@ -1245,9 +1245,9 @@ namespace Speedball2
         /// gives 12 + 1 = 13; a gap of 200 gives 26, capped to 16. A gap of 0 still gives 1, so the
         /// callers clamp the result to the target.
         /// </summary>
-        private int CenterScreenOnEntity_Helper(int d0, int d1)
+        private int CenterScreenOnEntity_Helper(int target, int current)
         {
-            int n = d0 - d1;
+            int n = target - current;
             if (n < 0) n = -n;
             n >>= 3;
             n += 1;

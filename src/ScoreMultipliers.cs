@@ -55,9 +55,9 @@ namespace Speedball2
             // 4; otherwise the ball bounces off the mouth.
             if(entityBall._terrainXY.X < 64)
             {
-                int terrainXY_a = 576;
-                int terrainXY_b = 640;
-                if(entityBall._terrainXY.Y > terrainXY_b || entityBall._terrainXY.Y < terrainXY_a)
+                int mouthY1 = 576;
+                int mouthY2 = 640;
+                if(entityBall._terrainXY.Y > mouthY2 || entityBall._terrainXY.Y < mouthY1)
                 {
                     return;
                 }
@@ -78,18 +78,18 @@ namespace Speedball2
                     _animIndex = 0;
                     // Path offsets are relative to this origin: X 0 on the left ramp, 640 on the
                     // right, Y at the mouth's top.
-                    _originXY = new Point(0, terrainXY_a);
+                    _originXY = new Point(0, mouthY1);
                 }
                 else
                 {
-                    CheckBounce(match, true, terrainXY_a, terrainXY_b);
+                    CheckBounce(match, true, mouthY1, mouthY2);
                 }
             }
             else if(entityBall._terrainXY.X > 576)
             {
-                int terrainXY_a = 512;
-                int terrainXY_b = 576;
-                if(entityBall._terrainXY.Y > terrainXY_b || entityBall._terrainXY.Y < terrainXY_a)
+                int mouthY1 = 512;
+                int mouthY2 = 576;
+                if(entityBall._terrainXY.Y > mouthY2 || entityBall._terrainXY.Y < mouthY1)
                 {
                     return;
                 }
@@ -107,11 +107,11 @@ namespace Speedball2
                     entityBall._pOpcodes = 21950;
                     entityBall._opcodeIndex = 0;
                     _animIndex = 0;
-                    _originXY = new Point(640, terrainXY_a);
+                    _originXY = new Point(640, mouthY1);
                 }
                 else
                 {
-                    CheckBounce(match, false, terrainXY_a, terrainXY_b);
+                    CheckBounce(match, false, mouthY1, mouthY2);
                 }
             }
         }
@@ -126,15 +126,15 @@ namespace Speedball2
             Entity entityBall = match.EntityBall;
             // This steps back two frames, e.g. X 60 with velocity X -4 gives 68. On the left that
             // is >= 64, so the ball came from outside and X reverses.
-            int v3 = entityBall._terrainXY.X - 2 * entityBall._velocityXY.X;
-            int v5 = entityBall._terrainXY.Y - 2 * entityBall._velocityXY.Y;
-            if((left && v3 >= 64) || (!left && v3 <= 576))
+            int previousX = entityBall._terrainXY.X - 2 * entityBall._velocityXY.X;
+            int previousY = entityBall._terrainXY.Y - 2 * entityBall._velocityXY.Y;
+            if((left && previousX >= 64) || (!left && previousX <= 576))
             {
                 entityBall._velocityXY.X = -entityBall._velocityXY.X;
                 entityBall._dir = Match.GetMirrorXFromDir(entityBall._dir);
             }
             // If the earlier Y was outside the mouth, Y reverses.
-            if(v5 < y1 || v5 > y2)
+            if(previousY < y1 || previousY > y2)
             {
                 entityBall._velocityXY.Y = -entityBall._velocityXY.Y;
                 entityBall._dir = Match.GetMirrorYFromDir(entityBall._dir);
@@ -182,32 +182,32 @@ namespace Speedball2
         private void UpdateLeds(Match match)
         {
             Player playerThrower = match.PlayerThrower;
-            int v4;
-            bool? v8;
-            bool? v9;
+            int team;
+            bool? decreasedToZero;
+            bool? increasedFromZero;
 
-            v8 = null;
-            v9 = null;
+            decreasedToZero = null;
+            increasedFromZero = null;
             // When Bit3 is clear, team 1 loses an LED first; if it has none, team 2 gains one, but
             // not past 2. When set, the same applies with the teams swapped. At 2 nothing changes.
             if(!playerThrower.Bit3_IsTeam1_IsElectrobounced)
             {
                 if(_team1 != 0)
                 {
-                    v4 = 0;
+                    team = 0;
                     _team1--;
                     if(_team1 == 0)
                     {
-                        v8 = true;
+                        decreasedToZero = true;
                     }
                     else
                     {
-                        v8 = false;
+                        decreasedToZero = false;
                     }
                 }
                 else
                 {
-                    v4 = 1;
+                    team = 1;
                     if(_team2 == 2)
                     {
                         return;
@@ -215,11 +215,11 @@ namespace Speedball2
                     _team2++;
                     if(_team2 == 1)
                     {
-                        v9 = true;
+                        increasedFromZero = true;
                     }
                     else
                     {
-                        v9 = false;
+                        increasedFromZero = false;
                     }
                 }
             }
@@ -227,20 +227,20 @@ namespace Speedball2
             {
                 if(_team2 != 0)
                 {
-                    v4 = 1;
+                    team = 1;
                     _team2--;
                     if(_team2 == 0)
                     {
-                        v8 = true;
+                        decreasedToZero = true;
                     }
                     else
                     {
-                        v8 = false;
+                        decreasedToZero = false;
                     }
                 }
                 else
                 {
-                    v4 = 0;
+                    team = 0;
                     if(_team1 == 2)
                     {
                         return;
@@ -248,41 +248,41 @@ namespace Speedball2
                     _team1++;
                     if(_team1 == 1)
                     {
-                        v9 = true;
+                        increasedFromZero = true;
                     }
                     else
                     {
-                        v9 = false;
+                        increasedFromZero = false;
                     }
                 }
             }
-            // v9 true means the first LED was lit, so the sprites are shown; false steps to the
-            // next sprite. v8 true means the count reached 0, so they are hidden; false steps
-            // back.
-            if(v9.HasValue)
+            // increasedFromZero true means the first LED was lit, so the sprites are shown; false
+            // steps to the next sprite. decreasedToZero true means the count reached 0, so they are
+            // hidden; false steps back.
+            if(increasedFromZero.HasValue)
             {
-                if(v9.Value == false)
+                if(increasedFromZero.Value == false)
                 {
-                    _entities[v4 + 0]._spriteIndex++;
-                    _entities[v4 + 2]._spriteIndex++;
+                    _entities[team + 0]._spriteIndex++;
+                    _entities[team + 2]._spriteIndex++;
                 }
                 else
                 {
-                    _entities[v4 + 0].Bit7_IsInvisible = false;
-                    _entities[v4 + 2].Bit7_IsInvisible = false;
+                    _entities[team + 0].Bit7_IsInvisible = false;
+                    _entities[team + 2].Bit7_IsInvisible = false;
                 }
             }
-            else if(v8.HasValue)
+            else if(decreasedToZero.HasValue)
             {
-                if(v8.Value == false)
+                if(decreasedToZero.Value == false)
                 {
-                    _entities[v4 + 0]._spriteIndex--;
-                    _entities[v4 + 2]._spriteIndex--;
+                    _entities[team + 0]._spriteIndex--;
+                    _entities[team + 2]._spriteIndex--;
                 }
                 else
                 {
-                    _entities[v4 + 0].Bit7_IsInvisible = true;
-                    _entities[v4 + 2].Bit7_IsInvisible = true;
+                    _entities[team + 0].Bit7_IsInvisible = true;
+                    _entities[team + 2].Bit7_IsInvisible = true;
                 }
             }
             else

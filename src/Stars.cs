@@ -29,29 +29,29 @@ namespace Speedball2
                     return;
                 }
             }
-            Entity e1 = match.EntityBall;
+            Entity ball = match.EntityBall;
             bool isTeam1;
             int starIndex;
-            if(e1._terrainXY.X <= 32)
+            if(ball._terrainXY.X <= 32)
             {
-                if(e1._terrainXY.Y < 384 || e1._terrainXY.Y >= 544)
+                if(ball._terrainXY.Y < 384 || ball._terrainXY.Y >= 544)
                 {
                     return;
                 }
                 // Stars are 32 units tall, so Y 384..543 maps to 0..4, e.g. Y 450 gives (450 -
                 // 384) / 32 = 2.
-                starIndex = (e1._terrainXY.Y - 384) / 32;
+                starIndex = (ball._terrainXY.Y - 384) / 32;
                 // The left column belongs to team 1 exactly when team 1's sprite indices are
                 // positive.
                 isTeam1 = (_spritesIndexTeam1[0] >= 0 ? true : false);
             }
-            else if(e1._terrainXY.X >= 608)
+            else if(ball._terrainXY.X >= 608)
             {
-                if(e1._terrainXY.Y < 608 || e1._terrainXY.Y >= 768)
+                if(ball._terrainXY.Y < 608 || ball._terrainXY.Y >= 768)
                 {
                     return;
                 }
-                starIndex = (e1._terrainXY.Y - 608) / 32;
+                starIndex = (ball._terrainXY.Y - 608) / 32;
                 isTeam1 = (_spritesIndexTeam1[0] < 0 ? true : false);
             }
             else
@@ -326,34 +326,34 @@ namespace Speedball2
                                  Entity bounceDome
                                 )
         {
-            Entity e1 = match.EntityBall;
-            int distY = Math.Abs(e1._terrainXY.Y - bounceDome._terrainXY.Y);
+            Entity ball = match.EntityBall;
+            int distY = Math.Abs(ball._terrainXY.Y - bounceDome._terrainXY.Y);
             if(distY > 16)
             {
                 return;
             }
-            int distX = Math.Abs(e1._terrainXY.X - bounceDome._terrainXY.X);
+            int distX = Math.Abs(ball._terrainXY.X - bounceDome._terrainXY.X);
             if(distX > 16)
             {
                 return;
             }
             Point v;
-            int r = bounceDome.CalcVector(e1._terrainXY, out v);
+            int r = bounceDome.CalcVector(ball._terrainXY, out v);
             if(r > 16)
             {
                 return;
             }
             bounceDome._opcodeIndex = 0;
-            DirBits dirBits = bounceDome.GetDirBitsToTargetBetter(e1._terrainXY);
+            DirBits dirBits = bounceDome.GetDirBitsToTargetBetter(ball._terrainXY);
             // A ball exactly on the dome has no direction and is left as is, though the dome's
             // opcode index was already reset.
             if(dirBits.HasNoDirection)
             {
                 return;
             }
-            e1._dir = Entity.GetDirFromDirBits(dirBits);
-            e1._velocityXY = Match.GetVelocityXYFromDir(e1._dir, 8);
-            e1._opcodeIndex = 0;
+            ball._dir = Entity.GetDirFromDirBits(dirBits);
+            ball._velocityXY = Match.GetVelocityXYFromDir(ball._dir, 8);
+            ball._opcodeIndex = 0;
             match.SetBallSpeedFromThr(match.PlayerThrower._attributes._thr);
             // The thrower's team gets 2 bonus points for each dome bounce.
             match.IncScoreWithBonusPoints(match.PlayerThrower.Bit3_IsTeam1_IsElectrobounced, 2);
