@@ -1087,8 +1087,7 @@ namespace Speedball2
         {
             int dataOffset = 1212;
             int address = dataOffset + dirBits.Data;
-            int dir = Game.AtariDisk.ReadByteSigned(Game.AtariRamToDisk(address));
-            return dir;
+            return Game.AtariDisk.ReadByteSigned(Game.AtariRamToDisk(address));
         }
 
         /// <summary>

@@ -937,8 +937,8 @@ namespace Speedball2
         private static int GetStatusXY(int index, out int spriteIndex)
         {
             int address = 0x2A8A + index * 4;
-            spriteIndex = (int)ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(address + 2));
-            return (int)ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(address));
+            spriteIndex = ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(address + 2));
+            return ExtensionByte.ReadWord(Game.AtariDisk, Game.AtariRamToDisk(address));
         }
 
         private void DrawMain()

@@ -59,8 +59,7 @@ namespace Speedball2
 
         public Attributes GetPersonAttributes(Match match)
         {
-            Attributes attributes = match.GetPersonAttributes(_personAttributesIndex, _personAttributesType);
-            return attributes;
+            return match.GetPersonAttributes(_personAttributesIndex, _personAttributesType);
         }
 
         public int _offset;

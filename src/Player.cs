@@ -138,11 +138,6 @@ namespace Speedball2
         /// </summary>
         public void Think(Match match)
         {
-            if (_index == 0)
-            {
-                ToString();
-            }
-
             // Input or decision logic runs before _timer is decremented. A routine that sets
             // _timer to 1 therefore blocks the decision paths, which test _timer != 0, on the next
             // tick. The clamp keeps _timer from going below zero.
@@ -198,7 +193,7 @@ namespace Speedball2
                     velocity = 5;
                     // The player whose method this is faces opposite its _initialDir, and takes
                     // the ball if it is loose.
-                    player._dir = (int)(player._attributes._initialDir ^ 4);
+                    player._dir = player._attributes._initialDir ^ 4;
                     if (match.EntityHoldingBall == null)
                         match.EntityHoldingBall = player;
                 }
@@ -1885,13 +1880,13 @@ namespace Speedball2
                     // Jump speed is 4, plus 1 above spd 140, 170 and 200, up to 7. When there is
                     // no direction to the target, the jump has no speed.
                     velocity = 4;
-                    if (_attributes._spd > 140)
+                    if (_attributes._spd > Match.SpeedMaxForVelocity4)
                     {
                         velocity++;
-                        if (_attributes._spd > 170)
+                        if (_attributes._spd > Match.SpeedMaxForVelocity5)
                         {
                             velocity++;
-                            if (_attributes._spd > 200)
+                            if (_attributes._spd > Match.SpeedMaxForVelocity6)
                                 velocity++;
                         }
                     }

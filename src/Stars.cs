@@ -43,7 +43,7 @@ namespace Speedball2
                 starIndex = (ball._terrainXY.Y - 384) / 32;
                 // The left column belongs to team 1 exactly when team 1's sprite indices are
                 // positive.
-                isTeam1 = (_spritesIndexTeam1[0] >= 0 ? true : false);
+                isTeam1 = _spritesIndexTeam1[0] >= 0;
             }
             else if(ball._terrainXY.X >= 608)
             {
@@ -52,7 +52,7 @@ namespace Speedball2
                     return;
                 }
                 starIndex = (ball._terrainXY.Y - 608) / 32;
-                isTeam1 = (_spritesIndexTeam1[0] < 0 ? true : false);
+                isTeam1 = _spritesIndexTeam1[0] < 0;
             }
             else
             {
