@@ -252,7 +252,7 @@ namespace Speedball2
             Bitmap field = new Bitmap(640, 1152);
             Graphics g = Graphics.FromImage(field);
             byte[] bytesPitch = SpriteManager.GetBankBytes("pitch.map");
-            Dictionary<int, Bitmap> cacheFakeSpritesRotateFlip180FlipX = new Dictionary<int, Bitmap>();
+            Dictionary<int, Bitmap> flippedTiles = new Dictionary<int, Bitmap>();
             g.Clear(Color.Red);
 
             for (int j = 0; j < 72; j++)
@@ -268,16 +268,16 @@ namespace Speedball2
                     else
                     {
                         index = -index;
-                        if (!cacheFakeSpritesRotateFlip180FlipX.ContainsKey(index - 1))
+                        if (!flippedTiles.ContainsKey(index - 1))
                         {
                             // Flipping a clone leaves the bank bitmap upright, unlike the Atari
                             // build. The cache is keyed on the 0-based index, so each mirrored
                             // tile is cloned once per build.
                             Bitmap bitmap = (Bitmap)bankPitchDat[index - 1].Clone();
                             bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
-                            cacheFakeSpritesRotateFlip180FlipX.Add(index - 1, bitmap);
+                            flippedTiles.Add(index - 1, bitmap);
                         }
-                        DrawTileAmiga(g, cacheFakeSpritesRotateFlip180FlipX[index - 1], i, j);
+                        DrawTileAmiga(g, flippedTiles[index - 1], i, j);
                     }
                 }
             }

@@ -270,7 +270,7 @@ namespace Speedball2
         {
             _frame++;
             Update();
-            bool b = false;
+            bool isOver = false;
             // Leg 2 means the match is over. Iterate returns true once the view is at 484, no
             // launch is running, and every player stands on their presentation spot facing their
             // initial direction.
@@ -280,7 +280,7 @@ namespace Speedball2
                 {
                     if (!Bit5_IsLauncherAnimStarted)
                     {
-                        bool isEmpty = true;
+                        bool allOnSpot = true;
                         int n = 0;
                         // Presentation spots 0..8 and 9..17 belong to the two sides. The offset
                         // follows team 1's initial direction, and team 2 uses the other set.
@@ -289,16 +289,16 @@ namespace Speedball2
                         {
                             if (player._terrainXY != Player.GetPresentationXY(n + player._index))//whole team
                             {
-                                isEmpty = false;
+                                allOnSpot = false;
                                 break;
                             }
                             if (player._dir != player._attributes._initialDir)
                             {
-                                isEmpty = false;
+                                allOnSpot = false;
                                 break;
                             }
                         }
-                        if (isEmpty)
+                        if (allOnSpot)
                         {
                             // Practice has no opposing team to check.
                             if (_gameType != GameTypeEnum.Practice)
@@ -309,27 +309,27 @@ namespace Speedball2
                                 {
                                     if (player._terrainXY != Player.GetPresentationXY(n + player._index))
                                     {
-                                        isEmpty = false;
+                                        allOnSpot = false;
                                         break;
                                     }
                                     if (player._dir != player._attributes._initialDir)
                                     {
-                                        isEmpty = false;
+                                        allOnSpot = false;
                                         break;
                                     }
                                 }
-                                if (isEmpty) b = true;
+                                if (allOnSpot) isOver = true;
                             }
                             else
                             {
-                                b = true;
+                                isOver = true;
                             }
                         }
                     }
                 }
             }
             if (Game._debug) _g.DrawStringOutlined(_frame.ToString(), Game.Font, Brushes.White, Brushes.Black, 0, 0);
-            return b;
+            return isOver;
         }
 
         public void DumpState(List<Entity> entities)
@@ -1080,41 +1080,41 @@ namespace Speedball2
             _stars.Draw(this);
             DrawItems();
             OrderPlayersAndMedics();
-            // b chooses whether the ball is drawn over the players (1) or under them (2). Any
-            // other value throws.
-            int b = -1;
+            // ballLayer chooses whether the ball is drawn over the players (1) or under them (2).
+            // Any other value throws.
+            int ballLayer = -1;
             if (_playerInjured != null)
             {
                 // During an injury, a stopped ball is drawn beneath the players.
-                if (_entityBall._velocityXY.IsEmpty) b = 2; else b = 1;
+                if (_entityBall._velocityXY.IsEmpty) ballLayer = 2; else ballLayer = 1;
             }
             else
             {
                 if (_entityHoldingBall == _entityTerrainCenter || _entityHoldingBall == null)
                 {
-                    if (_entityBall._spriteIndex > 2) b = 1; else if (_entityBall._velocityXY.IsEmpty) b = 2; else b = 1;
+                    if (_entityBall._spriteIndex > 2) ballLayer = 1; else if (_entityBall._velocityXY.IsEmpty) ballLayer = 2; else ballLayer = 1;
                 }
                 else
                 {
                     if (!_entityHoldingBall.Bit1_IsJumping)
                     {
-                        b = 1;
+                        ballLayer = 1;
                     }
                     else
                     {
                         // A jumping holder facing direction 3..5 gets the ball drawn after the
                         // players, so it stays visible in front of the holder. Other directions
                         // draw it behind.
-                        if (_entityHoldingBall._dir >= 3 && _entityHoldingBall._dir <= 5) b = 1; else b = 2;
+                        if (_entityHoldingBall._dir >= 3 && _entityHoldingBall._dir <= 5) ballLayer = 1; else ballLayer = 2;
                     }
                 }
             }
-            if (b == 1)
+            if (ballLayer == 1)
             {
                 DrawPlayersAndMedic();
                 DrawEntity(_entityBall);
             }
-            else if (b == 2)
+            else if (ballLayer == 2)
             {
                 DrawEntity(_entityBall);
                 DrawPlayersAndMedic();

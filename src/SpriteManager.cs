@@ -289,14 +289,14 @@ namespace Speedball2
         /// </summary>
         private void Write(string baseFolder)
         {
-            foreach (var bp in _banksBitmapsByString)
+            foreach (var entry in _banksBitmapsByString)
             {
-                List<Bitmap> bitmaps = bp.Value;
+                List<Bitmap> bitmaps = entry.Value;
                 if (bitmaps == null)
                     continue;
-                string games = bp.Key;
-                string gameFolder = Path.GetDirectoryName(games);
-                string gameFilenameExtension = Path.GetFileName(games);
+                string gamePath = entry.Key;
+                string gameFolder = Path.GetDirectoryName(gamePath);
+                string gameFilenameExtension = Path.GetFileName(gamePath);
                 string gameSpriteFolder = Path.Combine(Path.Combine(baseFolder, gameFolder), gameFilenameExtension.Replace('.', '_'));
                 if (!Directory.Exists(gameSpriteFolder))
                     Directory.CreateDirectory(gameSpriteFolder);
@@ -308,10 +308,10 @@ namespace Speedball2
                     bitmaps[i].Save(filenameImage, ImageFormat.Png);
                 }
             }
-            foreach (var bp in _banksBytes)
+            foreach (var entry in _banksBytes)
             {
-                string s = bp.Key;
-                byte[] bytes = bp.Value;
+                string s = entry.Key;
+                byte[] bytes = entry.Value;
                 string filename = Path.Combine(baseFolder, s);
                 string folder = Path.GetDirectoryName(filename);
                 if (!Directory.Exists(folder))
