@@ -10,8 +10,8 @@ using Xunit;
 namespace Speedball2.Tests
 {
     /// <summary>
-    /// One test a job of ../shared/jobs.md, through Main or the classes as Main joins them.
-    /// Main needs a display: the tests run under Xvfb.
+    /// One test for each thing a user does with the program, through Main or the classes as Main
+    /// joins them. Main needs a display: the tests run under Xvfb.
     /// </summary>
     public class JobTests
     {
