@@ -1004,11 +1004,11 @@ namespace Speedball2
             if (player.Bit4_IsFalling) return 17;
             if (player.Bit1_IsJumping) return 17;
 
-            int v1 = Math.Abs(_terrainXY.X - player._terrainXY.X);
-            if (v1 > 16) return 17;
+            int dx = Math.Abs(_terrainXY.X - player._terrainXY.X);
+            if (dx > 16) return 17;
 
-            int v2 = Math.Abs(_terrainXY.Y - player._terrainXY.Y);
-            if (v2 > 16) return 17;
+            int dy = Math.Abs(_terrainXY.Y - player._terrainXY.Y);
+            if (dy > 16) return 17;
 
             Point vector;
             return CalcVector(player._terrainXY, out vector);

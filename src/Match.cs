@@ -1231,14 +1231,14 @@ namespace Speedball2
                 if (y2 < 0) y2 = 0;
             }
             _scrollXY.Y = y2;
-            int y3;
+            int indicatorY;
             // Goal indicators sit on the top edge of the view while the scroll is in the upper
             // half (scroll Y up to 484), and 0xB7 (183) pixels lower otherwise, which is the
             // bottom row of the 184-pixel view. For example, scroll Y 600 puts both indicators at
             // Y 783.
-            if (y2 <= 484) y3 = y2 + 1; else y3 = y2 + 0xb7;
-            _entityGoalIndicatorLeft._terrainXY.Y = y3;
-            _entityGoalIndicatorRight._terrainXY.Y = y3;
+            if (y2 <= 484) indicatorY = y2 + 1; else indicatorY = y2 + 0xb7;
+            _entityGoalIndicatorLeft._terrainXY.Y = indicatorY;
+            _entityGoalIndicatorRight._terrainXY.Y = indicatorY;
         }
         /// <summary>
         /// Scroll step is |target - current| / 8 + 1, capped at 16 pixels per frame. A gap of 100
