@@ -33,7 +33,7 @@ namespace Speedball2
         /// </summary>
         public static long ReadLong(this byte[] bytes, int offset)
         {
-            return ((long)ReadWord(bytes, offset) << 16) | ReadWord(bytes, offset + 2);
+            return ((long)ReadWord(bytes, offset) << 16) | (long)ReadWord(bytes, offset + 2);
         }
 
         /// <summary>
