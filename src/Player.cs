@@ -484,8 +484,8 @@ namespace Speedball2
                 }
                 else
                 {
-                    Point tmp;
-                    if (sub_D97E_AII_Items(match, new DirBits(), new DirBits(), out item) && match.EntityBall.CalcVector(_targetXY, out tmp) <= _distanceToBall)
+                    Point vector;
+                    if (sub_D97E_AII_Items(match, new DirBits(), new DirBits(), out item) && match.EntityBall.CalcVector(_targetXY, out vector) <= _distanceToBall)
                     {
                         targetEntity = item;
                     }
@@ -563,22 +563,22 @@ namespace Speedball2
                         }
                         if (decision == -1)
                         {
-                            DirBits tmpDir;
+                            DirBits dirBitsToTarget;
                             if (((_random >> 3) & 1) == 1)
                             {
                                 // Bit 3 of _random picks which side, zone X1 or X2, is tried
                                 // first. Both orders fall back through the same sequence of
                                 // candidate targets.
-                                tmpDir = sub_DA86(dirBits1, dirBits2);
-                                if ((dirBits1.Data == tmpDir.Data) || (dirBits2.Data == tmpDir.Data))
+                                dirBitsToTarget = sub_DA86(dirBits1, dirBits2);
+                                if ((dirBits1.Data == dirBitsToTarget.Data) || (dirBits2.Data == dirBitsToTarget.Data))
                                     decision = 2;
                                 else
                                     decision = 1;
                             }
                             else
                             {
-                                tmpDir = sub_DB32(dirBits1, dirBits2);
-                                if ((dirBits1.Data == tmpDir.Data) || (dirBits2.Data == tmpDir.Data))
+                                dirBitsToTarget = sub_DB32(dirBits1, dirBits2);
+                                if ((dirBits1.Data == dirBitsToTarget.Data) || (dirBits2.Data == dirBitsToTarget.Data))
                                     decision = 2;
                                 else
                                     decision = 1;
@@ -616,24 +616,24 @@ namespace Speedball2
                 dirBits1 = new DirBits();
 
             int bestDistance = sub_DE7E_CalcSearchDistanceFromInt();
-            Player player = null;
-            foreach (Player player2 in players)
+            Player bestMatch = null;
+            foreach (Player player in players)
             {
                 // Strict < means that on equal distances the later player in the array is chosen.
-                // The starting limit is twice the intelligence, so farther team-mates are ignored.
-                if (bestDistance < player2._distanceToBall)
+                // The starting limit is twice the intelligence, so farther opponents are ignored.
+                if (bestDistance < player._distanceToBall)
                     continue;
-                if (player2 == opponent)
+                if (player == opponent)
                     continue;
-                if (player2.Bit4_IsFalling)
+                if (player.Bit4_IsFalling)
                     continue;
-                player = player2;
-                bestDistance = player2._distanceToBall;
+                bestMatch = player;
+                bestDistance = player._distanceToBall;
             }
 
-            if (player != null)
+            if (bestMatch != null)
             {
-                pos = sub_F364(player);
+                pos = sub_F364(bestMatch);
                 dirBits2 = GetDirBitsToTargetBetter(pos);
             }
             else
@@ -667,27 +667,27 @@ namespace Speedball2
             item.SetOnOffScreen(match);
             if (item.Bit6_IsOffscreen) return false;
             if (item.Bit7_IsInvisible) return false;
-            DirBits tmp = GetDirBitsToTargetBetter(item._terrainXY);
-            if (dirBits1.Data == tmp.Data) return false;
-            if (dirBits2.Data == tmp.Data) return false;
+            DirBits dirBitsToItem = GetDirBitsToTargetBetter(item._terrainXY);
+            if (dirBits1.Data == dirBitsToItem.Data) return false;
+            if (dirBits2.Data == dirBitsToItem.Data) return false;
             _targetXY = item._terrainXY;
             return true;
         }
 
         private DirBits sub_DA20()
         {
-            Point tmp = _terrainXY;
-            sub_E41A(ref tmp);
+            Point xy = _terrainXY;
+            sub_E41A(ref xy);
             // X near either wall is pushed out to 56 or 584 and clamped to the zone again, so a
             // wall-side target still lies inside the zone.
-            if (tmp.X <= 96)
-                tmp.X = 56;
-            else if (tmp.X >= 544)
-                tmp.X = 584;
-            sub_E41A(ref tmp);
-            _targetXY.X = tmp.X;
-            tmp.Y = _targetXY.Y;
-            return GetDirBitsToTargetBetter(tmp);
+            if (xy.X <= 96)
+                xy.X = 56;
+            else if (xy.X >= 544)
+                xy.X = 584;
+            sub_E41A(ref xy);
+            _targetXY.X = xy.X;
+            xy.Y = _targetXY.Y;
+            return GetDirBitsToTargetBetter(xy);
         }
 
         private DirBits sub_DA56()
@@ -710,79 +710,79 @@ namespace Speedball2
 
         private DirBits sub_DA86(DirBits dirBits1, DirBits dirBits2)
         {
-            DirBits tmpDirBits;
+            DirBits candidate;
             // Candidates are tried in order: the clamped wall point, then zone halves at the
             // current Y, then at the zone centre Y, then towards this side's far edge. The first
             // candidate not matching a blocked direction wins. The last one is returned without a
             // check.
-            tmpDirBits = sub_DA20();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
-            tmpDirBits = sub_DA56();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
-            tmpDirBits = sub_DA6E();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
+            candidate = sub_DA20();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
+            candidate = sub_DA56();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
+            candidate = sub_DA6E();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
 
             _targetXY.Y = (_terrainXY.Y + _zoneCenterXY.Y) / 2;
-            tmpDirBits = sub_DA56();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
-            tmpDirBits = sub_DA6E();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
+            candidate = sub_DA56();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
+            candidate = sub_DA6E();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
 
             if (_attributes._initialDir == 0)
                 _targetXY.Y = (_terrainXY.Y + _zoneXY2.Y) / 2;
             else
                 _targetXY.Y = (_terrainXY.Y + _zoneXY1.Y) / 2;
-            tmpDirBits = sub_DA56();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
+            candidate = sub_DA56();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
             return sub_DA6E();
         }
 
         private DirBits sub_DB32(DirBits dirBits1, DirBits dirBits2)
         {
-            DirBits tmpDirBits;
-            tmpDirBits = sub_DA20();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
-            tmpDirBits = sub_DA6E();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
-            tmpDirBits = sub_DA56();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
+            DirBits candidate;
+            candidate = sub_DA20();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
+            candidate = sub_DA6E();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
+            candidate = sub_DA56();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
 
             _targetXY.Y = (_terrainXY.Y + _zoneCenterXY.Y) / 2;
-            tmpDirBits = sub_DA6E();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
-            tmpDirBits = sub_DA56();
-            if (dirBits1.Data != tmpDirBits.Data)
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
+            candidate = sub_DA6E();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
+            candidate = sub_DA56();
+            if (dirBits1.Data != candidate.Data)
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
 
             if (_attributes._initialDir == 0)
                 _targetXY.Y = (_terrainXY.Y + _zoneXY2.Y) / 2;
             else
                 _targetXY.Y = (_terrainXY.Y + _zoneXY1.Y) / 2;
-            tmpDirBits = sub_DA6E();
-            if (dirBits1.Data != tmpDirBits.Data) 
-                if (dirBits2.Data != tmpDirBits.Data)
-                    return tmpDirBits;
+            candidate = sub_DA6E();
+            if (dirBits1.Data != candidate.Data) 
+                if (dirBits2.Data != candidate.Data)
+                    return candidate;
             return sub_DA56();
         }
 
@@ -874,9 +874,9 @@ namespace Speedball2
                 {
                     _targetXY.X = _terrainXY.X;
                     _targetXY.Y = 576;
-                    DirBits tmp = GetDirBitsToTargetBetter(_targetXY);
+                    DirBits dirBits = GetDirBitsToTargetBetter(_targetXY);
                     // While the ball is electrobounced, the blocked-direction test is skipped.
-                    if (match.EntityBall.Bit3_IsTeam1_IsElectrobounced || (tmp.Data != dirBits1.Data && tmp.Data != dirBits2.Data))
+                    if (match.EntityBall.Bit3_IsTeam1_IsElectrobounced || (dirBits.Data != dirBits1.Data && dirBits.Data != dirBits2.Data))
                     {
                         sub_EFFC(match);
                         return true;
@@ -893,10 +893,10 @@ namespace Speedball2
                 {
                     _targetXY = new Point(608, 688);
                 }
-                DirBits tmp = GetDirBitsToTargetBetter(_targetXY);
-                if (match.EntityBall.Bit3_IsTeam1_IsElectrobounced || (tmp.Data != dirBits1.Data && tmp.Data != dirBits2.Data))
+                DirBits dirBits = GetDirBitsToTargetBetter(_targetXY);
+                if (match.EntityBall.Bit3_IsTeam1_IsElectrobounced || (dirBits.Data != dirBits1.Data && dirBits.Data != dirBits2.Data))
                 {
-                    int dir = GetDirFromDirBits(tmp);
+                    int dir = GetDirFromDirBits(dirBits);
                     // A throw happens only when the direction to the chosen corner is one of the
                     // two diagonals allowed for this side.
                     bool shouldThrow;
@@ -930,10 +930,10 @@ namespace Speedball2
             // 0 and 4, are rejected.
             if (CalcBoxDistance(electrobounce._terrainXY, 106) > 106) return false;
             _targetXY = electrobounce._terrainXY;
-            DirBits tmp = GetDirBitsToTargetBetter(_targetXY);
-            if (tmp.Data == dirBits1.Data || tmp.Data == dirBits2.Data) return false;
-            int tmpDir = GetDirFromDirBits(tmp);
-            if (tmpDir == 0 || tmpDir == 4)
+            DirBits dirBits = GetDirBitsToTargetBetter(_targetXY);
+            if (dirBits.Data == dirBits1.Data || dirBits.Data == dirBits2.Data) return false;
+            int dir = GetDirFromDirBits(dirBits);
+            if (dir == 0 || dir == 4)
                 return false;
             sub_EFFC(match);
             return true;
@@ -1040,7 +1040,7 @@ namespace Speedball2
                     }
 
                     int bestDistance = sub_DE7E_CalcSearchDistanceFromInt();
-                    Player player2 = null;
+                    Player bestMatch = null;
                     // Ranks 3 and up are tried first, then rank 2 and up. Without a receiver, the
                     // code falls through to sub_EF50.
                     int pos = 3;
@@ -1051,21 +1051,21 @@ namespace Speedball2
                             players = match.PlayersTeam2;
                         for (int i = 0; i < players.Length; i++)
                         {
-                            var tmpPlayer = players[i];
-                            if (pos > tmpPlayer._attributes._pos)
+                            var teammate = players[i];
+                            if (pos > teammate._attributes._pos)
                                 continue;
-                            if (tmpPlayer.Bit4_IsFalling)
+                            if (teammate.Bit4_IsFalling)
                                 continue;
-                            if (this == tmpPlayer)
+                            if (this == teammate)
                                 continue;
-                            if (!tmpPlayer.sub_E05C(this, match._dirBitsA, match._dirBitsB))
+                            if (!teammate.sub_E05C(this, match._dirBitsA, match._dirBitsB))
                                 continue;
-                            if (bestDistance < tmpPlayer._distanceToBall)
+                            if (bestDistance < teammate._distanceToBall)
                                 continue;
-                            bestDistance = tmpPlayer._distanceToBall;
-                            player2 = tmpPlayer;
+                            bestDistance = teammate._distanceToBall;
+                            bestMatch = teammate;
                         }
-                        if (player2 != null)
+                        if (bestMatch != null)
                         {
                             break;
                         }
@@ -1076,12 +1076,12 @@ namespace Speedball2
                         pos = 2;
                     }
 
-                    if (player2 != null)
+                    if (bestMatch != null)
                     {
-                        _targetXY = sub_F364(player2);
+                        _targetXY = sub_F364(bestMatch);
                         // Same pass rule as in sub_DBE8: a short pass if twice thr exceeds the
                         // receiver's distance to the ball.
-                        if (_attributes._thr * 2 > player2._distanceToBall)
+                        if (_attributes._thr * 2 > bestMatch._distanceToBall)
                             sub_EFFC(match);
                         else
                             sub_EFD8(match);
@@ -1258,7 +1258,7 @@ namespace Speedball2
             int newPosIndex = player._attributes._pos;
             if (newPosIndex >= 4)
                 newPosIndex = 3;
-            int tmpCond;
+            int yFromPlayer;
             if (newPosIndex <= _attributes._pos)
             {
                 if (_attributes._initialDir == 0)
@@ -1267,17 +1267,17 @@ namespace Speedball2
                     {
                         // A negative diff moves the target up instead of down.
                         diff = -diff;
-                        tmpCond = 0;
+                        yFromPlayer = 0;
                     }
                     else
-                        tmpCond = 1;
+                        yFromPlayer = 1;
                 }
                 else
                 {
                     if (targetXY.Y <= _zoneCenterXY.Y)
-                        tmpCond = 0;
+                        yFromPlayer = 0;
                     else
-                        tmpCond = 1;
+                        yFromPlayer = 1;
                 }
             }
             else
@@ -1285,22 +1285,22 @@ namespace Speedball2
                 if (_attributes._initialDir == 0)
                 {
                     if (targetXY.Y <= _zoneCenterXY.Y)
-                        tmpCond = 0;
+                        yFromPlayer = 0;
                     else
-                        tmpCond = 1;
+                        yFromPlayer = 1;
                 }
                 else
                 {
                     if (targetXY.Y >= _zoneCenterXY.Y)
                     {
                         diff = -diff;
-                        tmpCond = 0;
+                        yFromPlayer = 0;
                     }
                     else
-                        tmpCond = 1;
+                        yFromPlayer = 1;
                 }
             }
-            if (tmpCond == 0)
+            if (yFromPlayer == 0)
             {
                 targetXY.Y += diff;
                 sub_E344(ref targetXY);
@@ -1761,7 +1761,7 @@ namespace Speedball2
 
         private Point sub_E7F6(Entity entity)
         {
-            Point tmpPoint = entity._terrainXY;
+            Point predictedXY = entity._terrainXY;
             int bonus = CalcBonusFromInt2();
             int lead;
             while (true)
@@ -1773,22 +1773,22 @@ namespace Speedball2
                 // checked. At shift 0 the raw next position is accepted. X uses whatever shift Y
                 // settled on.
                 lead <<= bonus;
-                tmpPoint.Y += lead;
+                predictedXY.Y += lead;
                 if (bonus == 0)
                 {
                     break;
                 }
-                if ((_attributes._initialDir != 0 || tmpPoint.Y <= _zoneXY2.Y) && tmpPoint.Y >= _zoneXY1.Y)
+                if ((_attributes._initialDir != 0 || predictedXY.Y <= _zoneXY2.Y) && predictedXY.Y >= _zoneXY1.Y)
                 {
                     break;
                 }
-                tmpPoint.Y -= lead;
+                predictedXY.Y -= lead;
                 bonus--;
             }
             lead = entity._velocityXY.X;
             lead <<= bonus;
-            tmpPoint.X += lead;
-            return tmpPoint;
+            predictedXY.X += lead;
+            return predictedXY;
         }
 
         private bool sub_E854(Match match)
@@ -1840,8 +1840,8 @@ namespace Speedball2
                     // 32 by the vector.
                     if (CalcBoxDistance(targetXY, 30) <= 30)
                     {
-                        Point tmp;
-                        if (CalcVector(targetXY, out tmp) <= 32)
+                        Point vector;
+                        if (CalcVector(targetXY, out vector) <= 32)
                         {
                             sub_EB38(match, teammate);
                             return true;
@@ -1962,11 +1962,11 @@ namespace Speedball2
 
         private void sub_EAF4(Player player)
         {
-            DirBits tmpDirBits = GetDirBitsToTargetBetter(player._terrainXY);
-            if (tmpDirBits.HasNoDirection)
+            DirBits dirBits = GetDirBitsToTargetBetter(player._terrainXY);
+            if (dirBits.HasNoDirection)
                 _dir = _attributes._initialDir;
             else
-                _dir = GetDirFromDirBits(tmpDirBits);
+                _dir = GetDirFromDirBits(dirBits);
             _opcodeIndex = 0;
             Bit0_IsBusy = true;
             sub_F5A8_SetOpcodesAndVelocityFromDir(24166, 0);
@@ -2148,15 +2148,13 @@ namespace Speedball2
                     if (player._pThink != 62260 && player._pThink != 62268 && player._pThink != 60758)
                         player._pThink = 62276;
 
-                    int tmpDir;
                     // A tackler that is itself falling knocks the victim in the reverse of its own
                     // facing: (_dir + 4) & 7, so 6 becomes 2. Otherwise the victim takes the
                     // tackler's direction.
                     if (Bit4_IsFalling)
-                        tmpDir = _dir + 4 & 7;
+                        player._dir = _dir + 4 & 7;
                     else
-                        tmpDir = _dir;
-                    player._dir = tmpDir;
+                        player._dir = _dir;
 
                     int velocity = 3;
                     if (Bit5_IsTackling_IsBlocking)
@@ -2246,8 +2244,8 @@ namespace Speedball2
         private void sub_EF50(Match match)
         {
             _targetXY = sub_DEA4_SetInputToGoal(match);
-            Point tmp;
-            int distance = CalcVector(_targetXY, out tmp);
+            Point vector;
+            int distance = CalcVector(_targetXY, out vector);
             // A shot is short when the goal point is within twice the throw rating. Otherwise the
             // button is held.
             if (distance <= (_attributes._thr * 2))
@@ -2259,11 +2257,11 @@ namespace Speedball2
         private void sub_EF7C(Match match)
         {
             _targetXY = sub_DEA4_SetInputToGoal(match);
-            DirBits tmpDir = GetDirBitsToTargetBetter(_targetXY);
+            DirBits dirBits = GetDirBitsToTargetBetter(_targetXY);
             // If the goal direction is the same as the first blocked direction, the target moves
             // to a side wall, X 32 or 608 chosen by bit 4 of _random. Y is then shifted by the
             // same horizontal distance, towards the end set by _initialDir.
-            if (tmpDir.Data == match._dirBitsA.Data)
+            if (dirBits.Data == match._dirBitsA.Data)
             {
                 int x = 32;
                 if (((_random >> 4) & 1) == 1)
@@ -2307,11 +2305,11 @@ namespace Speedball2
 
         private void sub_F020(Match match)
         {
-            DirBits tmpDir = GetDirBitsToTargetBetter(_targetXY);
-            if (tmpDir.Data == 0)
+            DirBits dirBits = GetDirBitsToTargetBetter(_targetXY);
+            if (dirBits.Data == 0)
                 _dir = _attributes._initialDir;
             else
-                _dir = GetDirFromDirBits(tmpDir);
+                _dir = GetDirFromDirBits(dirBits);
             _opcodeIndex = 0;
             sub_F5A8_SetOpcodesAndVelocityFromDir(24230, 0);
             Bit0_IsBusy = true;
@@ -2512,9 +2510,9 @@ namespace Speedball2
             // Predicts where the entity will be by adding its velocity shifted left by the
             // intelligence bonus. For example, velocity X 3 with bonus 2 gives 3 << 2 = 12 pixels
             // of lead.
-            Point tmp = new Point(entity._terrainXY.X + (entity._velocityXY.X << bonus), entity._terrainXY.Y + (entity._velocityXY.Y << bonus));
-            sub_F3A2_sub_F3C4(ref tmp);
-            return tmp;
+            Point predictedXY = new Point(entity._terrainXY.X + (entity._velocityXY.X << bonus), entity._terrainXY.Y + (entity._velocityXY.Y << bonus));
+            sub_F3A2_sub_F3C4(ref predictedXY);
+            return predictedXY;
         }
 
         private void sub_F3A2_sub_F3C4(ref Point p)
@@ -2557,10 +2555,10 @@ namespace Speedball2
 
         private void sub_F47E(Match match, Input input)
         {
-            int tmpDir = GetDirFromDirBits(input.DirBits);
+            int dir = GetDirFromDirBits(input.DirBits);
             int pOpcodesList, velocity;
             sub_F25C_CalcOpcodesTypeAndVelocityB(match, out pOpcodesList, out velocity);
-            if (tmpDir < 0)
+            if (dir < 0)
                 _opcodeIndex = 0;
             else
             {
@@ -2568,8 +2566,8 @@ namespace Speedball2
                 // with sprite index 56 is held by a player whose _initialDir with bit 2 flipped
                 // equals this player's _initialDir.
                 if (!sub_FBE4(match))
-                    tmpDir ^= 4;
-                _dir = tmpDir;
+                    dir ^= 4;
+                _dir = dir;
                 sub_ECF6_CalcOpcodesTypeAndVelocityA(match, out pOpcodesList, out velocity);
                 _opcodeIndex &= 7;
             }
@@ -2721,9 +2719,7 @@ namespace Speedball2
         private bool sub_FBE4(Match match)
         {
             if (match._token._heldSpriteIndex != 56) return true;
-            int tmpDir = match._token._holdingPlayer._attributes._initialDir;
-            tmpDir ^= 4;
-            return tmpDir != _attributes._initialDir;
+            return (match._token._holdingPlayer._attributes._initialDir ^ 4) != _attributes._initialDir;
         }
 
         public bool sub_FC24(Match match)
@@ -2732,8 +2728,7 @@ namespace Speedball2
             // players on the holder's own side return false, so they cannot be tackled or knocked
             // down by an electrobounced ball.
             if (match._token._heldSpriteIndex != 64) return true;
-            int tmpDir = match._token._holdingPlayer._attributes._initialDir;
-            return tmpDir != _attributes._initialDir;
+            return match._token._holdingPlayer._attributes._initialDir != _attributes._initialDir;
         }
 
         /// <summary>
@@ -2751,15 +2746,15 @@ namespace Speedball2
             match._equipmentOnFloorSpriteIndex = _equipmentSpriteIndex;
             // Maps the equipment sprite to the attribute slot 0..7 it boosted. Any other value
             // throws.
-            int a = Entity.GetAttributeIndexFromEquipment(_equipmentSpriteIndex - 80) - 72;
-            if (a == 0) UnequipEquipment_Helper(ref _attributes._agr, ref _agrTemp, this);
-            else if (a == 1) UnequipEquipment_Helper(ref _attributes._att, ref _attTemp, this);
-            else if (a == 2) UnequipEquipment_Helper(ref _attributes._def, ref _defTemp, this);
-            else if (a == 3) UnequipEquipment_Helper(ref _attributes._spd, ref _spdTemp, this);
-            else if (a == 4) UnequipEquipment_Helper(ref _attributes._thr, ref _thrTemp, this);
-            else if (a == 5) UnequipEquipment_Helper(ref _attributes._pow, ref _powTemp, this);
-            else if (a == 6) UnequipEquipment_Helper(ref _attributes._sta, ref _staTemp, this);
-            else if (a == 7) UnequipEquipment_Helper(ref _attributes._int, ref _intTemp, this);
+            int attributeIndex = Entity.GetAttributeIndexFromEquipment(_equipmentSpriteIndex - 80) - 72;
+            if (attributeIndex == 0) UnequipEquipment_Helper(ref _attributes._agr, ref _agrTemp, this);
+            else if (attributeIndex == 1) UnequipEquipment_Helper(ref _attributes._att, ref _attTemp, this);
+            else if (attributeIndex == 2) UnequipEquipment_Helper(ref _attributes._def, ref _defTemp, this);
+            else if (attributeIndex == 3) UnequipEquipment_Helper(ref _attributes._spd, ref _spdTemp, this);
+            else if (attributeIndex == 4) UnequipEquipment_Helper(ref _attributes._thr, ref _thrTemp, this);
+            else if (attributeIndex == 5) UnequipEquipment_Helper(ref _attributes._pow, ref _powTemp, this);
+            else if (attributeIndex == 6) UnequipEquipment_Helper(ref _attributes._sta, ref _staTemp, this);
+            else if (attributeIndex == 7) UnequipEquipment_Helper(ref _attributes._int, ref _intTemp, this);
             else throw new Exception();
             _equipmentSpriteIndex = 0;
             _equipmentBackupAttribute = 0;
@@ -2910,10 +2905,10 @@ namespace Speedball2
 
         public static Point GetBallDeltasXY(int spriteIndex)
         {
-            int pointsXY = 0x2AA2 + spriteIndex * 2;
+            int address = 0x2AA2 + spriteIndex * 2;
             return new Point(
-                ExtensionByte.ReadByteSigned(Game.AtariDisk, Game.AtariRamToDisk(pointsXY)),
-                ExtensionByte.ReadByteSigned(Game.AtariDisk, Game.AtariRamToDisk(pointsXY + 1)));
+                ExtensionByte.ReadByteSigned(Game.AtariDisk, Game.AtariRamToDisk(address)),
+                ExtensionByte.ReadByteSigned(Game.AtariDisk, Game.AtariRamToDisk(address + 1)));
         }
 
         public static int GetBonusFromInt02(int index)
