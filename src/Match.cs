@@ -281,13 +281,13 @@ namespace Speedball2
                     if (!Bit5_IsLauncherAnimStarted)
                     {
                         bool allOnSpot = true;
-                        int n = 0;
+                        int firstSlot = 0;
                         // Presentation spots 0..8 and 9..17 belong to the two sides. The offset
                         // follows team 1's initial direction, and team 2 uses the other set.
-                        if (_playersTeam1[0]._attributes._initialDir != 0) n = 9;
+                        if (_playersTeam1[0]._attributes._initialDir != 0) firstSlot = 9;
                         foreach (Player player in _playersTeam1)
                         {
-                            if (player._terrainXY != Player.GetPresentationXY(n + player._index))//whole team
+                            if (player._terrainXY != Player.GetPresentationXY(firstSlot + player._index))//whole team
                             {
                                 allOnSpot = false;
                                 break;
@@ -303,11 +303,11 @@ namespace Speedball2
                             // Practice has no opposing team to check.
                             if (_gameType != GameTypeEnum.Practice)
                             {
-                                n = 0;
-                                if (_playersTeam1[0]._attributes._initialDir == 0) n = 9;
+                                firstSlot = 0;
+                                if (_playersTeam1[0]._attributes._initialDir == 0) firstSlot = 9;
                                 foreach (Player player in _playersTeam2)
                                 {
-                                    if (player._terrainXY != Player.GetPresentationXY(n + player._index))
+                                    if (player._terrainXY != Player.GetPresentationXY(firstSlot + player._index))
                                     {
                                         allOnSpot = false;
                                         break;
@@ -578,15 +578,15 @@ namespace Speedball2
         {
             // Current match attributes are written back to the stored person before the swap, so
             // changes made during play are kept.
-            Attributes p = playerInjured.GetPersonAttributes(this);
-            p._agr = playerInjured._attributes._agr;
-            p._att = playerInjured._attributes._att;
-            p._def = playerInjured._attributes._def;
-            p._spd = playerInjured._attributes._spd;
-            p._thr = playerInjured._attributes._thr;
-            p._pow = playerInjured._attributes._pow;
-            p._sta = playerInjured._attributes._sta;
-            p._int = playerInjured._attributes._int;
+            Attributes personAttributes = playerInjured.GetPersonAttributes(this);
+            personAttributes._agr = playerInjured._attributes._agr;
+            personAttributes._att = playerInjured._attributes._att;
+            personAttributes._def = playerInjured._attributes._def;
+            personAttributes._spd = playerInjured._attributes._spd;
+            personAttributes._thr = playerInjured._attributes._thr;
+            personAttributes._pow = playerInjured._attributes._pow;
+            personAttributes._sta = playerInjured._attributes._sta;
+            personAttributes._int = playerInjured._attributes._int;
             Person person;
             Person[] bank;
             // Bit3 on a player marks team 1 here, so it picks which person bank to rotate.
@@ -1140,7 +1140,7 @@ namespace Speedball2
             // pixels higher.
             while (true)
             {
-                bool sorted = false;
+                bool swapped = false;
                 // There are 19 neighbour comparisons because the array has 20 entries: 9 players
                 // per team plus the two medics, as filled in the constructor.
                 for (int i = 0; i < 19; i++)
@@ -1153,9 +1153,9 @@ namespace Speedball2
                     if (entity2.Bit4_IsFalling) y2 -= 16;
                     if (y1 <= y2) continue;
                     ExtensionMethods.Swap(ref _orderedEntities[i], ref _orderedEntities[i + 1]);
-                    sorted = true;
+                    swapped = true;
                 }
-                if (!sorted) break;
+                if (!swapped) break;
             }
         }
         private void DrawPlayersAndMedic()
@@ -1193,50 +1193,50 @@ namespace Speedball2
         {
             // 160 and 92 are half the 320-pixel width and half the 184-pixel view height, so the
             // entity ends up centred in the playfield area.
-            int x1 = entity._terrainXY.X - 160, y1 = entity._terrainXY.Y - 92;
-            int x2 = _scrollXY.X, y2 = _scrollXY.Y;
-            int n = CenterScreenOnEntity_Helper(x1, x2);
+            int targetX = entity._terrainXY.X - 160, targetY = entity._terrainXY.Y - 92;
+            int scrollX = _scrollXY.X, scrollY = _scrollXY.Y;
+            int step = CenterScreenOnEntity_Helper(targetX, scrollX);
             // Before the last leg, horizontal scrolling only happens when the step is at least 2,
             // which means a gap of at least 8 pixels. Smaller horizontal drifts are ignored. From
             // leg 2 on, the view always follows.
-            if (_leg >= 2 || n >= 2)
+            if (_leg >= 2 || step >= 2)
             {
-                if (x1 > x2)
+                if (targetX > scrollX)
                 {
-                    x2 += n;
-                    if (x2 > x1) x2 = x1;
+                    scrollX += step;
+                    if (scrollX > targetX) scrollX = targetX;
                     // Horizontal scroll is kept within 0..320.
-                    if (x2 > 320) x2 = 320;
+                    if (scrollX > 320) scrollX = 320;
                 }
-                else if (x1 < x2)
+                else if (targetX < scrollX)
                 {
-                    x2 -= n;
-                    if (x2 < x1) x2 = x1;
-                    if (x2 < 0) x2 = 0;
+                    scrollX -= step;
+                    if (scrollX < targetX) scrollX = targetX;
+                    if (scrollX < 0) scrollX = 0;
                 }
             }
-            _scrollXY.X = x2;
-            n = CenterScreenOnEntity_Helper(y1, y2);
-            if (y1 > y2)
+            _scrollXY.X = scrollX;
+            step = CenterScreenOnEntity_Helper(targetY, scrollY);
+            if (targetY > scrollY)
             {
-                y2 += n;
-                if (y2 > y1) y2 = y1;
+                scrollY += step;
+                if (scrollY > targetY) scrollY = targetY;
                 // Vertical scroll is kept within 0..968.
-                if (y2 > 968) y2 = 968;
+                if (scrollY > 968) scrollY = 968;
             }
-            else if (y1 < y2)
+            else if (targetY < scrollY)
             {
-                y2 -= n;
-                if (y2 < y1) y2 = y1;
-                if (y2 < 0) y2 = 0;
+                scrollY -= step;
+                if (scrollY < targetY) scrollY = targetY;
+                if (scrollY < 0) scrollY = 0;
             }
-            _scrollXY.Y = y2;
+            _scrollXY.Y = scrollY;
             int indicatorY;
             // Goal indicators sit on the top edge of the view while the scroll is in the upper
             // half (scroll Y up to 484), and 0xB7 (183) pixels lower otherwise, which is the
             // bottom row of the 184-pixel view. For example, scroll Y 600 puts both indicators at
             // Y 783.
-            if (y2 <= 484) indicatorY = y2 + 1; else indicatorY = y2 + 0xb7;
+            if (scrollY <= 484) indicatorY = scrollY + 1; else indicatorY = scrollY + 0xb7;
             _entityGoalIndicatorLeft._terrainXY.Y = indicatorY;
             _entityGoalIndicatorRight._terrainXY.Y = indicatorY;
         }
@@ -1247,12 +1247,12 @@ namespace Speedball2
         /// </summary>
         private int CenterScreenOnEntity_Helper(int target, int current)
         {
-            int n = target - current;
-            if (n < 0) n = -n;
-            n >>= 3;
-            n += 1;
-            if (n > 0x10) n = 0x10;
-            return n;
+            int step = target - current;
+            if (step < 0) step = -step;
+            step >>= 3;
+            step += 1;
+            if (step > 0x10) step = 0x10;
+            return step;
         }
         private void HandleAnimGoalToInitLaunch()
         {
