@@ -261,7 +261,7 @@ namespace Speedball2
             // hidden; false steps back.
             if(increasedFromZero.HasValue)
             {
-                if(increasedFromZero.Value == false)
+                if(!increasedFromZero.Value)
                 {
                     _entities[team + 0]._spriteIndex++;
                     _entities[team + 2]._spriteIndex++;
@@ -274,7 +274,7 @@ namespace Speedball2
             }
             else if(decreasedToZero.HasValue)
             {
-                if(decreasedToZero.Value == false)
+                if(!decreasedToZero.Value)
                 {
                     _entities[team + 0]._spriteIndex--;
                     _entities[team + 2]._spriteIndex--;

@@ -124,7 +124,7 @@ namespace Speedball2
                                   )
         {
             // A star that is already lit scores nothing again.
-            if(TestBit(_bitsTeam1, starIndex) == true)
+            if(TestBit(_bitsTeam1, starIndex))
             {
                 return;
             }
@@ -148,7 +148,7 @@ namespace Speedball2
                                    int starIndex
                                   )
         {
-            if(TestBit(_bitsTeam2, starIndex) == true)
+            if(TestBit(_bitsTeam2, starIndex))
             {
                 return;
             }
@@ -169,7 +169,7 @@ namespace Speedball2
 
         private void InactivateTeam1(int starIndex)
         {
-            if(TestBit(_bitsTeam1, starIndex) == false)
+            if(!TestBit(_bitsTeam1, starIndex))
             {
                 return;
             }
@@ -186,7 +186,7 @@ namespace Speedball2
 
         private void InactivateTeam2(int starIndex)
         {
-            if(TestBit(_bitsTeam2, starIndex) == false)
+            if(!TestBit(_bitsTeam2, starIndex))
             {
                 return;
             }
@@ -204,25 +204,23 @@ namespace Speedball2
         public void Draw(Match match)
         {
             List<Bitmap> bitmaps = SpriteManager.GetBank(BankEnum.PitchDat);
-            int[] spritesIndex;
-            // spritesIndex is the left-wall array (positive) and spritesIndex2 the right-wall one
-            // (negative), whichever team owns each.
+            int[] spritesIndexLeftWall;
             if(_spritesIndexTeam1[0] >= 0)
             {
-                spritesIndex = _spritesIndexTeam1;
+                spritesIndexLeftWall = _spritesIndexTeam1;
             }
             else
             {
-                spritesIndex = _spritesIndexTeam2;
+                spritesIndexLeftWall = _spritesIndexTeam2;
             }
-            int[] spritesIndex2;
+            int[] spritesIndexRightWall;
             if(_spritesIndexTeam1[0] < 0)
             {
-                spritesIndex2 = _spritesIndexTeam1;
+                spritesIndexRightWall = _spritesIndexTeam1;
             }
             else
             {
-                spritesIndex2 = _spritesIndexTeam2;
+                spritesIndexRightWall = _spritesIndexTeam2;
             }
             if(SpriteManager.Version == VersionEnum.Atari)
             {
@@ -230,7 +228,7 @@ namespace Speedball2
                 {
                     // Magnitude minus 7: an unlit 6 gives -1 and is skipped, 7 gives frame 0, 8
                     // gives frame 1.
-                    int index = Math.Abs(spritesIndex[i]) - 6 - 1;
+                    int index = Math.Abs(spritesIndexLeftWall[i]) - 6 - 1;
                     if(index < 0)
                     {
                         continue;
@@ -240,7 +238,7 @@ namespace Speedball2
                 }
                 for(int i = 0; i < 5; i++)
                 {
-                    int index = Math.Abs(spritesIndex2[i]) - 6 - 1;
+                    int index = Math.Abs(spritesIndexRightWall[i]) - 6 - 1;
                     if(index < 0)
                     {
                         continue;
@@ -253,7 +251,7 @@ namespace Speedball2
             {
                 for(int i = 0; i < 5; i++)
                 {
-                    int index = Math.Abs(spritesIndex[i]) - 6 - 1;
+                    int index = Math.Abs(spritesIndexLeftWall[i]) - 6 - 1;
                     if(index < 0)
                     {
                         continue;
@@ -267,7 +265,7 @@ namespace Speedball2
                 }
                 for(int i = 0; i < 5; i++)
                 {
-                    int index = Math.Abs(spritesIndex2[i]) - 6 - 1;
+                    int index = Math.Abs(spritesIndexRightWall[i]) - 6 - 1;
                     if(index < 0)
                     {
                         continue;
@@ -337,9 +335,8 @@ namespace Speedball2
             {
                 return;
             }
-            Point v;
-            int r = bounceDome.CalcVector(ball._terrainXY, out v);
-            if(r > 16)
+            Point vector;
+            if(bounceDome.CalcVector(ball._terrainXY, out vector) > 16)
             {
                 return;
             }
