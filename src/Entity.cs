@@ -322,7 +322,7 @@ namespace Speedball2
 
             bool isCollision = false;
 
-            Point ballVelocity = _velocityXY;
+            Point velocity = _velocityXY;
 
             // The position is clamped first and velocity added afterwards, so in the same tick it
             // can move past the limit by up to one velocity step.
@@ -342,16 +342,16 @@ namespace Speedball2
             {
                 if (IsBall)
                 {
-                    ballVelocity.X = -ballVelocity.X;
+                    velocity.X = -velocity.X;
                     _dir = Match.GetMirrorXFromDir(_dir);
                 }
             }
-            _velocityXY.X = ballVelocity.X;
-            _terrainXY.X += ballVelocity.X;
+            _velocityXY.X = velocity.X;
+            _terrainXY.X += velocity.X;
 
             isCollision = false;
 
-            ballVelocity = _velocityXY;
+            velocity = _velocityXY;
 
             if ((1152 - margin) < _terrainXY.Y)
             {
@@ -369,7 +369,7 @@ namespace Speedball2
             {
                 if (IsBall)
                 {
-                    ballVelocity.Y = -ballVelocity.Y;
+                    velocity.Y = -velocity.Y;
                     _dir = Match.GetMirrorYFromDir(_dir);
 
                     // A vertical bounce halves the ball's timer, rounding up: a timer of 7 drops
@@ -377,8 +377,8 @@ namespace Speedball2
                     _timer -= _timer / 2;
                 }
             }
-            _velocityXY.Y = ballVelocity.Y;
-            _terrainXY.Y += ballVelocity.Y;
+            _velocityXY.Y = velocity.Y;
+            _terrainXY.Y += velocity.Y;
         }
 
         // sub_F090_makeballBounce
@@ -922,16 +922,16 @@ namespace Speedball2
 
         public void sub_FD92_Think_Equipment(Match match)
         {
-            Player playerEquiped;
+            Player playerEquipped;
             if (CalcDistanceToEntity_Lesser16(match.PlayerHavingInputTeam1) <= 16)
             {
-                playerEquiped = match.PlayerHavingInputTeam1;
+                playerEquipped = match.PlayerHavingInputTeam1;
             }
             else
             {
                 if (CalcDistanceToEntity_Lesser16(match.PlayerHavingInputTeam2) <= 16)
                 {
-                    playerEquiped = match.PlayerHavingInputTeam2;
+                    playerEquipped = match.PlayerHavingInputTeam2;
                 }
                 else
                 {
@@ -939,7 +939,7 @@ namespace Speedball2
                 }
             }
 
-            sub_FEE4_EquipEquipment(match, playerEquiped);
+            sub_FEE4_EquipEquipment(match, playerEquipped);
         }
 
         // sub_FEE4_playerEquipItem
@@ -950,10 +950,10 @@ namespace Speedball2
 
             player._equipmentSpriteIndex = _spriteIndex;
 
-            int spriteIndex = _spriteIndex - 80;
+            int equipmentIndex = _spriteIndex - 80;
             // A disk table maps sprite offsets 0 to 7 to attribute codes 72 to 79, chosen from
             // agr, att, def, spd, thr, pow, sta and int.
-            int attributeIndex = GetAttributeIndexFromEquipment(spriteIndex) - 72;
+            int attributeIndex = GetAttributeIndexFromEquipment(equipmentIndex) - 72;
 
             switch (attributeIndex)
             {
@@ -1022,12 +1022,11 @@ namespace Speedball2
         /// </summary>
         public int CalcBoxDistance(Point xy, int distance)
         {
-            int outX = Math.Abs(xy.X - _terrainXY.X);
-            if (outX > distance)
-                return outX;
+            int distX = Math.Abs(xy.X - _terrainXY.X);
+            if (distX > distance)
+                return distX;
 
-            int outY = Math.Abs(xy.Y - _terrainXY.Y - _originXY.Y);
-            return outY;
+            return Math.Abs(xy.Y - _terrainXY.Y - _originXY.Y);
         }
 
         public bool IsOnscreen_Margin16(Point scrollXY)
@@ -1060,16 +1059,16 @@ namespace Speedball2
             int distX = target.X - _terrainXY.X;
             int distY = target.Y - _terrainXY.Y;
 
-            int halfDgnX = Math.Abs(distX) / 2;
-            int halfDgnY = Math.Abs(distY) / 2;
+            int halfDistX = Math.Abs(distX) / 2;
+            int halfDistY = Math.Abs(distY) / 2;
 
-            if (distY > halfDgnX)
+            if (distY > halfDistX)
                 dirBits.Bit1_IsDown = true;
-            if (distY < -halfDgnX)
+            if (distY < -halfDistX)
                 dirBits.Bit0_IsUp = true;
-            if (distX > halfDgnY)
+            if (distX > halfDistY)
                 dirBits.Bit3_IsRight = true;
-            if (distX < -halfDgnY)
+            if (distX < -halfDistY)
                 dirBits.Bit2_IsLeft = true;
             return dirBits;
         }

@@ -241,10 +241,10 @@ namespace Speedball2
                     p.Bit4_IsFalling = true;
                     p._pThink = 62276;
                     // The value passed is 3 for a standing player and 4 for a moving one.
-                    int n = 4;
+                    int velocity = 4;
                     if (p._velocityXY.IsEmpty)
-                        n = 3;
-                    p.sub_F5A8_SetOpcodesAndVelocityFromDir(24294, n);
+                        velocity = 3;
+                    p.sub_F5A8_SetOpcodesAndVelocityFromDir(24294, velocity);
 
                     if (p == match.EntityHoldingBall)
                         match.EntityHoldingBall = null;
