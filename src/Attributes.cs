@@ -69,8 +69,7 @@ namespace Speedball2
         {
             get
             {
-                return 
-    0x00A5 - 0x009A;
+                return 0x00A5 - 0x009A;
             }
         }
 

@@ -230,7 +230,7 @@ namespace Speedball2
         /// filename. Raw bytes are always kept. Images are kept only when a palette is given, and
         /// in that case the first call for a filename decides whether it ever gets an image list.
         /// </summary>
-        private Bitmap[] AddSprites(BankEnum bank, string filename, byte[] bytes, int offset, int length, int width, int height, int bp, Palette palette, Sprite.MasksEnum mask)
+        private Bitmap[] AddSprites(BankEnum bank, string filename, byte[] bytes, int offset, int length, int width, int height, int bitplanes, Palette palette, Sprite.MasksEnum mask)
         {
             if (!_banksBitmapsByString.ContainsKey(filename))
             {
@@ -244,7 +244,7 @@ namespace Speedball2
             Bitmap[] bitmaps = null;
             if (palette != null)
             {
-                bitmaps = CreateBitmaps(section, width, height, bp, palette, mask);
+                bitmaps = CreateBitmaps(section, width, height, bitplanes, palette, mask);
                 _banksBitmapsByString[filename].AddRange(bitmaps);
                 AddBitmaps(bank, bitmaps);
             }
@@ -263,18 +263,18 @@ namespace Speedball2
         /// The frame count is the buffer length divided by the bytes per frame. For example 8 by 8
         /// at 5 planes is 40 bytes, so 1440 bytes give 36 frames. Leftover bytes are dropped.
         /// </summary>
-        private Bitmap[] CreateBitmaps(byte[] bytes, int width, int height, int bp, Palette palette, Sprite.MasksEnum mask)
+        private Bitmap[] CreateBitmaps(byte[] bytes, int width, int height, int bitplanes, Palette palette, Sprite.MasksEnum mask)
         {
-            int count = bytes.Length / (width * height * bp / 8);
+            int count = bytes.Length / (width * height * bitplanes / 8);
             if (_version == VersionEnum.Atari)
             {
-                // Atari data is always decoded as 4 interleaved planes, whatever bp says. The
-                // extra argument is 2 for tiles wider than 8 pixels and 1 otherwise.
+                // Atari data is always decoded as 4 interleaved planes, whatever bitplanes
+                // says. The extra argument is 2 for tiles wider than 8 pixels and 1 otherwise.
                 return Sprite.CreateBitmaps(bytes, 0, count, width, height, 4, Sprite.ModesEnum.Interleaved, width > 8 ? 2 : 1, palette, 0, mask);
             }
             else if (_version == VersionEnum.Amiga)
             {
-                return Sprite.CreateBitmaps(bytes, 0, count, width, height, bp, Sprite.ModesEnum.Planar, -1, palette, 0, mask);
+                return Sprite.CreateBitmaps(bytes, 0, count, width, height, bitplanes, Sprite.ModesEnum.Planar, -1, palette, 0, mask);
             }
             else
                 throw new Exception();
@@ -310,9 +310,9 @@ namespace Speedball2
             }
             foreach (var entry in _banksBytes)
             {
-                string s = entry.Key;
+                string gamePath = entry.Key;
                 byte[] bytes = entry.Value;
-                string filename = Path.Combine(baseFolder, s);
+                string filename = Path.Combine(baseFolder, gamePath);
                 string folder = Path.GetDirectoryName(filename);
                 if (!Directory.Exists(folder))
                     Directory.CreateDirectory(folder);

@@ -78,8 +78,7 @@ namespace Speedball2
 
         public void DrawText(Graphics g, TextEnum text)
         {
-            Text entry = TextPanel.GetText(text);
-            this.DrawText(g, entry);
+            this.DrawText(g, TextPanel.GetText(text));
         }
 
         /// <summary>
@@ -103,7 +102,7 @@ namespace Speedball2
                 else if (letterIndex < 0x20)
                 {
                     p.X = text.Bytes[i];
-                    p.Y = text.Bytes[i = i + 1];
+                    p.Y = text.Bytes[++i];
                 }
                 else
                 {
