@@ -28,33 +28,33 @@ namespace Speedball2
 
         void CheckHitOne(Match match, Entity bounceDome)
         {
-            Entity b = match.EntityBall;
+            Entity ball = match.EntityBall;
 
             // The per-axis tests reject most cases before the CalcVector distance check.
-            int yDist = System.Math.Abs(b._terrainXY.Y - bounceDome._terrainXY.Y);
+            int yDist = System.Math.Abs(ball._terrainXY.Y - bounceDome._terrainXY.Y);
             if (yDist > 16) // bounce dome sprite width/height is 16
                 return;
 
-            int xDist = System.Math.Abs(b._terrainXY.X - bounceDome._terrainXY.X);
+            int xDist = System.Math.Abs(ball._terrainXY.X - bounceDome._terrainXY.X);
             if (xDist > 16) // bounce dome sprite width/height is 16
                 return;
 
-            Point p;
-            if (bounceDome.CalcVector(b._terrainXY, out p) > 16)
+            Point vector;
+            if (bounceDome.CalcVector(ball._terrainXY, out vector) > 16)
                 return;
 
             // The dome's opcodes restart before the direction test, even when that test then
             // returns without a bounce.
             bounceDome._opcodeIndex = 0;
-            DirBits dirBits = bounceDome.GetDirBitsToTargetBetter(b._terrainXY);
+            DirBits dirBits = bounceDome.GetDirBitsToTargetBetter(ball._terrainXY);
             if (dirBits.HasNoDirection)
                 return;
 
-            b._dir = Entity.GetDirFromDirBits(dirBits);
+            ball._dir = Entity.GetDirFromDirBits(dirBits);
             // The ball leaves in the dome-to-ball direction with opcodes restarted. Its speed
             // comes from the last thrower's throw stat, and that thrower's team scores.
-            b._velocityXY = Match.GetVelocityXYFromDir(b._dir, 8);
-            b._opcodeIndex = 0;
+            ball._velocityXY = Match.GetVelocityXYFromDir(ball._dir, 8);
+            ball._opcodeIndex = 0;
 
             match.SetBallSpeedFromThr(match.PlayerThrower._attributes._thr);
 

@@ -99,14 +99,14 @@ namespace Speedball2
             {
                 if (_game._match._frame < _stopAtFrame)
                 {
-                    // Frames are thinned while far from the stop frame: d = remaining² / 10000,
-                    // never below 10, and only frames that are multiples of d are drawn. With 2000
-                    // frames left, d = 400; with 300 left, 9 is raised to 10.
-                    int d = _stopAtFrame - _game._match._frame;
-                    d = d * d / 10000;
-                    if (d < 10)
-                        d = 10;
-                    Match._noDrawing = (_game._match._frame % d != 0);
+                    // Frames are thinned while far from the stop frame: the interval is
+                    // remaining² / 10000, never below 10, and only frames that are multiples of it
+                    // are drawn. With 2000 frames left it is 400; with 300 left, 9 is raised to 10.
+                    int drawInterval = _stopAtFrame - _game._match._frame;
+                    drawInterval = drawInterval * drawInterval / 10000;
+                    if (drawInterval < 10)
+                        drawInterval = 10;
+                    Match._noDrawing = (_game._match._frame % drawInterval != 0);
                 }
                 else
                     Match._noDrawing = false;

@@ -20,41 +20,41 @@ namespace Speedball2
 
         /// <summary>
         /// Undoes the held effect. _holdingPlayer must be non-null whenever _heldSpriteIndex is
-        /// non-zero. With i = sprite − 55, sprite 57 → ReduceTeam, 58 → IncreaseTeam, 59 → Manic
-        /// and 60 → SlowTeam. The other sprites only have their flag cleared.
+        /// non-zero. With effect = sprite − 55, sprite 57 → ReduceTeam, 58 → IncreaseTeam,
+        /// 59 → Manic and 60 → SlowTeam. The other sprites only have their flag cleared.
         /// </summary>
         public void Dispose(Match match)
         {
             if (_heldSpriteIndex == 0)
                 return;
 
-            Player p;
+            Player playerHavingInput;
             if (_holdingPlayer.Bit3_IsTeam1_IsElectrobounced)
             {
                 match.EntityStatusLed._spriteIndex = 88;
-                p = match.PlayerHavingInputTeam1;
+                playerHavingInput = match.PlayerHavingInputTeam1;
             }
             else
             {
                 match.EntityStatusLed._spriteIndex = 89;
-                p = match.PlayerHavingInputTeam2;
+                playerHavingInput = match.PlayerHavingInputTeam2;
             }
-            match.DrawStatusToken(match.EntityStatusLed, p);
+            match.DrawStatusToken(match.EntityStatusLed, playerHavingInput);
 
-            int i = _heldSpriteIndex - 55;
-            if (i >= 0 && i <= 1)
+            int effect = _heldSpriteIndex - 55;
+            if (effect >= 0 && effect <= 1)
             {
                 // no code
             }
-            else if (i == 2)
+            else if (effect == 2)
                 Dispose_ReduceTeam(match, _holdingPlayer);
-            else if (i == 3)
+            else if (effect == 3)
                 Dispose_IncreaseTeam(match, _holdingPlayer);
-            else if (i == 4)
+            else if (effect == 4)
                 Dispose_Manic(match, _holdingPlayer);
-            else if (i == 5)
+            else if (effect == 5)
                 Dispose_SlowTeam(match, _holdingPlayer);
-            else if (i >= 6 && i <= 15)
+            else if (effect >= 6 && effect <= 15)
             {
                 // no code
             }
